@@ -1,0 +1,11 @@
+using NextDesignerWPFLauncher.Controls;
+
+namespace NextDesignerWPFLauncher
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    internal class DictionaryResources
+    {
+    }
+}

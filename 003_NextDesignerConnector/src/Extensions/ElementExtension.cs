@@ -1,0 +1,20 @@
+using NextDesignerConnector.DataModels;
+using NextDesignerConnector.DataModels.DesignerDataModelEnums;
+using NextDesignerConnector.DataModels.Enums;
+using NextDesignerGeometry.Buildings.Shared;
+using NextDesignerGeometry.Enums;
+using NextDesignerGeometry.Extensions;
+using NextDesignerGeometry.Geometry;
+
+namespace NextDesignerConnector.Extensions;
+
+public static class ElementExtension
+{
+    /// <summary>
+    /// This always returns null for any element.
+    /// </summary>
+    public static ElementMeshBased? ToElementMeshBased(this Element element)
+    {
+        return null;
+    }
+}

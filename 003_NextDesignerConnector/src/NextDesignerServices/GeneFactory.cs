@@ -1,0 +1,13 @@
+namespace NextDesignerConnector.NextDesignerServices
+{
+    /// <summary>
+    /// Has no members yet beyond its constructor.
+    /// </summary>
+    public class GeneFactory
+    {
+        public GeneFactory()
+        {
+
+        }
+    }
+}

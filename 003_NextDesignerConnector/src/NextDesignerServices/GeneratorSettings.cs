@@ -1,0 +1,38 @@
+using NextDesignerConnector.AppManagement;
+using CallaNex.Config;
+using CallaNex.Config.Design;
+using CallaNex.Config.Settings;
+using CallaNex.Generators;
+using System.Collections.Generic;
+
+namespace NextDesignerConnector.NextDesignerServices
+{
+    /// <summary>
+    /// Holds generator configuration fields; only trimTerrain starts as true, the others keep their
+    /// default values.
+    /// </summary>
+    public class GeneratorSettings : IGeneratorSettingsManager
+    {
+        private ProjectSettings projectSettings;
+        private ParcelSettings parcelSettings;
+        private RailSettings railSettings;
+        private BuildingSettings buildingSettings;
+        private ApartmentSettings apartmentSettings;
+        private OptimizationSettings optimizationSettings;
+        private int seed;
+        private List<Parameter> variableParameters;
+        private bool penalizeOutsideArea;
+        private bool moveToOrigin;
+        /// <summary>
+        /// Terrain trimming is on unless changed, while the other flags default to false and seed
+        /// to zero.
+        /// </summary>
+        private bool trimTerrain = true;
+
+        public GeneratorSettings()
+        {
+        }
+
+      
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace NextDesignerElements.Interfaces
+{
+    /// <summary>
+    /// Object with Guid.
+    /// </summary>
+    public interface IGuid
+    {
+        /// <summary>
+        /// Guid of element.
+        /// </summary>
+        Guid Guid { get; }
+       
+    }
+}

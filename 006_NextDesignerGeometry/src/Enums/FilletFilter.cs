@@ -1,0 +1,12 @@
+namespace NextDesignerGeometry.Enums
+{
+    /// <summary>
+    /// Selects which polygon corners get filleted: convex, concave or all.
+    /// </summary>
+    public enum FilletFilter
+    {
+        Convex,
+        Concave,
+        Both
+    }
+}

@@ -1,0 +1,10 @@
+namespace NextDesignerMathematics.Interfaces
+{
+    /// <summary>
+    /// Types that can write themselves as JSON.
+    /// </summary>
+    public interface IJsonConvertable
+    {
+        string ToJson();
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace UI_WPF.Components;
+
+/// <summary>
+/// Interaction logic for SettingsWindowParameter.xaml
+/// </summary>
+public partial class SettingsWindowParameter : IDisposable
+{
+    public static readonly DependencyProperty CustomContentProperty =
+         DependencyProperty.Register(
+             "CustomContent",
+             typeof(object),
+             typeof(SettingsWindowParameter),
+             new PropertyMetadata(null));
+
+    /// <summary>
+    /// Content the XAML can show inside the panel, set by whoever hosts the control.
+    /// </summary>
+    public object CustomContent
+    {
+        get { return GetValue(CustomContentProperty); }
+        set { SetValue(CustomContentProperty, value); }
+    }
+
+
+
+    public SettingsWindowParameter()
+    {
+        InitializeComponent();
+    }
+
+    public void Dispose()
+    {
+      
+    }
+    
+}

@@ -1,0 +1,34 @@
+using Connector.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using System;
+using UI_WPF.Interfaces;
+using UI_WPF.ViewModel;
+
+namespace UI_WPF.Factories
+{
+    public class PageViewModelFactory : IPageViewModelFactory
+    {
+        private readonly IServiceProvider _serviceProvider;
+        private readonly ISettings _settings;
+        private string _iconPath;
+        public PageViewModelFactory(IServiceProvider serviceProvider)
+        {
+            _serviceProvider = serviceProvider;
+        }
+        /// <summary>
+        /// GetRequiredService throws when TViewModel is not registered.
+        /// </summary>
+        public TViewModel CreateViewModel<TViewModel>()
+        {
+            return _serviceProvider.GetRequiredService<TViewModel>();
+        }
+
+        public PageViewModelBase CreateViewModel(Type type){
+            // The as-cast gives null for a non-page type, which then throws on the IconPath
+            // assignment.
+            PageViewModelBase pageViewModelBase = _serviceProvider.GetRequiredService(type) as PageViewModelBase;
+            pageViewModelBase.IconPath = _iconPath;
+            return pageViewModelBase;
+        }
+    }
+}
