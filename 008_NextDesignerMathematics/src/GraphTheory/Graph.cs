@@ -272,7 +272,7 @@ namespace NextDesignerMathematics.GraphTheory
 
         public bool Compare(Graph<TNode, TEdgeData> another, GraphComparisonMethod graphComparisonMethod)
         {
-            if (graphComparisonMethod == GraphComparisonMethod.GraphEquals)
+            if (graphComparisonMethod == GraphComparisonMethod.NodesByEqualEdgesByNumericalToleranceWithoutData)
             {
                 if (Nodes.Count != another.Nodes.Count)
                 {
