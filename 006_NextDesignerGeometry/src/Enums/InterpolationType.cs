@@ -8,6 +8,7 @@ namespace NextDesignerGeometry.Enums
         Bezier2,
         Bezier3,
         RationalConic,
-        SuperEllipse
+        SuperEllipse,
+        Linear
     }
 }

@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using NextDesignerGeometry.Geometry;
 using NextDesignerGeometry.Interfaces;
 using NextDesignerMathematics.Data;
-using NextDesignerMathematics.Encoding;
 using NextDesignerMathematics.Interfaces;
 using System;
 using System.Collections.Generic;

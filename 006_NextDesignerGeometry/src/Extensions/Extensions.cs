@@ -36,39 +36,39 @@ namespace NextDesignerGeometry.Extensions
 
             switch (intervalType)
             {
-                // The Volume case returns only the start corner as a point, not a box; full boxes
+                // The Empty case returns only the start corner as a point, not a box; full boxes
                 // go through the default branch.
-                case IntervalType.Volume:
+                case IntervalType.Empty:
                     return new Geometry.Point(interval.IntervalX.Start, interval.IntervalY.Start, interval.IntervalZ.Start);
                 // These three types share one path: the segment runs from the start corner to the
                 // end corner on all three axes.
-                case IntervalType.XEqualsZeroDimension:
-                case IntervalType.YEqualsZeroDimension:
-                case IntervalType.ZEqualsZeroDimension:
+                case IntervalType.LineX:
+                case IntervalType.LineY:
+                case IntervalType.LineZ:
                     var startPoint = new Geometry.Point(interval.IntervalX.Start, interval.IntervalY.Start, interval.IntervalZ.Start);
                     var endPoint = new Geometry.Point(interval.IntervalX.End, interval.IntervalY.End, interval.IntervalZ.End);
 
                     return new Line(startPoint, endPoint);
                 // Flat boxes become one quad of two triangles; which two axes span the quad
                 // depends on the type.
-                case IntervalType.OneZeroDimensionBox:
-                case IntervalType.TwoZeroDimensionBox:
-                case IntervalType.ThreeZeroDimensionBox:
+                case IntervalType.RectangleXY:
+                case IntervalType.RectangleYZ:
+                case IntervalType.RectangleXZ:
                     var originPoint = new Geometry.Point(interval.IntervalX.Start, interval.IntervalY.Start, interval.IntervalZ.Start);
                     Geometry.Point otherPoint1;
                     Geometry.Point otherPoint2;
                     Geometry.Point otherPoint3;
 
-                    // The corner layout below makes OneZeroDimensionBox span X and Y,
-                    // TwoZeroDimensionBox span Y and Z, and the default span X and Z.
+                    // The corner layout below makes RectangleXY span X and Y,
+                    // RectangleYZ span Y and Z, and the default span X and Z.
                     switch (intervalType)
                     {
-                        case IntervalType.OneZeroDimensionBox:
+                        case IntervalType.RectangleXY:
                             otherPoint1 = new Geometry.Point(interval.IntervalX.End, interval.IntervalY.Start, interval.IntervalZ.Start);
                             otherPoint2 = new Geometry.Point(interval.IntervalX.Start, interval.IntervalY.End, interval.IntervalZ.Start);
                             otherPoint3 = new Geometry.Point(interval.IntervalX.End, interval.IntervalY.End, interval.IntervalZ.Start);
                             break;
-                        case IntervalType.TwoZeroDimensionBox:
+                        case IntervalType.RectangleYZ:
                             otherPoint1 = new Geometry.Point(interval.IntervalX.Start, interval.IntervalY.End, interval.IntervalZ.Start);
                             otherPoint2 = new Geometry.Point(interval.IntervalX.Start, interval.IntervalY.Start, interval.IntervalZ.End);
                             otherPoint3 = new Geometry.Point(interval.IntervalX.Start, interval.IntervalY.End, interval.IntervalZ.End);
@@ -170,12 +170,12 @@ namespace NextDesignerGeometry.Extensions
             var polylines = new List<Polyline>();
             for (var row = 0; row < gridMap2D.Grid2D.GetNumberOfRows(); row++)
             {
-                var highY = topLeftCorner.y - row * gridMap2D.CellSize.yLength;
-                var lowY = highY - gridMap2D.CellSize.yLength;
+                var highY = topLeftCorner.y - row * gridMap2D.CellSize.y;
+                var lowY = highY - gridMap2D.CellSize.y;
                 for (var column = 0; column < gridMap2D.Grid2D.GetNumberOfColumns(); column++)
                 {
-                    var lowX = topLeftCorner.x + column * gridMap2D.CellSize.xLength;
-                    var highX = lowX + gridMap2D.CellSize.xLength;
+                    var lowX = topLeftCorner.x + column * gridMap2D.CellSize.x;
+                    var highX = lowX + gridMap2D.CellSize.x;
 
                     // The first point is repeated at the end so each cell polyline is explicitly
                     // closed.
@@ -213,7 +213,7 @@ namespace NextDesignerGeometry.Extensions
                 lines.Add(line);
                 // Assigning the shifted line back advances the current line rather than changing
                 // lines already added.
-                line -= new Vector(0, gridMap2D.CellSize.yLength, 0);
+                line -= new Vector(0, gridMap2D.CellSize.y, 0);
             }
 
             return lines;
@@ -230,7 +230,7 @@ namespace NextDesignerGeometry.Extensions
 
         public static Geometry.Point ToPoint(this Value2D value2D)
         {
-            return new Geometry.Point(value2D.Position.x, value2D.Position.y, value2D.Value);
+            return new Geometry.Point(value2D.Position.X, value2D.Position.Y, value2D.Value);
         }
 
         public static List<Geometry.Point> ToPoints(this ValueMap2D valueMap2D)
@@ -251,7 +251,7 @@ namespace NextDesignerGeometry.Extensions
         /// </summary>
         public static Value2D GetMoved(this Value2D value2D, Vector translationVector)
         {
-            return new Value2D((value2D.Position.x + translationVector.X, value2D.Position.y + translationVector.Y),
+            return new Value2D((value2D.Position.X + translationVector.X, value2D.Position.Y + translationVector.Y),
                 value2D.Value + translationVector.Z);
         }
 

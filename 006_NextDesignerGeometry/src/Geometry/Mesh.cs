@@ -595,7 +595,7 @@ namespace NextDesignerGeometry.Geometry
         public static Mesh CreateRectangle(Plane targetPlane, Interval2D bounds)
         {
             // Both ends of both intervals are needed to place the four corners.
-            if (bounds.GetIntervalType() != IntervalType.BothEnds)
+            if (bounds.GetIntervalType() != IntervalType.RectangleXY)
                 throw new ArgumentException("Bounds are not defined correctly during creation of rectangle Mesh");
 
             var vertices = new List<Point>();

@@ -1,7 +1,6 @@
 using ClipperLib;
 using Newtonsoft.Json;
 using NextDesignerGeometry.Converters;
-using NextDesignerGeometry.Data;
 using NextDesignerGeometry.Enums;
 using NextDesignerGeometry.Interfaces;
 using NextDesignerMathematics.Data;

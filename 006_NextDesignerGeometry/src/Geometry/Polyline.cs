@@ -1,5 +1,4 @@
 using ClipperLib;
-using Embree.NET;
 using Newtonsoft.Json;
 using NextDesignerGeometry.Converters;
 using NextDesignerGeometry.Enums;
@@ -504,7 +503,7 @@ namespace NextDesignerGeometry.Geometry
 
             foreach (Point point in Points)
             {
-                if (point.WhereIsOn(polygon) != PointPosition.OnInside) return false;
+                if (point.WhereIsOn(polygon) != WherePointOnPolyline.Inside) return false;
             }
 
             List<CurveIntersectionRecord> records;
@@ -534,7 +533,7 @@ namespace NextDesignerGeometry.Geometry
             EndType endType = IsClosed() ? EndType.etClosedLine : EndType.etOpenButt;
             PolyTree polyTree = ClipperConverter.CreateClipperPolyTree(Points, 0.0001, endType);
 
-            List<PolyNode> flattenedSet = ClipperConverter.ConvertToFlattenedSet(polyTree);
+            List<PolyNode> flattenedSet = ClipperConverter.ConvertToFlattenedSet(polyTree).ToList();
             int holesCount = 0;
             foreach (PolyNode node in flattenedSet)
             {
@@ -1576,13 +1575,17 @@ namespace NextDesignerGeometry.Geometry
             Point thirdConPoint = next.StartPoint;
             Point fourthControlPoint = next.StartPoint + (next.Vector.GetUnitized() * filletRadius);
 
-            if (interpolationType == InterpolationType.Bezier)
+            if (interpolationType == InterpolationType.Bezier2)
             {
                 return Point.CreateBezierInterpolation(firstControlPoint, secondControlPoint, fourthControlPoint, segmentCount);
             }
             else if (interpolationType == InterpolationType.Bezier3)
             {
                 return Point.CreateBezierInterpolation(firstControlPoint, secondControlPoint, thirdConPoint, fourthControlPoint, segmentCount);
+            }
+            else if (interpolationType == InterpolationType.Linear)
+            {
+                return new List<Point>() { firstControlPoint, fourthControlPoint };
             }
             else if (interpolationType == InterpolationType.RationalConic)
             {
@@ -1913,7 +1916,7 @@ namespace NextDesignerGeometry.Geometry
             Polyline triangle = new Polyline(new List<Point>() { a, b, c, a });
             foreach (Point point in otherPoints)
             {
-                if (point.WhereIsOn(triangle) == PointPosition.OnInside) return false;
+                if (point.WhereIsOn(triangle) == WherePointOnPolyline.Inside) return false;
             }
 
             return true;

@@ -16,27 +16,27 @@ namespace NextDesignerGeometry.Geometry.Intersection
 		public double ParameterB { get; }
 		public double ParameterB2 { get; }
 
-		public CurveIntersectionRecord(Point intersectionPoint, double parameterA, double parameterB)
+		public CurveIntersectionRecord(Point intersectionLocation, double parameterA, double parameterB)
 		{
 			IsPoint = true;
 			IsOverlap = false;
-			IntersectionPoint = intersectionPoint;
-			IntersectionPoint2 = intersectionPoint;
+			IntersectionPoint = intersectionLocation;
+			IntersectionPoint2 = intersectionLocation;
 			ParameterA = parameterA;
 			ParameterA2 = parameterA;
 			ParameterB = parameterB;
 			ParameterB2 = parameterB;
 		}
 
-		public CurveIntersectionRecord(Point intersectionPoint, Point intersectionPoint2, double parameterA, double parameterA2, double parameterB, double parameterB2)
+		public CurveIntersectionRecord(Point intersectionStart, Point intersectionEnd, double parameterA1, double parameterA2, double parameterB1, double parameterB2)
 		{
 			IsPoint = false;
 			IsOverlap = true;
-			IntersectionPoint = intersectionPoint;
-			IntersectionPoint2 = intersectionPoint2;
-			ParameterA = parameterA;
+			IntersectionPoint = intersectionStart;
+			IntersectionPoint2 = intersectionEnd;
+			ParameterA = parameterA1;
 			ParameterA2 = parameterA2;
-			ParameterB = parameterB;
+			ParameterB = parameterB1;
 			ParameterB2 = parameterB2;
 		}
 

@@ -416,7 +416,7 @@ namespace NextDesignerGeometry.Geometry.Intersection
         /// Nearest hit of a ray on the lines, on XY. When there is no hit it returns false and
         /// closestHit is NaN.
         /// </summary>
-        public static bool RayLinesClosest(Ray ray, List<Line> lines, out Point closestHit)
+        public static bool RayLinesClosest(Ray ray, List<Line> lines, ref Point closestHit)
         {
             var boundingBox = new List<IGeometryElement>(lines) { ray.Origin }.ToInterval3D();
 
