@@ -1,0 +1,9 @@
+namespace Connector.Interfaces
+{
+    /// <summary>
+    /// Marks data passed between handlers.
+    /// </summary>
+    public interface IData
+    {
+    }
+}
