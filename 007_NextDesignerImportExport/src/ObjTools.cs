@@ -10,7 +10,7 @@ namespace NextDesignerImportExport
 {
     public static class ObjTools
     {
-        private const DoubleStringReportType DoubleStringReportType = NextDesignerMathematics.Enums.DoubleStringReportType.ThreeDecimalsInvariant;
+        private const DoubleStringReportType DoubleStringReportType = NextDesignerMathematics.Enums.DoubleStringReportType.Three;
 
         public static string ToObjText(this ElementScene elementScene)
         {

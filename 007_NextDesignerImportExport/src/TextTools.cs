@@ -33,7 +33,7 @@ namespace NextDesignerImportExport
             return new string(textToClean.Where(x => !char.IsWhiteSpace(x)).ToArray());
         }
 
-        public static double TryGetDouble(string text)
+        public static double TryGetDouble(this string text)
         {
             // Commas are rejected outright so that "1,5" cannot be read as 15 under the invariant
             // culture's thousands separator.
@@ -54,7 +54,7 @@ namespace NextDesignerImportExport
             throw new ArgumentException("Couldn't parse properly this part to double: " + text);
         }
 
-        public static int TryGetInt(string text)
+        public static int TryGetInt(this string text)
         {
             // Rejecting '.' and ',' stops decimals and thousands-grouped values from being read as
             // integers.
@@ -74,7 +74,7 @@ namespace NextDesignerImportExport
         /// <summary>
         /// When a key repeats, later dictionaries overwrite earlier ones.
         /// </summary>
-        public static Dictionary<string, string> Merge(List<Dictionary<string, string>> dictionaries)
+        public static Dictionary<string, string> Merge(this List<Dictionary<string, string>> dictionaries)
         {
             var result = new Dictionary<string, string>();
             foreach (Dictionary<string, string> dictionary in dictionaries)
@@ -88,7 +88,7 @@ namespace NextDesignerImportExport
             return result;
         }
 
-        public static bool CheckEquality(Dictionary<string, string> a, Dictionary<string, string> b)
+        public static bool CheckEquality(this Dictionary<string, string> a, Dictionary<string, string> b)
         {
             if (a.Count != b.Count)
             {
