@@ -4,7 +4,6 @@ using NextDesignerGeometry.Extensions;
 using NextDesignerGeometry.Geometry;
 using NextDesignerGeometry.Graphics;
 using NextDesignerGeometry.Interfaces;
-using NextDesignerGeometry.Serialization;
 using NextDesignerMathematics.Data;
 using NextDesignerMathematics.Interfaces;
 using Newtonsoft.Json;

@@ -438,10 +438,10 @@ namespace NextDesignerElements
         public Element ToElement()
         {
             return new Element(
-                 iGeometryElement: this.Boundary.TriangulateUsingEarClipping(true),
+                 geometry: this.Boundary.TriangulateUsingEarClipping(true),
                 color: this.Color, properties: this.ToProperties(),
-                guid: this.Guid, elementType: this.GetType().Name,
-                polylines: new List<Polyline> { this.Boundary });
+                guid: this.Guid, name: this.GetType().Name,
+                polylinesRepresentation: new List<Polyline> { this.Boundary });
         }
 
         public Polyline2DHierarchyElement ToPolyline2DHierarchyElement()

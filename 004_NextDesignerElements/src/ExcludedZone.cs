@@ -146,10 +146,10 @@ namespace NextDesignerElements
             // Unlike BuildingZone, the boundary itself is passed as geometry, with no
             // triangulation.
             return new Element(
-                 iGeometryElement: Boundary,
+                 geometry: Boundary,
                 color: this.Color, properties: this.ToProperties(),
-                guid: this.Guid, elementType: this.GetType().Name,
-                polylines: new List<Polyline> { this.Boundary });
+                guid: this.Guid, name: this.GetType().Name,
+                polylinesRepresentation: new List<Polyline> { this.Boundary });
         }
 
         #endregion

@@ -157,6 +157,15 @@ namespace NextDesignerElements
             }
         }
 
+        /// <summary>
+        /// Daylight and obstruction standard points; runtime only, cleared by the solution evaluator.
+        /// </summary>
+        [JsonIgnore]
+        public List<Point> DaylightPoints { get; set; } = new List<Point>();
+
+        [JsonIgnore]
+        public List<Point> ObstructionPoints { get; set; } = new List<Point>();
+
         public void Move(Vector vector)
         {
             foreach (IHierarchyElement element in ToHierarchyElements())

@@ -12,7 +12,6 @@ using NextDesignerGeometry.Geometry.Intersection;
 using NextDesignerGeometry.Geometry;
 using NextDesignerMathematics.Converters;
 using NextDesignerElements.Extensions;
-using System.Windows.Forms;
 using NextDesignerElements.Settings;
 
 namespace NextDesignerElements
@@ -128,7 +127,7 @@ namespace NextDesignerElements
         {
             // The outline repeats its first point at the end; that point is removed before
             // triangulation.
-            return Boundary.TriangulateUsingEarClipping(removeLastPoint: true);
+            return Boundary.TriangulateUsingEarClipping(flipFacesUp: true);
         }
 
         public Parcel Clone(bool createNewGuid = false)
@@ -179,15 +178,15 @@ namespace NextDesignerElements
                 {
                     var outWhereIsPoint = internalPartOffsetsToTheOut[i].GetPointAtNormalizedLength(0.5).WhereIsOn(Boundary);
                     var inWhereIsPoint = internalPartOffsetsToTheIn[i].GetPointAtNormalizedLength(0.5).WhereIsOn(Boundary);
-                    // An outward offset whose midpoint is on or outside this boundary is kept
-                    // first; the inward offset is used only when its midpoint lands on the
+                    // An outward offset whose midpoint is inside or outside this boundary is kept
+                    // first; the inward offset is used only when its midpoint lands inside the
                     // boundary, and a part passing neither test is dropped.
-                    if(outWhereIsPoint == WherePointOnPolyline.OnBoundary || outWhereIsPoint == WherePointOnPolyline.OutOfBoundary)
+                    if(outWhereIsPoint == WherePointOnPolyline.Inside || outWhereIsPoint == WherePointOnPolyline.Outside)
                     {
                         internalOffsetToTheInside.Add(internalPartOffsetsToTheOut[i]);
                         continue;
                     }
-                    if(inWhereIsPoint == WherePointOnPolyline.OnBoundary)
+                    if(inWhereIsPoint == WherePointOnPolyline.Inside)
                     {
                         internalOffsetToTheInside.Add(internalPartOffsetsToTheIn[i]);
                     }
@@ -204,7 +203,7 @@ namespace NextDesignerElements
                         var diagonal = mainParcel.ToInterval3D().GetDiagonalLength();
                         internalOffsetToTheInside[i] = internalOffsetToTheInside[i].GetExtended(diagonal, diagonal);
                         List<double> paramsInInternal = new List<double>();
-                        if (TryIntersect.PolylineSelf(internalOffsetToTheInside[i], ref internalInternalIntersections))
+                        if (TryIntersect.PolylineSelf(internalOffsetToTheInside[i], out internalInternalIntersections))
                         {
                             foreach (CurveIntersectionRecord intersection in internalInternalIntersections)
                             {
@@ -370,10 +369,9 @@ namespace NextDesignerElements
                 ortho *= 0.1;
                 Point outsidePoint = segment.GetPointAtParameter(0.5) + ortho;
                 Point insidePoint = outsidePoint - (ortho + ortho);
-                // A segment counts as internal only when both probes fall on the lot outline's
-                // boundary region.
-                if (parcelBoundaries.Any(boundary => outsidePoint.WhereIsOn(boundary) == WherePointOnPolyline.OnBoundary) &&
-                    parcelBoundaries.Any(boundary => insidePoint.WhereIsOn(boundary) == WherePointOnPolyline.OnBoundary))
+                // A segment counts as internal only when both probes fall inside the lot outline.
+                if (parcelBoundaries.Any(boundary => outsidePoint.WhereIsOn(boundary) == WherePointOnPolyline.Inside) &&
+                    parcelBoundaries.Any(boundary => insidePoint.WhereIsOn(boundary) == WherePointOnPolyline.Inside))
                 {
                     List<Point> newSegmentPoints = new List<Point>
                     {

@@ -42,7 +42,7 @@ namespace NextDesignerElements
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         [DefaultValue(true)]
         [Property(UserMode.Basic)]
-        public bool AnalyzeObstruction { get; set; }
+        public bool AnalyzeObstruction { get; set; } = true;
 
         [Property(UserMode.Basic)]
         public bool IsDowntown { get; set; }

@@ -169,7 +169,7 @@ namespace NextDesignerElements
         /// It calculates the percentage of performance passing of the the elements.
         /// </summary>
         /// <param name="ignoreUnknown">If true, it ignores unclear cases.</param>
-        public double HowManyPassed(bool ignoreUnknown)
+        public double HowManyPassed(bool ignoreUnknown = true)
         {
             // If the denominator is 0, the double division returns NaN. That happens when all
             // elements are Unknown and ignoreUnknown is true.

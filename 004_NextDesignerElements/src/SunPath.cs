@@ -3,7 +3,6 @@ using NextDesignerGeometry.Extensions;
 using NextDesignerGeometry.Geometry;
 using NextDesignerGeometry.Interfaces;
 using NextDesignerMathematics.Interfaces;
-using NextDesignerMathematics.Tolerance;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -12,7 +12,6 @@ using NextDesignerImportExport;
 using NextDesignerMathematics.Converters;
 using NextDesignerMathematics.Data;
 using NextDesignerMathematics.Interfaces;
-using NextDesignerMathematics.Tolerance;
 using System;
 using System.Collections.Generic;
 using System.Linq;

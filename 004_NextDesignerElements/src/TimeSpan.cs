@@ -25,6 +25,8 @@ namespace NextDesignerElements
             Milliseconds = milliseconds;
         }
 
+        public TimeSpan(long hours, long minutes, long seconds) : this(0, hours, minutes, seconds) { }
+
         public TimeSpan(long days, long hours, long minutes, long seconds)
         {
             Milliseconds = new TimeSpan(days, hours, minutes, seconds, 0).Milliseconds;

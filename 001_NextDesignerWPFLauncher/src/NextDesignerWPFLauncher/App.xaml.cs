@@ -230,7 +230,7 @@ namespace NextDesignerWPFLauncher {
 
             _serviceProvider = AppHost.Services;
             // Sets the process-wide visibility mode before any view is created.
-            VisibilityService.CurrentVisiblityState = NextDesignerElements.Enums.UserMode.Admin;
+            VisibilityService.CurrentVisiblityState = NextDesignerElements.Enums.UserMode.Developer;
 
             DialogService dialogService = new DialogService(_serviceProvider.GetRequiredService<IMessagePrompter>());
             IDialogService Dialog = AppHost.Services.GetRequiredService<IDialogService>();

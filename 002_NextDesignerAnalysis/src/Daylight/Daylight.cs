@@ -325,8 +325,8 @@ namespace NextDesignerAnalysis.Daylight
                 var vectorToSun = VectorsToSun[i];
                 var vectorsIdentifier = VectorIdentifiers[i];
                 var ray = new Ray(point, vectorToSun);
-                // Rays start as NotAnalyzed; the scene sets their state when it counts misses.
-                rays.Add(new RayResult(ray, NextDesignerGeometry.Enums.RayResultState.NotAnalyzed, vectorsIdentifier));
+                // Rays start as Ready; the scene sets their state when it counts misses.
+                rays.Add(new RayResult(ray, NextDesignerGeometry.Enums.RayResultState.Ready, vectorsIdentifier));
             }
 
             return rays;

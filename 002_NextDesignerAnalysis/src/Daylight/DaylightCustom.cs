@@ -25,7 +25,7 @@ namespace NextDesignerAnalysis.Daylight
     {
         #region Properties
 
-        [PropertyAttribute(UserMode.Basic, UnitType.Location)]
+        [PropertyAttribute(UserMode.Basic, UnitType.LocationDegree)]
         public LocationOnEarth LocationOnEarth { get; set; }
 
         [PropertyAttribute(UserMode.Basic, UnitType.TrueNorth)]
@@ -184,7 +184,7 @@ namespace NextDesignerAnalysis.Daylight
                             {
                                 {"Daylight Samples Count",  points.Count},
                                 { "Daylight Samples Passed", analysisResult.Count(c => c) },
-                            }), conclusion ? ResultConclusion.Pass : ResultConclusion.Fail, element.Guid,
+                            }), conclusion ? ResultConclusion.Accepted : ResultConclusion.Rejected, element.Guid,
                                     results));
                     }
                 }
@@ -265,7 +265,7 @@ namespace NextDesignerAnalysis.Daylight
                             {
                                 {"Daylight Samples Count",  points.Count},
                                 { "Daylight Samples Passed", analysisResult.Count(c => c) },
-                            }), conclusion ? ResultConclusion.Pass : ResultConclusion.Fail, element.Guid, null));
+                            }), conclusion ? ResultConclusion.Accepted : ResultConclusion.Rejected, element.Guid, null));
                     }
                 }
             }

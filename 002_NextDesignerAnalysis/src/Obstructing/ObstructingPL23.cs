@@ -150,11 +150,13 @@ namespace NextDesignerAnalysis.Obstructing
 
         /// <summary>
         /// Gets the minimal accepted factor of samples for element to pass.
-        /// If the factor will be less than this set instance of the class will consider <see cref="Analyze(AnalyticModel, AnalysisType)"/> result as <see cref="ResultConclusion.Fail"/>.
+        /// If the factor will be less than this set instance of the class will consider <see cref="Analyze(AnalyticModel, AnalysisType)"/> result as <see cref="ResultConclusion.Rejected"/>.
         /// </summary>
         /// <value>
         /// The minimal accepted factor of samples for element to pass.
         /// </value>
+        [System.ComponentModel.DefaultValue(1.0)]
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Populate)]
         public double MinimalAcceptedFactorOfSamplesForElementToPass
         {
             get
@@ -311,7 +313,7 @@ namespace NextDesignerAnalysis.Obstructing
                             { "Obstructing Samples Count", 0 },
                             { "Obstructing Samples Passed", 0 },
                         }),
-                        ResultConclusion.Undefined,
+                        ResultConclusion.Unknown,
                         analyticElement.Guid,
                         null));
                     continue;
@@ -347,7 +349,7 @@ namespace NextDesignerAnalysis.Obstructing
                             { "Obstructing Samples Count", analyticElement.Samples.Count },
                             { "Obstructing Samples Passed", results.Count(c => c) },
                         }),
-                        obstructingAnalysisPassed ? ResultConclusion.Success : ResultConclusion.Fail,
+                        obstructingAnalysisPassed ? ResultConclusion.Accepted : ResultConclusion.Rejected,
                         analyticElement.Guid,
                         rayResults));
             }

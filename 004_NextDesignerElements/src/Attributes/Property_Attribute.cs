@@ -38,6 +38,8 @@ namespace NextDesignerElements.Attributes
         /// </summary>
         public string CustomHeader { get;}
 
+        public PropertyAttribute() : this(UserMode.Basic) { }
+
         //constructor
         public PropertyAttribute(UserMode visibility)
         {

@@ -11,6 +11,7 @@ namespace NextDesignerElements.Enums
         PolandSpringDowntown,
         PolandAutumnNotDowntown,
         PolandAutumnDowntown,
-        Custom
+        Custom,
+        NorwegianSquare
     }
 }

@@ -14,6 +14,7 @@ namespace NextDesignerElements.Enums
         Degree,
         Radians,
         LocationDegree,
-        Ratio
+        Ratio,
+        TrueNorth
     }
 }

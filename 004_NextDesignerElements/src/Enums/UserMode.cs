@@ -8,6 +8,10 @@ namespace NextDesignerElements.Enums
         Basic,
         Advanced,
         Expert,
-        Developer
+        Developer,
+        Hidden,
+        Min,
+        Max,
+        PublicMode
     }
 }

@@ -76,6 +76,12 @@ namespace NextDesignerElements.Factories
                     return GetPolandAutumn(false);
                 case TimeRequirementPresetType.PolandAutumnDowntown:
                     return GetPolandAutumn(true);
+                case TimeRequirementPresetType.NorwegianSquare:
+                    // Norwegian norm for outdoor squares: 5 hours of sun on the spring equinox, 21 March.
+                    return new List<TimeRequirement>() {
+                        new TimeRequirement(new TimeInterval(new DateTime(now.Year, 3, 21, 0, 0, 0, DateTimeKind.Utc),
+                                                             new DateTime(now.Year, 3, 22, 0, 0, 0, DateTimeKind.Utc)),
+                                                                            new TimeSpan(5, 0, 0), "W. Europe Standard Time") };
                 default:
                     throw new ArgumentException("Unknown TimeRequirementPresetType");
             }

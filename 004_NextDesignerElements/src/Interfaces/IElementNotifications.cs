@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using NextDesignerElements.AcceptedElements.RegulationElements;
-using NextDesignerElements.AcceptedElements.ValueTypeElements;
 using NextDesignerElements.Enums;
 
 namespace NextDesignerElements.Interfaces

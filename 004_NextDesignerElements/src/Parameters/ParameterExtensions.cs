@@ -23,7 +23,7 @@ namespace NextDesignerElements.Parameters
 		/// Builds the UI entries for one annotated property; the property must carry
 		/// PropertyAttribute or the lookups throw.
 		/// </summary>
-		public static List<Parameter> CreateFrom(object fieldInstance, PropertyInfo field, Type parameterGroupType=null)
+		public static List<Parameter> CreateFrom(this object fieldInstance, PropertyInfo field, Type parameterGroupType=null)
 		{
 			List<Parameter> result = new List<Parameter>();
 			Type type = field.PropertyType;

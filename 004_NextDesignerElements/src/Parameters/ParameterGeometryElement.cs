@@ -1,12 +1,7 @@
-using NextDesignerCalculations.Export;
 using NextDesignerElements.Attributes;
-using NextDesignerElements.Entities;
 using NextDesignerElements.Enums;
-using NextDesignerGeometry.Ex.Intersections;
-using NextDesignerGeometry.Ex.Tools;
 using NextDesignerGeometry.Geometry;
 using NextDesignerGeometry.Interfaces;
-using NextDesignerGeometry.Tools;
 using System;
 
 // ReSharper disable once CheckNamespace

@@ -2004,7 +2004,7 @@ namespace NextDesignerGeometry.Geometry
 
             return joinedLines;
         }
-        private static PolygonAngleType GetAngleTypeForCrossProductResult(double crossProductZValue, PolygonAngleType typeForPositiveCrossProduct, PolygonAngleType typeForNegativeCrossProduct)
+        private static PolygonAngleType GetAngleTypeForCrossProductResult(double crossProductZValue, PolygonAngleType typeForNegativeCrossProduct, PolygonAngleType typeForPositiveCrossProduct)
         {
             // Only an exact zero counts as Straight, so near-collinear corners fall into the
             // Convex or Concave types.

@@ -3,7 +3,7 @@ using UI_WPF.Extensions;
 
 namespace UI_WPF.Components;
 
-public partial class StructureDisplayViewModel : ObservableValidator
+public partial class StructureDisplayViewModel : ComponentViewModel
 {
     
 }

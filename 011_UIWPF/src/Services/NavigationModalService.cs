@@ -1,23 +1,58 @@
 using System;
 using System.Windows;
+using CommunityToolkit.Mvvm.ComponentModel;
 using Connector;
 using Connector.DataModels;
-using Connector.DataModels.Settings;
-using NextDesignerElements.Ixvovik.Common.MessageDialogs.ViewModels;
+using Connector.Interfaces;
 using UI_WPF.Components;
 using UI_WPF.Containers;
+using UI_WPF.Factories;
 using UI_WPF.ViewModel;
 
 namespace UI_WPF.Services;
 
 public class NavigationModalService
 {
+    private readonly IDialogService _dialogService;
+    private ModalContainer _modalRepository;
+    private ViewModelFactory _modalFactory;
+
+    public NavigationModalService(IDialogService dialogService, ModalContainer modalRepository, ViewModelFactory modalFactory)
+    {
+        _dialogService = dialogService;
+        _modalRepository = modalRepository;
+        _modalFactory = modalFactory;
+    }
+
     /// <summary>
-    /// Generates View bsed on viewmodel type
+    /// Replaces the current modal view model; the container disposes the previous one first.
+    /// </summary>
+    public void NavigateTo<TViewModel>() where TViewModel : ViewModelBase
+    {
+        try
+        {
+            _modalRepository.CurrentViewModel = _modalFactory.CreateViewModel<TViewModel>();
+        }
+        catch (Exception e)
+        {
+            // Any failure to create the view model is shown as a dialog, and the modal keeps
+            // its previous content.
+            _dialogService.ShowDialog(e.ToString(), e.ToString());
+        }
+    }
+
+    public void CloseModal()
+    {
+        _modalRepository.Close();
+    }
+
+    /// <summary>
+    /// Generates View bsed on viewmodel type. Takes the modal view models' common base,
+    /// ObservableValidator, since SettingsWindowParameterViewModel is not a ViewModelBase.
     /// </summary>
     /// <param name="viewModel"></param>
     /// <exception cref="InvalidOperationException"></exception>
-    public static object GetViewBasedOnViewModel(ModalViewModelBase viewModel)
+    public static object GetViewBasedOnViewModel(ObservableValidator viewModel)
     {
         // Every case assigns a FrameworkElement, so the cast below cannot see null.
         object? view = null;
@@ -33,7 +68,7 @@ public class NavigationModalService
             }
             case SettingsWindowParameterViewModel _:
             {
-                view = new SettingsWindow.SettingsWindowParameter();
+                view = new SettingsWindowParameter();
                 break;
             }
             case LoadingCircleModalViewModel _:

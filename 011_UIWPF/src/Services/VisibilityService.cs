@@ -27,15 +27,15 @@ namespace UI_WPF.Services
         }
 
         /// <summary>
-        /// Levels nest: Developer sees Developer, SimpleUser and PublicMode items; SimpleUser sees
-        /// SimpleUser and PublicMode; any other mode sees only its own level.
+        /// Levels nest: Developer sees Developer, Basic and PublicMode items; Basic sees
+        /// Basic and PublicMode; any other mode sees only its own level.
         /// </summary>
         public static bool IsParameterVisable(UserMode state)
         {
             if (CurrentVisiblityState == state) { return true; }
-            if (CurrentVisiblityState == UserMode.SimpleUser && state == UserMode.PublicMode) { return true; }
+            if (CurrentVisiblityState == UserMode.Basic && state == UserMode.PublicMode) { return true; }
             if (CurrentVisiblityState == UserMode.Developer && state == UserMode.PublicMode) { return true; }
-            if (CurrentVisiblityState == UserMode.Developer && state == UserMode.SimpleUser) { return true; }
+            if (CurrentVisiblityState == UserMode.Developer && state == UserMode.Basic) { return true; }
             if (CurrentVisiblityState == UserMode.Developer && state == UserMode.Developer) { return true; }
             return false; 
         }

@@ -2,6 +2,7 @@ using NextDesignerElements;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Globalization;
+using TimeSpan = System.TimeSpan;
 
 namespace UI_WPF.Validators;
 
@@ -44,13 +45,13 @@ public class TimeSpanValidatorAttribute : ValidationAttribute {
 
 		var interval = new TimeInterval((DateTime) startTime!, (DateTime) endTime!);
 
-		if (interval.GetTimeSpan().TotalMilliseconds < timeSpan.TotalMilliseconds) {
+		if (interval.GetTimeSpan().Milliseconds < timeSpan.TotalMilliseconds) {
 			return new ValidationResult($"Time Interval should be >= than Time Span");
 		}
 
 		// Interval must exceed twice the span: with a 2-hour span, a 4-hour interval fails and
 		// 4h1m passes.
-		if (interval.GetTimeSpan().TotalMilliseconds <= timeSpan.TotalMilliseconds * 2) {
+		if (interval.GetTimeSpan().Milliseconds <= timeSpan.TotalMilliseconds * 2) {
 			return new ValidationResult($"Time Required needs to be at least half of analisys length");
 		}
 

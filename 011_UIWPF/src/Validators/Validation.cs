@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.ComponentModel.DataAnnotations;
-using Connector.DataModels.Results.UniView.DischargeResults;
 using UI_WPF.Factories;
 using UI_WPF.Extensions;
 using UI_WPF.Services;

@@ -1,9 +1,6 @@
-using Connector.BH.DataEndpoints;
 using System.Windows;
 using System.Windows.Controls;
 using UI_WPF.Interfaces;
-using UI_WPF.View.AuxiliaryWindows;
-using UI_WPF.ViewModel.AuxiliaryWindows;
 
 namespace UI_WPF.View;
 

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Interop;
 using UI_WPF.Interfaces;
 using UI_WPF.Validators;
-using UI_WPF.View.AuxiliaryWindows;
 using UI_WPF.ViewModel;
 using Connector;
 

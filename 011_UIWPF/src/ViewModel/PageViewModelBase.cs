@@ -4,8 +4,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Connector.BH.DataEndpoints;
-using NextDesignerElements.Ixvovik;
 
 namespace UI_WPF.ViewModel;
 

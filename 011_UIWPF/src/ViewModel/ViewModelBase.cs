@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Connector.BH.DataEndpoints;
-using NextDesignerElements.Ixvovik;
 
 namespace UI_WPF.ViewModel;
 
