@@ -28,13 +28,9 @@ namespace NextDesignerElements.Enums
         CirculationVertical,
         Residential,
         CoreProto,
-        Pistol,
         None,
-        Corridor,
-        Flat,
         NotAssigned,
         NotValid,
-        Undefined,
         Gang_Halle,
         Lingenberg,
         Treppenhaus,
@@ -42,7 +38,6 @@ namespace NextDesignerElements.Enums
         TERRACE,
         Service,
         Shafts,
-        Stair,
         Storage
     }
 }

@@ -107,11 +107,11 @@ namespace CallaNex.Buildings
         {
             foreach (var data in graph.GetEdgeEnumeratorWithNeighbours())
             {
-                if (data.edge.Data.SegmentType == SegmentType.Segment || data.edge.Data.SegmentType == SegmentType.Corridor)
+                if (data.current.edge.Data.SegmentType == SegmentType.Segment || data.current.edge.Data.SegmentType == SegmentType.Corridor)
                 {
                     // Flats are grouped by the Z of the first outline point, so merging only
                     // happens between flats on the same level.
-                    var flats = data.edge.Data.Flats.GroupBy(x => x.Outline.Points.First().Z).Select(x => x.ToList()).ToList();
+                    var flats = data.current.edge.Data.Flats.GroupBy(x => x.Outline.Points.First().Z).Select(x => x.ToList()).ToList();
                     List<Flat> newFlats = new List<Flat>();
                     List<Flat> removedFlats = new List<Flat>();
                     foreach (var floorBay in flats)
@@ -174,7 +174,7 @@ namespace CallaNex.Buildings
                             }
                         }
 
-                        var segmentFlats = data.edge.Data.Flats;
+                        var segmentFlats = data.current.edge.Data.Flats;
                         //remove old flats
                         segmentFlats.RemoveAll(flat => removedFlats.Contains(flat));
 
@@ -185,7 +185,7 @@ namespace CallaNex.Buildings
                         // Flat types are recomputed after the list changes, since merging changes
                         // flat sizes.
                         segmentFlats.ForEach(flat => flat.UpdateFlatType(true));
-                        data.edge.Data.Flats = segmentFlats;
+                        data.current.edge.Data.Flats = segmentFlats;
                     }
 
                 }
@@ -200,7 +200,7 @@ namespace CallaNex.Buildings
             foreach (var data in graph.GetEdgeEnumeratorWithNeighbours())
             {
                 // Adjacency is tested for every ordered pair of flats in the segment.
-                var connectedPairs = GetConnectedFlatPairs(data.edge.Data.Flats);
+                var connectedPairs = GetConnectedFlatPairs(data.current.edge.Data.Flats);
                 List<Flat> newFlats = new List<Flat>();
                 List<Flat> removedFlats = new List<Flat>();
                 foreach (var (thisFlat ,otherFlat) in connectedPairs)
@@ -220,7 +220,7 @@ namespace CallaNex.Buildings
                     }
                 }
 
-                var segmentFlats = data.edge.Data.Flats;
+                var segmentFlats = data.current.edge.Data.Flats;
 
                 //remove old flats
                 segmentFlats.RemoveAll(flat => removedFlats.Contains(flat));
@@ -230,7 +230,7 @@ namespace CallaNex.Buildings
                 segmentFlats.ForEach(flat => flat.UpdateFlatType(true));
 
                 // The list is assigned back to the segment after the in-place changes.
-                data.edge.Data.Flats = segmentFlats;
+                data.current.edge.Data.Flats = segmentFlats;
             }
             return graph;
         }

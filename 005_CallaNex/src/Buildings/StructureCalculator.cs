@@ -171,7 +171,7 @@ namespace CallaNex.Buildings
         /// Works like the one-end branch above but changes no state: the free width is the axis
         /// length minus the core and one minimum-width flat.
         /// </summary>
-        public static (SpaceType, BuildingDivisionNode.EndTypes, double) GetEndFlatTypeAndWidthFromCurrentStructure(
+        public static (SpaceType type, BuildingDivisionNode.EndTypes endType, double endFlatWidth) GetEndFlatTypeAndWidthFromCurrentStructure(
             Structure currentStructure,
             StructureRatio targetStructureRatio,
             int numberOfLevels, double axisLength,
@@ -258,28 +258,28 @@ namespace CallaNex.Buildings
             {
                 temp = new List<(SpaceType, BuildingDivisionNode.EndTypes, int)>
                 {
-                    (SpaceType.FlatOneRoom, BuildingDivisionNode.EndTypes.TwoRectangles, 2),
-                    (SpaceType.FlatTwoRoom, BuildingDivisionNode.EndTypes.TwoRectangles, 2),
-                    (SpaceType.FlatThreeRoom, BuildingDivisionNode.EndTypes.TwoRectangles, 2),
-                    (SpaceType.FlatFourRoom, BuildingDivisionNode.EndTypes.OneRectangle, 1)
+                    (SpaceType.Flat0Bedroom, BuildingDivisionNode.EndTypes.TwoRectangles, 2),
+                    (SpaceType.Flat1Bedroom, BuildingDivisionNode.EndTypes.TwoRectangles, 2),
+                    (SpaceType.Flat2Bedrooms, BuildingDivisionNode.EndTypes.TwoRectangles, 2),
+                    (SpaceType.Flat3Bedrooms, BuildingDivisionNode.EndTypes.OneRectangle, 1)
                 };
             }
             else
             {
                 temp = new List<(SpaceType, BuildingDivisionNode.EndTypes, int)>
                 {
-                    (SpaceType.FlatTwoRoom, BuildingDivisionNode.EndTypes.OneRectangle, 1),
-                    (SpaceType.FlatThreeRoom, BuildingDivisionNode.EndTypes.OneRectangle, 1),
-                    (SpaceType.FlatFourRoom, BuildingDivisionNode.EndTypes.OneRectangle, 1),
-                    (SpaceType.FlatFiveRoom, BuildingDivisionNode.EndTypes.OneRectangle, 1)
+                    (SpaceType.Flat1Bedroom, BuildingDivisionNode.EndTypes.OneRectangle, 1),
+                    (SpaceType.Flat2Bedrooms, BuildingDivisionNode.EndTypes.OneRectangle, 1),
+                    (SpaceType.Flat3Bedrooms, BuildingDivisionNode.EndTypes.OneRectangle, 1),
+                    (SpaceType.Flat4Bedrooms, BuildingDivisionNode.EndTypes.OneRectangle, 1)
                 };
             }
 
             if (endSun)
             {
                 // Sunny ends also allow large flats split into two rectangles.
-                temp.Add((SpaceType.FlatFourRoom, BuildingDivisionNode.EndTypes.TwoRectangles, 2));
-                temp.Add((SpaceType.FlatFiveRoom, BuildingDivisionNode.EndTypes.TwoRectangles, 2));
+                temp.Add((SpaceType.Flat3Bedrooms, BuildingDivisionNode.EndTypes.TwoRectangles, 2));
+                temp.Add((SpaceType.Flat4Bedrooms, BuildingDivisionNode.EndTypes.TwoRectangles, 2));
             }
             if (isShort)
             {
@@ -377,33 +377,33 @@ namespace CallaNex.Buildings
             {
                 possibleCombos = new[]
                 {
-                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.FlatOneRoom) * numberOfLevels),
-                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.FlatTwoRoom) * numberOfLevels),
-                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.FlatThreeRoom) * numberOfLevels)
+                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.Flat0Bedroom) * numberOfLevels),
+                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.Flat1Bedroom) * numberOfLevels),
+                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.Flat2Bedrooms) * numberOfLevels)
                 };
             }
             else
             {
                 possibleCombos = new[]
                 {
-                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.FlatTwoRoom) * numberOfLevels),
-                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.FlatThreeRoom) * numberOfLevels),
-                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.FlatFourRoom) * numberOfLevels),
-                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.FlatFiveRoom) * numberOfLevels)
+                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.Flat1Bedroom) * numberOfLevels),
+                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.Flat2Bedrooms) * numberOfLevels),
+                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.Flat3Bedrooms) * numberOfLevels),
+                    new StructureRatio(actualStructure + Structure.CreateFromFlatType(SpaceType.Flat4Bedrooms) * numberOfLevels)
                 };
             }
 
 
-            SpaceType[] spaceType = new[] { SpaceType.FlatOneRoom, SpaceType.FlatTwoRoom, SpaceType.FlatThreeRoom };
+            SpaceType[] spaceType = new[] { SpaceType.Flat0Bedroom, SpaceType.Flat1Bedroom, SpaceType.Flat2Bedrooms };
 
             if (!oneSided)
             {
-                spaceType = new[] { SpaceType.FlatTwoRoom, SpaceType.FlatThreeRoom, SpaceType.FlatFourRoom, SpaceType.FlatFiveRoom };
+                spaceType = new[] { SpaceType.Flat1Bedroom, SpaceType.Flat2Bedrooms, SpaceType.Flat3Bedrooms, SpaceType.Flat4Bedrooms };
             }
 
-            // FlatOneRoom is only a placeholder until the first comparison, which always replaces
+            // Flat0Bedroom is only a placeholder until the first comparison, which always replaces
             // it because the starting distance is infinite.
-            var chosenType = SpaceType.FlatOneRoom;
+            var chosenType = SpaceType.Flat0Bedroom;
             var minDist = double.PositiveInfinity;
 
             for (var i = 0; i < possibleCombos.Length; i++)

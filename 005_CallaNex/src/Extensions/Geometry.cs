@@ -276,7 +276,7 @@ namespace CallaNex.Extensions
             if (!roundCorners)
                 offsettedPolyTree = ClipperConverter.CreateClipperPolyTree(self.Points, Math.Abs(offset), EndType.etClosedLine, JoinType.jtMiter);
             else
-                offsettedPolyTree = ClipperConverter.CreateClipperPolyTree(self.GetWithSmoothCorners(0.1, 7, FilletFilter.All, 2d, InterpolationType.Linear).Points, Math.Abs(offset), EndType.etClosedLine, JoinType.jtMiter);
+                offsettedPolyTree = ClipperConverter.CreateClipperPolyTree(self.GetWithSmoothCorners(0.1, 7, FilletFilter.Both, 2d, InterpolationType.Linear).Points, Math.Abs(offset), EndType.etClosedLine, JoinType.jtMiter);
             var (positiveSafeOffsets, negativeSafeOffsets) = ClipperConverter.GetUnsafeResultsFromPolyTreeForClosedPolyline(offsettedPolyTree);
             // Negative offsets return the inner results, positive the outer ones.
             return offset < 0 ? negativeSafeOffsets : positiveSafeOffsets;
@@ -313,7 +313,7 @@ namespace CallaNex.Extensions
             return polyTree.GetUnsafeResultsFromPolyTreeForClosedPolyline();
         }
 
-        public static (List<Polyline> intersected, List<Polyline> nonIntersected) PolylineBoolean(List<Polyline> subjectA, List<Polyline> subjectB, ClipType type)
+        public static (List<Polyline> intersected, List<Polyline> nonIntersected) PolylineBoolean(this List<Polyline> subjectA, List<Polyline> subjectB, ClipType type)
         {
             if (subjectA == null)
                 throw new ArgumentNullException(nameof(subjectA), "Subject A Polylines cannot be null");
@@ -355,7 +355,7 @@ namespace CallaNex.Extensions
             // An offset band is built around the smoothed outline and only its first result list
             // is sampled.
             if (offset > 0)
-                polyines = ClipperConverter.GetUnsafeResultsFromPolyTreeForClosedPolyline(ClipperConverter.CreateClipperPolyTree(subject.GetWithSmoothCorners(0.1, 9, FilletFilter.All, 2d, InterpolationType.Linear).Points, Math.Abs(offset), EndType.etClosedLine, JoinType.jtMiter)).Item1;
+                polyines = ClipperConverter.GetUnsafeResultsFromPolyTreeForClosedPolyline(ClipperConverter.CreateClipperPolyTree(subject.GetWithSmoothCorners(0.1, 9, FilletFilter.Both, 2d, InterpolationType.Linear).Points, Math.Abs(offset), EndType.etClosedLine, JoinType.jtMiter)).Item1;
             foreach (var poly in polyines)
             {
                 var polyLenght = poly.GetLength();

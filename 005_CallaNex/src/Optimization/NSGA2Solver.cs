@@ -101,6 +101,15 @@ public class NSGA2Solver<T> where T : ChromosomeBase
         return combinedGeneration;
     }
 
+    /// <summary>
+    /// Runs numberOfIterations generations that keep fitnessLimit chromosomes and breed as many
+    /// offspring each time.
+    /// </summary>
+    public Population<T> SolveNext(int numberOfIterations, int fitnessLimit)
+    {
+        return SolveNext(fitnessLimit, fitnessLimit, true, numberOfIterations);
+    }
+
     private Population<T> SelectNextGeneration(List<Population<T>> fronts, int populationSize)
     {
         int openSpots = populationSize;

@@ -145,8 +145,8 @@ public static class NeighborAnalyzer
         ResultModel analysisFinal = null;
 
         // Both runs use the same analysis instance, so the two results are directly comparable.
-        analysisInitial = analysis.Analyze(initialNeighborAnalyticModel, AnalysisType.GH);
-        analysisFinal = analysis.Analyze(generatedNeighborAnalyticModel, AnalysisType.GH);
+        analysisInitial = analysis.Analyze(initialNeighborAnalyticModel, AnalysisType.WithRayResults);
+        analysisFinal = analysis.Analyze(generatedNeighborAnalyticModel, AnalysisType.WithRayResults);
 
         reportString.AppendLine($"Successfully analyzed {analysis} for the neighboring buildings.");
 
@@ -160,10 +160,10 @@ public static class NeighborAnalyzer
         {
             analysisComparisonResults.ConclusionsInitial[i] = analysisInitial.ResultElements[i].ResultConclusion;
             analysisComparisonResults.ConclusionsFinal[i] = analysisFinal.ResultElements[i].ResultConclusion;
-            // Only rays in the Passed state count; for a sample with 10 rays of which 4 are
-            // Passed, the stored value is 4.
-            analysisComparisonResults.RaysPassedInitial[i] = analysisInitial.ResultElements[i].RayResults.Count(ray => ray.State == RayResultState.Passed);
-            analysisComparisonResults.RaysPassedFinal[i] = analysisFinal.ResultElements[i].RayResults.Count(ray => ray.State == RayResultState.Passed);
+            // Only unblocked rays (state Miss) count; for a sample with 10 rays of which 4 are
+            // Miss, the stored value is 4.
+            analysisComparisonResults.RaysPassedInitial[i] = analysisInitial.ResultElements[i].RayResults.Count(ray => ray.State == RayResultState.Miss);
+            analysisComparisonResults.RaysPassedFinal[i] = analysisFinal.ResultElements[i].RayResults.Count(ray => ray.State == RayResultState.Miss);
         }
 
         //4. Write report.

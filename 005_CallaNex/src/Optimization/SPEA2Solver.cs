@@ -56,24 +56,24 @@ namespace CallaNex.Optimization
                 //Select a parent via TournamentSelection
                 var parent = previousGeneration.TournamentSelection(2);
                 clone.Add((T)parent.Mutate(
-                    mutationRate: 0.5, //Based off values from paper
-                    mutationScale: 0.5, //Based off values from paper
+                    normalizedMutationProbability: 0.5, //Based off values from paper
+                    normalizedMutationRate: 0.5, //Based off values from paper
                     _rng.NextRandomInteger(),
-                    indexesOfGenes: 5));
+                    smoothingFactor: 5));
             }
 
             while (clone.Size < targetOffspringSize)
             {
                 //Compairs X chosen at random (tournament of two), produces two children
-                ChromosomeBase parent1 = previousGeneration.TournamentSelection(tournamentSize: 2);
-                ChromosomeBase parent2 = previousGeneration.TournamentSelection(tournamentSize: 2);
+                ChromosomeBase parent1 = previousGeneration.TournamentSelection(numberOfParticipants: 2);
+                ChromosomeBase parent2 = previousGeneration.TournamentSelection(numberOfParticipants: 2);
                 var children =
                     parent1.SimulatedBinaryCrossover(
-                        change2: parent2,
-                        crossOverProbability: 0.5,
-                        epsilon: 1,
+                        otherParent: parent2,
+                        normalizedCrossoverProbability: 0.5,
+                        distributionIndex: 1,
                         seed: _rng.NextRandomInteger(),
-                        correlationLikelyhood: 0.65);
+                        uMax: 0.65);
 
                 clone.Add((T)children.Item1);
                 

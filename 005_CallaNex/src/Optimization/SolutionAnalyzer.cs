@@ -71,7 +71,7 @@ public static class SolutionAnalyzer
                 {
                     // When several models match the same slot, the last one in AnalyticModels
                     // wins.
-                    analytics[0] = daylightAnalysis.Analyze(model, AnalysisType.Python);
+                    analytics[0] = daylightAnalysis.Analyze(model, AnalysisType.Rapid);
                     reportString.AppendLine("Successfully analyzed daylight conditions for the generated buildings.");
                 }
                 else
@@ -85,7 +85,7 @@ public static class SolutionAnalyzer
             {
                 if (TryGetObstructingPL23Analysis(analyses, out var obstructionAnalysis))
                 {
-                    analytics[1] = obstructionAnalysis.Analyze(model, AnalysisType.Python);
+                    analytics[1] = obstructionAnalysis.Analyze(model, AnalysisType.Rapid);
                     reportString.AppendLine("Successfully analyzed obstruction conditions for the generated buildings.");
                 }
                 else
@@ -97,7 +97,7 @@ public static class SolutionAnalyzer
             {
                 if (TryGetDaylightCustomAnalysis(analyses, out var daylightAnalysis))
                 {
-                    analytics[2] = daylightAnalysis.Analyze(model, AnalysisType.Python);
+                    analytics[2] = daylightAnalysis.Analyze(model, AnalysisType.Rapid);
                     reportString.AppendLine("Successfully analyzed daylight conditions for the neighboring buildings.");
                 }
                 else
@@ -109,7 +109,7 @@ public static class SolutionAnalyzer
             {
                 if (TryGetObstructingPL23Analysis(analyses, out var obstructionAnalysis))
                 {
-                    analytics[3] = obstructionAnalysis.Analyze(model, AnalysisType.Python);
+                    analytics[3] = obstructionAnalysis.Analyze(model, AnalysisType.Rapid);
                     reportString.AppendLine("Successfully analyzed obstruction conditions for the neighboring buildings.");
                 }
                 else

@@ -10,6 +10,7 @@ using NextDesignerElements.Enums;
 using NextDesignerElements.Interfaces;
 using CallaNex.Extensions;
 using CallaNex.Optimization.Elements;
+using CallaNex.Optimization.Enums;
 using NextDesignerGeometry.Geometry;
 using NextDesignerMathematics.Data;
 using Point = NextDesignerGeometry.Geometry.Point;
@@ -115,9 +116,9 @@ namespace CallaNex.Optimization
                     // building zone. XOR with excluded zones followed by difference with them
                     // removes the parts inside excluded zones. Only out-of-zone area outside
                     // excluded zones remains.
-                    var obstructedZones = obstructAreas.PolylineBoolean(buildingZones, ClipperLib.ClipType.ctDifference).SubjectClosed;
-                    var excludedZonesAndObstructAreusXOR = obstructedZones.PolylineBoolean(excludedZones, ClipperLib.ClipType.ctXor).SubjectClosed;
-                    var resultOfPenalty = excludedZonesAndObstructAreusXOR.PolylineBoolean(excludedZones, ClipperLib.ClipType.ctDifference).SubjectClosed;
+                    var obstructedZones = obstructAreas.PolylineBoolean(buildingZones, ClipperLib.ClipType.ctDifference).Item1;
+                    var excludedZonesAndObstructAreusXOR = obstructedZones.PolylineBoolean(excludedZones, ClipperLib.ClipType.ctXor).Item1;
+                    var resultOfPenalty = excludedZonesAndObstructAreusXOR.PolylineBoolean(excludedZones, ClipperLib.ClipType.ctDifference).Item1;
                     int numberOfLevels = mass.LevelHeights.Count; //krotność obliczania kary za kolizje
 
                     foreach (var penalty in resultOfPenalty)
@@ -259,7 +260,7 @@ namespace CallaNex.Optimization
                                 totalNeighborsPenalty += 200.0;
                                 totalNeighborsPenalty += 20.0 * (results.RaysPassedInitial[k] - results.RaysPassedFinal[k]);
                             }
-                            else if (results.ConclusionsInitial[k] == ResultConclusion.Positive &&
+                            else if (results.ConclusionsInitial[k] == ResultConclusion.Accepted &&
                                      (results.RaysPassedInitial[k] != results.RaysPassedFinal[k]))
                             {
                                 totalNeighborsPenalty += 200.0;
@@ -304,7 +305,7 @@ namespace CallaNex.Optimization
                 }
                 else
                 {
-                    var bcr = resultSolution.GetBuildingCoverageRatio(checkZones[i]) * zoneArea;
+                    var bcr = resultSolution.GetBuildingCoverageRatio(checkZones[i], out _) * zoneArea;
                     double resultCoverageRatio;
                     var far = resultSolution.GetFloorAreaRatioAboveGround(checkZones[i], out resultCoverageRatio) * zoneArea;
                     buildingCoverageRatio[i] = (bcr, checkZones[i].MaxBuildingCoverageRatio * zoneArea);

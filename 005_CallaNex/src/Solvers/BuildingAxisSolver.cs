@@ -610,7 +610,7 @@ namespace CallaNex.Solvers
                     var lastParam = polyReturn[i].Points.Count - 1;
                     // A piece with one free end is removed when its part after the corner setback
                     // cannot hold a building.
-                    var accu = GetLinear(new BuildingRail(polyReturn[i].GetSubsegmentBetweenParameters(param1, lastParam)), minBuildingLength, maxBuildingLength, minGapLength, jitterDistance, true, false).Select(rail => rail.Shape).ToList();
+                    var accu = GetLinear(new BuildingRail(polyReturn[i].GetSubsegmentBetweenParameters(param1, lastParam), Guid.NewGuid(), Guid.Empty), minBuildingLength, maxBuildingLength, minGapLength, jitterDistance, true, false).Select(rail => rail.Shape).ToList();
                     if (accu.Count == 0)
                     {
                         polyReturn.RemoveAt(i);
@@ -624,7 +624,7 @@ namespace CallaNex.Solvers
                     var param0 = polyReturn[i].GetParameterAtLength(curveLength - rightCornerSpacing);
                     var lastParam = polyReturn[i].Points.Count - 1;
 
-                    var linearAxis = GetLinear(new BuildingRail(polyReturn[i].GetSubsegmentBetweenParameters(0.0, param0)), minBuildingLength, maxBuildingLength, minGapLength, jitterDistance, false, true).Select(rail => rail.Shape).ToList();
+                    var linearAxis = GetLinear(new BuildingRail(polyReturn[i].GetSubsegmentBetweenParameters(0.0, param0), Guid.NewGuid(), Guid.Empty), minBuildingLength, maxBuildingLength, minGapLength, jitterDistance, false, true).Select(rail => rail.Shape).ToList();
                     if (linearAxis.Count == 0)
                     {
                         polyReturn.RemoveAt(i);

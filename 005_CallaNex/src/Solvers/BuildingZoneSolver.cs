@@ -8,7 +8,6 @@ using NextDesignerGeometry.Geometry;
 using NextDesignerAnalysis.Daylight;
 using NextDesignerAnalysis.Obstructing;
 using NextDesignerElements;
-using NextDesignerElements.Expressions;
 using NextDesignerElements.Interfaces;
 using CallaNex.Extensions;
 using CallaNex.Config;
@@ -21,10 +20,7 @@ using Point = NextDesignerGeometry.Geometry.Point;
 using Parameter = CallaNex.Config.Parameter;
 using PhysicalModel = NextDesignerElements.PhysicalModel;
 using Newtonsoft.Json.Linq;
-using CallaNex.Eventing;
 using NextDesignerMathematics;
-using NextDesignerElements.Interfaces.Measurable;
-using NextDesignerElements.Simulation;
 
 namespace CallaNex.Solvers
 {

@@ -75,7 +75,7 @@ namespace CallaNex.Solvers
                         new Point(schemeOrigin.X + zoneXSize, schemeOrigin.Y + zoneYSize),
                         new Point(schemeOrigin.X, schemeOrigin.Y + zoneYSize)});
             insideOfBound.Close();
-            var zoneBoundaru = new Parcel(insideOfBound);
+            var zoneBoundaru = new Parcel(insideOfBound, Guid.NewGuid(), Guid.Empty);
 
             var angle = buildingZone.BuildingOrientationAngle;
             var angleDeviation = new ParcelDivisionAngleDeviation().ValueDefault;
@@ -87,7 +87,7 @@ namespace CallaNex.Solvers
 
             foreach(var parc in gridParcels)
             {
-                testParcels.AddRange(ParcelSolver.SolveBySplit(parc, angle, 2, 5, angleDeviation));
+                testParcels.AddRange(ParcelSolver.SolveBySplit(parc, angle, 2, 5, angleDeviation, new ParcelAreaMaximum().ValueDefault));
             }
             return testParcels.Select(x => x.Boundary).ToList();
         }

@@ -152,7 +152,7 @@ namespace CallaNex.Solvers
         /// Unlike the single-result variant this accepts any number of outers and holes, dropping
         /// those under three points instead of throwing.
         /// </summary>
-        public static (List<Polyline> positiveBoundaries, List<Polyline> negativeBoundaries) GetUnsafeResultsFromPolyTreeForClosedPolyline(PolyTree tree)
+        public static (List<Polyline> positiveBoundaries, List<Polyline> negativeBoundaries) GetUnsafeResultsFromPolyTreeForClosedPolyline(this PolyTree tree)
         {
             List<Polyline> results = new List<Polyline>();
             List<Polyline> holes = new List<Polyline>();

@@ -12,13 +12,8 @@ using NextDesignerGeometry.Geometry.Intersection;
 using CallaNex.Extensions;
 using CallaNex.Buildings.Kernel.Extensions;
 using NextDesignerGeometry.Wrappers;
-using CallaNex.Buildings.Customizing;
 using CallaNex.Config;
 using CallaNex.Config.Settings;
-using CallaNex.Auxiliary.Objectives;
-using CallaNex.Auxiliary.Input;
-using CallaNex.Buildings.Specification;
-using CallaNex.Aggregates;
 
 namespace CallaNex.Solvers
 {
@@ -523,7 +518,7 @@ namespace CallaNex.Solvers
 
             return rtab;
         }
-        public static bool IsInPolyline(Point testPt, Polyline closedPolyline)
+        public static bool IsInPolyline(this Point testPt, Polyline closedPolyline)
         {
             int wn = 0;
             for (int z = 0; z < closedPolyline.Points.Count - 1; z++)
@@ -629,7 +624,7 @@ namespace CallaNex.Solvers
 
             return final.ToList();
         }
-        public static List<Parcel> GetSimplifiedBeforeVariableOffset(Parcel parcel, double maximumOffset)
+        public static List<Parcel> GetSimplifiedBeforeVariableOffset(this Parcel parcel, double maximumOffset)
         {
             var list = GetSimplifiedBeforeVariableOffset(parcel.Boundary, maximumOffset);
 
@@ -934,7 +929,7 @@ namespace CallaNex.Solvers
                 boundary.Reverse();
             }
 
-            var allowedZones = CallaNex.Extensions.ClipperConverter.GetSafePolylinesFromPolyTree(CallaNex.Extensions.ClipperConverter.CreateClipperPolyTree(boundary.Points, (-1 * approximateBuildingDepth / 2), ClipperLib.EndType.etClosedPolygon, ClipperLib.JoinType.jtMiter));
+            var allowedZones = ClipperConverter.GetSafePolylinesFromPolyTree(ClipperConverter.CreateClipperPolyTree(boundary.Points, (-1 * approximateBuildingDepth / 2), ClipperLib.EndType.etClosedPolygon, ClipperLib.JoinType.jtMiter));
             allowedZonesDebug = allowedZones;
 
             var intersectParams = new List<double>();
@@ -1307,7 +1302,7 @@ namespace CallaNex.Solvers
             if (!polyline.IsClosed() || !polyline.IsOnOneXYPlane())
                 return false;
 
-            bool temp = CallaNex.Extensions.ClipperConverter.GetUnsafeResultsFromPolyTreeForClosedPolyline(CallaNex.Extensions.ClipperConverter.CreateClipperPolyTree(polyline.Points, (minimumWidth / 2), ClipperLib.EndType.etClosedLine, ClipperLib.JoinType.jtMiter)).Item2.Count == 0;
+            bool temp = ClipperConverter.GetUnsafeResultsFromPolyTreeForClosedPolyline(ClipperConverter.CreateClipperPolyTree(polyline.Points, (minimumWidth / 2), ClipperLib.EndType.etClosedLine, ClipperLib.JoinType.jtMiter)).Item2.Count == 0;
             return !temp;
         }
         /// <summary>

@@ -616,9 +616,9 @@ namespace CallaNex.Solvers
             var targetPlane = new Plane(new Point(0, 0, z), Vector.CreateXUnit(), Vector.CreateYUnit());
 
             // If there is no intersection, the untrimmed outline is returned.
-            if (output.myPolygonIn.Count < 1) return outlineToTrim;
+            if (output.intersected.Count < 1) return outlineToTrim;
 
-            return output.myPolygonIn[0].CreateProjection(targetPlane).GetSimplified(SimplificationTolerance);
+            return output.intersected[0].CreateProjection(targetPlane).GetSimplified(SimplificationTolerance);
         }
 
         private List<Polyline> TrimWithAnyOutlineOnTheSameLevel(Polyline outlineToTrim, List<List<Polyline>> lofts)
@@ -635,10 +635,10 @@ namespace CallaNex.Solvers
 
             // If the trim leaves nothing, the untrimmed outline is returned, so the loft top still
             // gets a cap.
-            if (output.myPolygonOut.Count < 1) return new List<Polyline>() { outlineToTrim };
+            if (output.Item1.Count < 1) return new List<Polyline>() { outlineToTrim };
 
             return
-                    output.myPolygonOut.Select(
+                    output.Item1.Select(
                         x =>
                             x.CreateProjection(targetPlane)
                              .GetSimplified(SimplificationTolerance)

@@ -4,9 +4,6 @@ using System.Linq;
 using NextDesignerGeometry.Geometry;
 using CallaNex.Buildings.Kernel.Elements;
 using CallaNex.Buildings.Kernel.Settings;
-using NextDesignerMathematics.Analysis;
-using NextDesignerMathematics.Offsetting;
-using NextDesignerMathematics.Updating;
 using CallaNex.Buildings.Kernel.Extensions;
 using CallaNex.Config.Settings;
 

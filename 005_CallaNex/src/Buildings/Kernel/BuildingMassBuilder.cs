@@ -86,7 +86,7 @@ namespace CallaNex.Buildings.Kernel
                 boxOutlineForRoof.Move(new Vector(0,0, levelsHeightsList.Sum()));
 
                 // A roof type of 0 gives a flat roof; every other value is treated as pitched,
-                // with Skillion passed as a flag to the pitch calculation.
+                // with Hip (2) passed as a flag to the pitch calculation.
                 if ((int) buildingSettings.BuildingRoofType == 0)
                 {
                     var flatRoofGenerator = new FlatRoofGenerator(boxOutlineForRoof, kneeWallHeight);
@@ -107,7 +107,7 @@ namespace CallaNex.Buildings.Kernel
                         var slopes = BuildingPropertiesCalculator.CalculatePitchesPerSlope(boxOutlineForMass, buildingPolyline,
                             allOtherOutlines,
                             daylightRequirements,
-                            buildingSettings, (int)buildingSettings.BuildingRoofType == (int)BuildingRoofType.Skillion);
+                            buildingSettings, (int)buildingSettings.BuildingRoofType == (int)RoofType.Hip);
 
                         var slopedRoofGenerator = new SlopedRoofGenerator(boxOutlineForRoof, slopes, kneeWallHeight);
                         var roof = slopedRoofGenerator.CreateGeometry(out _, true);
@@ -208,10 +208,10 @@ namespace CallaNex.Buildings.Kernel
 
                 // Facade samples ----
 
-                var generatedSamples = outline.GenerateSamplePoints(sampleDistance, leftRightBuffer: 1.5)
+                var generatedSamples = outline.GenerateSamplePoints(sampleDistance, sampleLevel: 1.5)
 
-                    .Where(ray => fullBuildingOutline.GetPointWhereIsOn(new Point(ray.Origin.X, ray.Origin.Y)) !=
-                                  GetPointWhereIsOn.Inside)
+                    .Where(ray => new Point(ray.Origin.X, ray.Origin.Y).WhereIsOn(fullBuildingOutline) !=
+                                  WherePointOnPolyline.Inside)
                     .Select(ray => ray).ToList();
 
                 foreach (var ray in generatedSamples)

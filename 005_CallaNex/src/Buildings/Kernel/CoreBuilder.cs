@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NextDesignerAnalysis.Analyser;
 using CallaNex.Buildings.Kernel.Elements;
 using CallaNex.Buildings.Kernel.Enums;
 using CallaNex.Buildings.Kernel.Extensions;
@@ -10,7 +9,6 @@ using CallaNex.Buildings.Kernel.Interfaces;
 using CallaNex.Buildings.Kernel.Settings;
 using NextDesignerGeometry.Geometry;
 using NextDesignerGeometry.Geometry.Intersection;
-using NextDesignerMathematics.Mathematics;
 
 namespace CallaNex.Buildings.Kernel
 {

@@ -98,7 +98,7 @@ namespace CallaNex.Buildings.Kernel
                         if (core != null)
                         {
                             // Divide the remaining part of outline into pieces.
-                            var regionPiece = cells.Where(x => core.ToInterval3D().GetCenter().WhereIsOn(x) == WherePointOnPolyline.None).Select(x => x).SingleOrDefault();
+                            var regionPiece = cells.Where(x => core.ToInterval3D().GetCenter().WhereIsOn(x) == WherePointOnPolyline.Inside).Select(x => x).SingleOrDefault();
                             cells.Remove(regionPiece);
 
                             // Cutting the core out of its host cell leaves the remaining pieces as

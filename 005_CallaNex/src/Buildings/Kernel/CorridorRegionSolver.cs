@@ -216,7 +216,7 @@ namespace CallaNex.Buildings.Kernel
             var orientationVector = new Vector(axisLineB.StartPoint, axisLineA.StartPoint);
             var fasadelineA = GetClosestFasadeSegment(circulationPolyline.GetSegments(), axisLineB);
             var stripsPolylines = new List<Polyline>();
-            stripsPolylines.AddRange(Geometry.CreateFlatStrips(fasadelineA, axisLineB));
+            stripsPolylines.AddRange(Geometry.CreateFlatStrips(fasadelineA, axisLineB, BuildingGeneratorSettings.Instance.FlatMinWidth));
             // Strip flats are counted as one level, unlike the goal-based path that multiplies by
             // the floor count.
             flatsList.AddRange(StripsToFlatPolyline(stripsPolylines, 1, orientationVector, targetStructureRatio,
@@ -227,7 +227,7 @@ namespace CallaNex.Buildings.Kernel
                 stripsPolylines = new List<Polyline>();
 
                 stripsPolylines
-                    .AddRange(Geometry.CreateFlatStrips(fasadelineA.CreateReversed(), axisLineA));
+                    .AddRange(Geometry.CreateFlatStrips(fasadelineA.CreateReversed(), axisLineA, BuildingGeneratorSettings.Instance.FlatMinWidth));
                 flatsList.AddRange(StripsToFlatPolyline(stripsPolylines, 1, orientationVector, targetStructureRatio,
                     ref currentStructure));
             }

@@ -7,7 +7,6 @@ using CallaNex.Buildings.Kernel.Elements;
 using NextDesignerElements.Enums;
 using Geometry = CallaNex.Buildings.Kernel.Extensions.Geometry;
 using CallaNex.Buildings.Kernel.Extensions;
-using NextDesignerGeometry.Transformations;
 using CallaNex.Solvers;
 using CallaNex.Buildings.Kernel.Graph;
 using NextDesignerMathematics.GraphTheory;
@@ -67,9 +66,9 @@ namespace CallaNex.Buildings.Kernel
         {
             foreach (var seg in graph.GetSegmentEnumerator())
             {
-                // Only segments with no Pistol-typed space on any edge are treated as lacking a
+                // Only segments with no Core-typed space on any edge are treated as lacking a
                 // core.
-                if (seg.Edges.All(x=> x.Data.Flats.All(flat => flat.SpaceType != SpaceType.Pistol)))
+                if (seg.Edges.All(x=> x.Data.Flats.All(flat => flat.SpaceType != SpaceType.Core)))
                 {
                     // Corner edges are excluded. The query is lazy, so it runs again on each
                     // enumeration.
@@ -160,9 +159,9 @@ namespace CallaNex.Buildings.Kernel
                     flat.Outline = polyline;
                     flat.IsOneSided = true;
                     flat.Orientation = region.GetOrientation();
-                    // Core outlines are typed Pistol, the same type AddCoreIfNeeded looks for to
+                    // Core outlines are typed Core, the same type AddCoreIfNeeded looks for to
                     // decide a segment already has a core.
-                    flat.SpaceType = SpaceType.Pistol;
+                    flat.SpaceType = SpaceType.Core;
 
                     flats.Add(flat);
 
@@ -212,7 +211,7 @@ namespace CallaNex.Buildings.Kernel
         }
 
         /// <summary>
-        /// Returns a single type, but only for Circulation, Pistol, CoreProto or None. Any other
+        /// Returns a single type, but only for Circulation, Core, CoreProto or None. Any other
         /// area-based type gives an empty list.
         /// </summary>
         public static List<SpaceType> GetPossibleFlatTypes(Flat flat)
@@ -228,9 +227,9 @@ namespace CallaNex.Buildings.Kernel
                 return flatTypes;
             }
 
-            if (flat.SpaceType == SpaceType.Pistol)
+            if (flat.SpaceType == SpaceType.Core)
             {
-                flatTypes.Add(SpaceType.Pistol);
+                flatTypes.Add(SpaceType.Core);
                 return flatTypes;
             }
 
@@ -268,9 +267,9 @@ namespace CallaNex.Buildings.Kernel
                     return SpaceType.Circulation;
                 }
 
-                if (flat.SpaceType == SpaceType.Pistol)
+                if (flat.SpaceType == SpaceType.Core)
                 {
-                    return SpaceType.Pistol;
+                    return SpaceType.Core;
                 }
 
                 var flatType = SpaceType.None;

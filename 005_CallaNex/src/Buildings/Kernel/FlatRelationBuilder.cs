@@ -1,8 +1,4 @@
 using Newtonsoft.Json;
-using NextDesignerAnalysis.Buildings.Building;
-using NextDesignerAnalysis.Buildings.Enums;
-using NextDesignerAnalysis.Buildings.FlatSegment.Graphs;
-using NextDesignerAnalysis.Utils;
 using NextDesignerElements.Enums;
 using CallaNex.Buildings.Kernel.Elements;
 using CallaNex.Buildings.Kernel.Enums;
@@ -12,15 +8,9 @@ using NextDesignerGeometry.Enums;
 using NextDesignerGeometry.Geometry;
 using NextDesignerGeometry.Geometry.Intersection;
 using NextDesignerMathematics.GraphTheory;
-using NextDesignerMathematics.GraphTheory.Json;
-using NextDesignerMathematics.Interpolation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CallaNex.Buildings.Kernel.Graph.Operations;
-using CallaNex.Operations;
-using CallaNex.Buildings.Kernel.FlatsArmngementOnline;
-using NextDesignerGeometry.Serializer.Graphs;
 
 namespace CallaNex.Buildings.Kernel
 {
@@ -96,8 +86,8 @@ namespace CallaNex.Buildings.Kernel
                     var trr = outlines.FirstOrDefault();
                     var s = trr.ToJson();
                     flat.OutlineGraph = AnalizeExternalFasade(flat.OutlineGraph, outlines.ToList(), outlineWithAccessToSouth, outlineWithAccessToNorth, direct);
-                    if (flat.SpaceType != SpaceType.Corridor
-                        && flat.SpaceType != SpaceType.Stair)
+                    if (flat.SpaceType != SpaceType.Circulation
+                        && flat.SpaceType != SpaceType.Core)
                     {
                         // Only flats other than corridors and stairs are retyped, and only when no
                         // wall gets direct sun, so a flat with no walls also becomes storage.
@@ -134,7 +124,7 @@ namespace CallaNex.Buildings.Kernel
                     // Only outlines on which the average of the flat's distinct points lies are
                     // used; when none qualify, the flat cannot be analysed and an exception is
                     // thrown.
-                    var outlinesForFlat = outlines.Where(x => flat.Outline.Points.RemoveAbsoluteDuplicates().Average().WhereIsOn(x) == WherePointOnPolyline.OnSegment).Select(x => x).ToList();
+                    var outlinesForFlat = outlines.Where(x => Point.Average(Point.RemoveAbsoluteDuplicates(flat.Outline.Points)).WhereIsOn(x) == WherePointOnPolyline.On).Select(x => x).ToList();
                     if (outlinesForFlat.Count() == 0)
                     {
                         throw new Exception("Couldn't solve flat outline - check if flat is not concave - not supported yet");
@@ -170,7 +160,7 @@ namespace CallaNex.Buildings.Kernel
                     var overlapIntersections = records1.Where(record => record.IsOverlap).ToList();
 
                     intersectors.Add((other_flat.SpaceType, overlapIntersections));
-                    midPointsIsOnFlats.Add(wallLine.GetPointAtParameter(0.5).WhereIsOn(other_flat.Outline) == WherePointOnPolyline.OnSegment);
+                    midPointsIsOnFlats.Add(wallLine.GetPointAtParameter(0.5).WhereIsOn(other_flat.Outline) == WherePointOnPolyline.On);
                 }
 
                 // A wall with no overlap against any other flat and whose midpoint lies on no
@@ -188,7 +178,7 @@ namespace CallaNex.Buildings.Kernel
                 // Corridor checks run after the outer check, so a wall shared with a corridor, or
                 // any wall of a corridor flat, ends up circulation even if it was first marked
                 // outer.
-                if (intersectors.Where(record => record.space == SpaceType.Corridor).SelectMany(record => record.records).Count() > 0 || analizedFlat.SpaceType == SpaceType.Corridor)
+                if (intersectors.Where(record => record.space == SpaceType.Circulation).SelectMany(record => record.records).Count() > 0 || analizedFlat.SpaceType == SpaceType.Circulation)
                 {
                     edge.Data.WallType = WallType.Circulation;
                 }

@@ -515,7 +515,7 @@ namespace CallaNex.Buildings.Kernel
                             edgeNorthOriented,
                             false);
 
-                        if (flatTypeWidth.type != SpaceType.None)
+                        if (flatTypeWidth.type != SpaceType.NotAssigned)
                         {
                             e.startNode.EndFlatWidth = flatTypeWidth.endFlatWidth;
                             e.startNode.EndType = flatTypeWidth.endType;

@@ -1,4 +1,3 @@
-using NextDesignerAnalysis.Rhinoceros.MeshGenerators;
 using CallaNex.Buildings.Kernel.Elements;
 using CallaNex.Buildings.Kernel.Extensions;
 using CallaNex.Buildings.Kernel.Graph;

@@ -1,4 +1,3 @@
-using NextDesignerAnalysis.Rhinoceros.AlgorithmicThinking;
 using NextDesignerElements;
 using CallaNex.Buildings.Kernel.Elements;
 using CallaNex.Buildings.Kernel.Enums;
@@ -7,7 +6,6 @@ using NextDesignerGeometry.Geometry;
 using NextDesignerGeometry.Interfaces;
 using NextDesignerMathematics;
 using NextDesignerMathematics.GraphTheory;
-using NextDesignerMathematics.GraphTheory.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,14 +7,9 @@ using NextDesignerElements;
 using CallaNex.Buildings.Kernel.Goals;
 using static System.Math;
 using NextDesignerMathematics.GraphTheory;
-using NextDesignerMathematics.Algebra;
-using CallaNex.SpatialTools;
-using CallaNex.ConstraitProgramming.Placements;
-using CallaNex.Data;
 using CallaNex.Buildings.Kernel.Settings;
 using NextDesignerElements.Enums;
 using NextDesignerGeometry.Geometry.Intersection;
-using CallaNex.Buildings.Kernel.LayoutElements;
 
 namespace CallaNex.Buildings.Kernel
 {

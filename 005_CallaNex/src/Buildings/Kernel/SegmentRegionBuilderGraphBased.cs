@@ -3,7 +3,6 @@ using System.Linq;
 using CallaNex.Buildings.Kernel.Elements;
 using CallaNex.Buildings.Kernel.Extensions;
 using CallaNex.Buildings.Kernel.Graph;
-using NextDesignerGeometry.Elements;
 using NextDesignerGeometry.Geometry;
 using NextDesignerMathematics.GraphTheory;
 

@@ -4,18 +4,10 @@ using NextDesignerElements.Enums;
 using CallaNex.Buildings.Kernel.Goals;
 using ClipperLib;
 using CallaNex.Buildings.Kernel.Elements;
-using CallaNex.Buildings.Kernel.Elements.ClipperParser;
-using CallaNex.Buildings.Kernel.Elements.LayoutElements;
 using CallaNex.Buildings.Kernel.Extensions;
 using CallaNex.Buildings.Kernel.Settings;
-using CallaNex.Buildings.Kernel.Slicers;
-using CallaNex.Buildings.Kernel.Slicers.GridSlicer;
-using CallaNex.Data;
-using CallaNex.Div;
-using NextDesignerGeometry.Elements;
 using NextDesignerGeometry.Geometry;
 using NextDesignerGeometry.Geometry.Intersection;
-using CallaNex.Buildings.Kernel.Data;
 
 
 namespace CallaNex.Buildings.Kernel
@@ -97,7 +89,7 @@ namespace CallaNex.Buildings.Kernel
                         }
                         // The largest part is split only if it holds at least two flats of the
                         // minimum flat area.
-                        if (middlePart.CalculateArea() > FlatGoalArea.Instance.GetByType(SpaceType.Flat).Start * 2d)
+                        if (middlePart.CalculateArea() > FlatGoalArea.Instance.GetByType(SpaceType.Flat0Bedroom).Start * 2d)
                         {
                             var coreMidPointTo = middlePart.GetParameterAtClosestPoint(coreMiddlePoint);
                             var outlineSouthMidPointTo = middlePart.GetParameterAtClosestPoint(outlineSouthMidPoint);

@@ -1,5 +1,4 @@
 using System;
-using CallaNex.Extensions.Basic;
 
 namespace CallaNex.Config.Parameters
 {

@@ -1,4 +1,3 @@
-using CallaNex.Extensions.Basic;
 using System;
 
 namespace CallaNex.Config.Parameters

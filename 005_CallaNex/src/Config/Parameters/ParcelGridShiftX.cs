@@ -1,4 +1,3 @@
-using CallaNex.Extensions.Basic;
 using System;
 using System.Linq;
 

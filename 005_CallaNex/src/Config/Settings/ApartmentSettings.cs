@@ -1,6 +1,6 @@
 namespace CallaNex.Config.Settings
 {
-    using SolmeNoElements;
+    using NextDesignerElements;
     using Newtonsoft.Json;
 
     using CallaNex.Extensions;

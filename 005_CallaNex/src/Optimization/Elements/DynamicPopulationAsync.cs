@@ -1,13 +1,10 @@
-using NextDesignerAnalysis.Helpers;
 using NextDesignerElements;
-using NextDesignerElements.Helpers;
 using CallaNex.Config;
 using CallaNex.Config.Settings;
 using CallaNex.Optimization.Main;
 using CallaNex.Settings;
 using CallaNex.Settings.Enums;
 using CallaNex.Solvers.Experimental;
-using CallaNex.Solvers.SiteSolver;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -629,9 +626,7 @@ namespace CallaNex.Optimization.Elements
                 {
                     if (readySolutions[i] is SolutionChromosome_SiteSolver_Async sln)
                     {
-                        // Indexes _preparedSolutions directly, which relies on readySolutions
-                        // being the same list instance.
-                        guids.Add(((SolutionChromosome_SiteSolver_Async)_preparedSolutions[i]).MergedSolution.Guid);
+                        guids.Add(sln.MergedSolution.Guid);
                     }
                 }
             }

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using CallaNex.Optimization.Enums;
-using NextDesignerMathematics.Algebra;
-using NextDesignerMathematics.Geometry;
 using NextDesignerMathematics;
 using Newtonsoft.Json;
 using CallaNex.Optimization;
@@ -56,7 +54,7 @@ namespace CallaNex.Optimization.Elements
             {
                 // A Discrete gene snaps to multiples of 1/Span so that RealValue lands on an
                 // integer; e.g. Span 4 and 0.3 gives round(1.2)/4 = 0.25.
-                if (Type == GeneType.Real)
+                if (Type == GeneType.Continuous)
                     _normalizedValue = value;
                 else if (Type == GeneType.Discrete)
                     _normalizedValue = System.Math.Round(value * Span) / Span;
@@ -103,7 +101,7 @@ namespace CallaNex.Optimization.Elements
                 if (System.Math.Abs(UpperBound - upperBoundReal) > 0.001)
                     throw new ArgumentException("Please provide integral bounds for a discrete Gene.", "upperBoundReal in Gene " + name);
             }
-            else if (type == GeneType.Real)
+            else if (type == GeneType.Continuous)
             {
                 LowerBound = lowerBoundReal;
                 UpperBound = upperBoundReal;
@@ -170,7 +168,7 @@ namespace CallaNex.Optimization.Elements
         {
             OptimizationUtility rng = new OptimizationUtility(seed);
 
-            if (Type == GeneType.Real)
+            if (Type == GeneType.Continuous)
                 NormalizedValue = rng.NextRandomDouble();
             else if (Type == GeneType.Discrete)
             {
@@ -254,7 +252,7 @@ namespace CallaNex.Optimization.Elements
                     realMutationTolerance = 1;
                 result = GetDistinctRandomInteger(rng, (int)min, (int)max, (int)originalValue, realMutationTolerance, 100, smoothingFactor);
             }
-            else if (this.Type == GeneType.Real)
+            else if (this.Type == GeneType.Continuous)
             {
                 result = GetDistinctRandomDouble(rng, min, max, originalValue, mutationToleranceNormalized, 100, smoothingFactor);
             }

@@ -6,11 +6,9 @@ using CallaNex.Config;
 using CallaNex.Config.Settings;
 using CallaNex.Optimization.Elements;
 using CallaNex.Optimization.Enums;
-using CallaNex.Solvers.BuildingZoneSolver;
 using CallaNex.Solvers.Houses;
 using NextDesignerGeometry;
 using NextDesignerGeometry.Geometry;
-using NextDesignerMathematics.Mathematics;
 
 namespace CallaNex.Optimization.Main
 {

@@ -1,10 +1,7 @@
-using SolmeNoElements;
-using SolmeNoGeometry.Geometry;
+using NextDesignerElements;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CallaNex.Utility;
-using SolmeNoElements.Analysis;
 using CallaNex.Config.Settings;
 using CallaNex.Config;
 using CallaNex.Optimization.Elements;

@@ -1,18 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EleMath = NextDesignerMathematics.Arithmetic;
-using AnaMath = NextDesignerMathematics.Analysis;
 using CallaNex.Optimization.Elements;
 using NextDesignerMathematics.Data;
-using NextDesignerMathematics.Analysis;
 using NextDesignerGeometry.Geometry;
-using NextDesignerGeometry.Kernel;
-using NextDesignerGeometry.Space;
-using NextDesignerGeometry.Transformation;
 using NextDesignerGeometry.Geometry.Intersection;
 using NextDesignerElements;
-using CallaNex.Primitives;
 using CallaNex.Buildings.Kernel.Extensions;
 using CallaNex.Optimization.Enums;
 using CallaNex.Solvers;

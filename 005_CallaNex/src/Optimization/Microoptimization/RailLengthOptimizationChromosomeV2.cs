@@ -9,7 +9,6 @@ using CallaNex.Solvers;
 using NextDesignerAnalysis.Daylight;
 using NextDesignerElements;
 using NextDesignerGeometry.Geometry;
-using NextDesignerMathematics.Interoperability;
 
 namespace CallaNex.Optimization.Microoptimization
 {

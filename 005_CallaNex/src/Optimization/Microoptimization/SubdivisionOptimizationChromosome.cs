@@ -1,9 +1,9 @@
-using SolmeNoElements;
-using SolmeNoGeometry.Geometry;
+using NextDesignerElements;
+using NextDesignerGeometry.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SolmeNoMathematics.Data;
+using NextDesignerMathematics.Data;
 using ClipperLib;
 using CallaNex.Solvers;
 using CallaNex.Optimization.Elements;

@@ -1,17 +1,14 @@
-using SolmeNoElements;
-using SolmeNoGeometry.Geometry;
+using NextDesignerElements;
+using NextDesignerGeometry.Geometry;
 using System.Collections.Generic;
 using System.Linq;
-using CallaNex.Utility;
-using SolmeNoElements.Analysis;
 using CallaNex.Config.Settings;
 using CallaNex.Config;
 using CallaNex.Optimization.Elements;
 using Clipper = ClipperLib.Clipper;
 using ClipperLib;
 
-using SolmeNoMathematics.Data;
-using SolmeNoMathematics;
+using NextDesignerMathematics.Data;
 
 namespace CallaNex.Optimization.Microoptimization
 {

@@ -9,5 +9,7 @@ namespace CallaNex.SolverSettings.Enums
         GetLinear = 1,
         GetOpenCornersPerimeter = 2,
         GetClosedCornersPerimeter = 3,
+        CloseToBorderLine,
+        ParallelToBorderLine,
     }
 }

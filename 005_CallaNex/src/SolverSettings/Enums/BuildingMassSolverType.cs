@@ -7,5 +7,7 @@ namespace CallaNex.SolverSettings.Enums
     {
         SolveByOffset = 0,
         SolveByGraphBuilderType1 = 1,
+        NextDesignerMath,
+        LoadBalanced,
     }
 }

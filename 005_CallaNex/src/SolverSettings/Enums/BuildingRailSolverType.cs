@@ -9,6 +9,9 @@ namespace CallaNex.SolverSettings.Enums
         SolveByRows = 0,
         SolveByFit = 1,
         SolveByLinearSegments = 2,
+        ClosedCurveOffset,
+        OffsetLineDynamic,
+        LShape,
     }
 
 }

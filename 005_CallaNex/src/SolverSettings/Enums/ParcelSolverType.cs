@@ -10,6 +10,9 @@ namespace CallaNex.SolverSettings.Enums
 
         SolveByGridAndBySplit = 2,
         None = 3,
+        BottleBrushGeometryBlob,
+        PlaneStrain,
+        Orientaion,
 
     }
 }

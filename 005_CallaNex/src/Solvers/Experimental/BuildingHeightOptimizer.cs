@@ -1,5 +1,4 @@
 using NextDesignerElements;
-using NextDesignerElements.Serialization;
 using CallaNex.Buildings.Kernel;
 using CallaNex.Extensions;
 using CallaNex.Optimization;
@@ -16,29 +15,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Collections;
-using NextDesignerElements.Exceptions;
 using NextDesignerElements.Interfaces;
-using NextDesignerMathematics.Heuristics;
 using NextDesignerMathematics;
-using NextDesignerMathematics.FunctionOptimization;
-using NextDesignerGeometry.Modules;
-using CallaNex.Graph.Algorithms;
-using NextDesignerMathematics.FunctionMinimization;
-using NextDesignerGeometry.Utils;
-using NextDesignerMathematics.Algorithms;
-using CallaNex.Graph;
 using NextDesignerAnalysis.Obstructing;
-using CallaNex.Surfaces;
-using CallaNex.Tiles;
 using Clipper = ClipperLib.Clipper;
 using ClipperOffset = ClipperLib.ClipperOffset;
-using ExPolygon = ClipperLib.ExPolygon;
 using IntPoint = ClipperLib.IntPoint;
 using Paths = System.Collections.Generic.List<System.Collections.Generic.List<ClipperLib.IntPoint>>;
 using Path = System.Collections.Generic.List<ClipperLib.IntPoint>;
 using PolyNode = ClipperLib.PolyNode;
 using PolyTree = ClipperLib.PolyTree;
-using CallaNex.Solvers.Kernel;
 
 namespace CallaNex.Solvers.Experimental
 {

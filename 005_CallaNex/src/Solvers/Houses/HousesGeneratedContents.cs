@@ -6,7 +6,6 @@ using NextDesignerGeometry.Extensions;
 using NextDesignerGeometry.Geometry;
 using NextDesignerGeometry.Interfaces;
 using NextDesignerMathematics;
-using NextDesignerMathematics.Algebra;
 using NextDesignerMathematics.Data;
 using Clipper1 = ClipperLib.Clipper;
 using NextDesignerElements;

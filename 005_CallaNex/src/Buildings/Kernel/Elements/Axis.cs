@@ -253,4 +253,14 @@ namespace CallaNex.Buildings.Kernel.Elements
                 throw new Exception("Unsolved Axis Corner Type");
         }
     }
+
+    /// <summary>
+    /// Extension forms of the Axis line helpers, as GraphBuilder calls them.
+    /// </summary>
+    public static class AxisExtensions
+    {
+        public static bool IsNorthOriented(this Line line) => Axis.IsNorthOriented(line);
+
+        public static double GetOffsetDistance(this Line line, BuildingSettings buildingSettings = null) => Axis.GetOffsetDistance(line, buildingSettings);
+    }
 }

@@ -1,6 +1,5 @@
 using NextDesignerElements;
 using NextDesignerElements.Enums;
-using CallaNex.Buildings.Kernel.Classifiers;
 using CallaNex.Buildings.Kernel.Enums;
 using CallaNex.Buildings.Kernel.Extensions;
 using CallaNex.Buildings.Kernel.Goals;
@@ -291,14 +290,14 @@ namespace CallaNex.Buildings.Kernel.Elements
             // one, so the layout never ends up empty.
             if (region.IsCorner())
             {
-                var selectedCore = layoutPolylines.OrderBy(poly => poly.CalculateArea()).First();
+                var cornerCore = layoutPolylines.OrderBy(poly => poly.CalculateArea()).First();
 
                 if (layoutPolylines.Count > 1)
                 {
-                    layoutPolylines.Remove(selectedCore);
+                    layoutPolylines.Remove(cornerCore);
                 }
 
-                return selectedCore;
+                return cornerCore;
             }
 
 

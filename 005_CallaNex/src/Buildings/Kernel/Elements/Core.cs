@@ -135,7 +135,7 @@ namespace CallaNex.Buildings.Kernel.Elements
                 {
                     // Corridor spaces are left out, so this is the flat area without shared
                     // circulation; with no layouts the result stays 0.
-                    result = result + item.Item2.Flats.Where(flat => flat.SpaceType != NextDesignerElements.Enums.SpaceType.Corridor).Select(flat => flat.FlatArea).Sum();
+                    result = result + item.Item2.Flats.Where(flat => flat.SpaceType != NextDesignerElements.Enums.SpaceType.Circulation).Select(flat => flat.FlatArea).Sum();
                 }
             }
 

@@ -2,8 +2,6 @@ using NextDesignerElements.Enums;
 using CallaNex.Buildings.Kernel.Enums;
 using CallaNex.Buildings.Kernel.Goals;
 using NextDesignerGeometry.Geometry;
-using NextDesignerMathematics.Algebra;
-using NextDesignerMathematics.Tolerances;
 using System.Collections.Generic;
 using System.Linq;
 

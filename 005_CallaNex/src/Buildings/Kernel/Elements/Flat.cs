@@ -596,7 +596,7 @@ namespace CallaNex.Buildings.Kernel.Elements
 
             switch (SpaceType)
             {
-                case SpaceType.Studio:
+                case SpaceType.Flat0Bedroom:
                     return ColorTranslator.FromHtml("#a9c8c8");
                 case SpaceType.Apartment:
                     return ColorTranslator.FromHtml("#e9c46a");
@@ -628,7 +628,7 @@ namespace CallaNex.Buildings.Kernel.Elements
         {
             switch (SpaceType)
             {
-                case SpaceType.Studio:
+                case SpaceType.Flat0Bedroom:
                     return Color.LightGray;
                 case SpaceType.Apartment:
                     return Color.LightSeaGreen;
@@ -674,7 +674,7 @@ namespace CallaNex.Buildings.Kernel.Elements
         /// </summary>
         public double GetStructurePrecision()
         {
-            if (this.SpaceType == SpaceType.Studio)
+            if (this.SpaceType == SpaceType.Flat0Bedroom)
             {
                 return 0;
             }

@@ -8,6 +8,7 @@ using CallaNex.Buildings.Kernel.Graph;
 using CallaNex.Buildings.Kernel.Enums;
 using CallaNex.Buildings.Kernel.Settings;
 using CallaNex.Buildings.Kernel.Extensions;
+using Intersection = NextDesignerGeometry.Geometry.Intersection;
 
 namespace CallaNex.Buildings.Kernel.Elements
 {

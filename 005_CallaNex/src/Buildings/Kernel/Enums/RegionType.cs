@@ -9,6 +9,8 @@ namespace CallaNex.Buildings.Kernel.Enums
         Corridor = 1,
         Segment = 2,
         Tower = 3,
-        End = 4
+        End = 4,
+        Regular = 5,
+        Straight = 6
     }
 }

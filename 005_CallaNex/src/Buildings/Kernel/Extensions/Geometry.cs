@@ -20,7 +20,7 @@ namespace CallaNex.Buildings.Kernel.Extensions
         /// unit toward the outline offset by 0.5 and raised by sampleLevel. Rays only appear where
         /// a ray cast from the division point hits that offset outline.
         /// </summary>
-        public static List<NextDesignerGeometry.Geometry.Ray> GenerateSamplePoints(NextDesignerGeometry.Geometry.Polyline polyline, double distance = 1, double sampleLevel = 1.5)
+        public static List<NextDesignerGeometry.Geometry.Ray> GenerateSamplePoints(this NextDesignerGeometry.Geometry.Polyline polyline, double distance = 1, double sampleLevel = 1.5)
         {
             var raysList = new List<NextDesignerGeometry.Geometry.Ray>();
             Polyline innerCurveOffset = polyline.CreateExternalOffsetForClosed(0.5);
@@ -87,7 +87,7 @@ namespace CallaNex.Buildings.Kernel.Extensions
         /// below `angle`. The cut size is offset * propotion. Only corners between consecutive
         /// segments are tested, and the first and last points are always kept.
         /// </summary>
-        public static Polyline ChamferCut(Polyline poly, double angle, double offset, double propotion = 1)
+        public static Polyline ChamferCut(this Polyline poly, double angle, double offset, double propotion = 1)
         {
             List<Point> GetChamferPoints(Line line1, Line line2)
             {
@@ -134,7 +134,7 @@ namespace CallaNex.Buildings.Kernel.Extensions
         /// Merges the outlines one by one into a running subject. Each input is first simplified
         /// with tolerance 0.01. The result always holds exactly one polyline.
         /// </summary>
-        public static List<Polyline> CreateBoolUnionFromPolylines(List<Polyline> polylines)
+        public static List<Polyline> CreateBoolUnionFromPolylines(this List<Polyline> polylines)
         {
             Polyline subject = GetSimplified(polylines.First(), 0.01);
             for (int i = 1; i < polylines.Count; i++)
@@ -335,7 +335,7 @@ namespace CallaNex.Buildings.Kernel.Extensions
         /// point. An axis endpoint lying on the closing segment moves that segment's start to the
         /// front.
         /// </summary>
-        public static Polyline FixPoylineOrder(Polyline poly, Polyline segmentAxis)
+        public static Polyline FixPoylineOrder(this Polyline poly, Polyline segmentAxis)
         {
             Polyline newPoly = ReorderClipperPolyline(ReorderClipperPolyline(poly, segmentAxis.Points.FirstOrDefault()), segmentAxis.Points.LastOrDefault());
             return newPoly;
@@ -420,7 +420,7 @@ namespace CallaNex.Buildings.Kernel.Extensions
         /// Splits the outline at its leftmost point (ties go to the highest Y) and its rightmost
         /// point. Winding decides which of the two halves is returned as lower.
         /// </summary>
-        public static (Polyline lower, Polyline upper) GetLowerAndUpperHull(Polyline polyline)
+        public static (Polyline lower, Polyline upper) GetLowerAndUpperHull(this Polyline polyline)
         {
             List<Point> points = polyline.Points.OrderBy(point => point.X).ThenByDescending(point => point.Y).ToList();
 
@@ -483,7 +483,7 @@ namespace CallaNex.Buildings.Kernel.Extensions
         /// `orientation` and +Y. A zero vector, or one already along +Y, returns the input
         /// unchanged.
         /// </summary>
-        public static Polyline GetOutlineOrientedToXY(Polyline poly, Vector orientation)
+        public static Polyline GetOutlineOrientedToXY(this Polyline poly, Vector orientation)
         {
             List<Point> listToReturn = new List<Point>();
             Line edgeLine = poly.GetSegments().OrderBy(x => x.GetLength()).Last();
@@ -579,7 +579,7 @@ namespace CallaNex.Buildings.Kernel.Extensions
         /// Moves the line sideways by `distance` along its left normal, which is the direction
         /// rotated 90° counter-clockwise about Z. A negative distance moves it to the right.
         /// </summary>
-        public static Line OffsetLine(Line line, double distance)
+        public static Line OffsetLine(this Line line, double distance)
         {
             var angle = 90.0;
             Vector normal = line.GetRotated(new Ray(line.StartPoint, Vector.CreateZUnit()), Numeric.ToRadians(angle)).Vector.GetUnitized();
@@ -590,7 +590,7 @@ namespace CallaNex.Buildings.Kernel.Extensions
         /// <summary>
         /// Builds a closed rectangle 2 * distance wide, centred on the line.
         /// </summary>
-        public static Polyline OffsetLineToRectangle(Line line, double distance)
+        public static Polyline OffsetLineToRectangle(this Line line, double distance)
         {
             var angle = 90.0;
             Vector normal = line.GetRotated(new Ray(line.StartPoint, Vector.CreateZUnit()), Numeric.ToRadians(angle)).Vector.GetUnitized();
@@ -606,7 +606,7 @@ namespace CallaNex.Buildings.Kernel.Extensions
         /// Corner points come from the infinite-line intersections of consecutive lines. The two
         /// free ends are nudged 0.01 in +Y.
         /// </summary>
-        public static Polyline PolylineFormLinesIntersect(List<Line> lines)
+        public static Polyline PolylineFormLinesIntersect(this List<Line> lines)
         {
             List<Point> pts = new List<Point>();
 
@@ -700,7 +700,7 @@ namespace CallaNex.Buildings.Kernel.Extensions
         /// Simplifies each outline and grows it outward by offsetAmount, so that touching outlines
         /// overlap before a union.
         /// </summary>
-        public static List<Polyline> PolylinesPrepareToUnion(List<Polyline> polylines, double offsetAmount = 0.1)
+        public static List<Polyline> PolylinesPrepareToUnion(this List<Polyline> polylines, double offsetAmount = 0.1)
         {
             List<Polyline> newList = new List<Polyline>();
             foreach (var item in polylines)
@@ -988,7 +988,7 @@ namespace CallaNex.Buildings.Kernel.Extensions
         /// shrunk back by the same amount using the second offset that CreateOffsetsForClosed
         /// returns.
         /// </summary>
-        public static bool TryGetSingleUnion(Polyline poly, Polyline otherPoly, out Polyline union, double fixOffset = 0.01)
+        public static bool TryGetSingleUnion(this Polyline poly, Polyline otherPoly, out Polyline union, double fixOffset = 0.01)
         {
             List<Polyline> newList = NextDesignerGeometry.Geometry.Polyline.CalculateRegionsUnion(poly.CreateExternalOffsetForClosed(fixOffset), otherPoly.CreateExternalOffsetForClosed(fixOffset));
             if (newList.Count == 1)

@@ -1,14 +1,8 @@
 using CallaNex.Buildings.Kernel.Settings;
 using CallaNex.Extensions;
-using NextDesignerCategories.Polylines;
 
-using NextDesignerMathematics.Optimizations;
-using NextDesignerGeometry.Adapters;
-using NextDesignerGeometry.BuildersAPI;
 using NextDesignerGeometry.Extensions;
 using NextDesignerGeometry.Geometry;
-using NextDesignerGeometry.Goal;
-using NextDesignerGeometry.Settings;
 using NextDesignerMathematics.Data;
 using NextDesignerElements;
 

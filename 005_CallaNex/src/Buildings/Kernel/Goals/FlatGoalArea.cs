@@ -1,19 +1,11 @@
-using CallaNex.Buildings.Kernel.Evaluate;
 using CallaNex.Buildings.Kernel.Graph;
 using CallaNex.Buildings.Kernel.Goals;
-using CallaNex.Buildings.Kernel.Other;
-using CallaNex.Buildings.Kernel.Topology;
 using NextDesignerGeometry.Extensions;
-using NextDesignerCategories.Polylines;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using NextDesignerElements;
-using NextDesignerGeometry.Adapters;
-using NextDesignerGeometry.BuildersAPI;
-using NextDesignerGeometry.Tessellation;
-using NextDesignerGeometry.Visualization;
 using NextDesignerMathematics.Interfaces;
 using NextDesignerMathematics.Data;
 using NextDesignerElements.Enums;
@@ -66,11 +58,11 @@ namespace CallaNex.Buildings.Kernel.Goals
 
             // Studio runs from the fixed minimum of 25 up to the first bound, and each further
             // type starts where the previous one ends.
-            _data.Add(SpaceType.Studio, new Interval1D(_minimumGoalValue, minimumM1));
-            _data.Add(SpaceType.OneBedroom, new Interval1D(minimumM1, minimumM2));
-            _data.Add(SpaceType.TwoBedroom, new Interval1D(minimumM2, minimumM3));
-            _data.Add(SpaceType.ThreeBedroom, new Interval1D(minimumM3, minimumM4));
-            _data.Add(SpaceType.FourBedroom, new Interval1D(minimumM4, minimumM5));
+            _data.Add(SpaceType.Flat0Bedroom, new Interval1D(_minimumGoalValue, minimumM1));
+            _data.Add(SpaceType.Flat1Bedroom, new Interval1D(minimumM1, minimumM2));
+            _data.Add(SpaceType.Flat2Bedrooms, new Interval1D(minimumM2, minimumM3));
+            _data.Add(SpaceType.Flat3Bedrooms, new Interval1D(minimumM3, minimumM4));
+            _data.Add(SpaceType.Flat4Bedrooms, new Interval1D(minimumM4, minimumM5));
             Instance.Goal = _data;
 
         }
@@ -81,11 +73,11 @@ namespace CallaNex.Buildings.Kernel.Goals
         {
             _data = new Dictionary<SpaceType, IInterval>();
             _data = new Dictionary<SpaceType, IInterval>();
-            _data.Add(SpaceType.Studio, minimumM1);
-            _data.Add(SpaceType.OneBedroom, minimumM2);
-            _data.Add(SpaceType.TwoBedroom, minimumM3);
-            _data.Add(SpaceType.ThreeBedroom, minimumM4);
-            _data.Add(SpaceType.FourBedroom, minimumM5);
+            _data.Add(SpaceType.Flat0Bedroom, minimumM1);
+            _data.Add(SpaceType.Flat1Bedroom, minimumM2);
+            _data.Add(SpaceType.Flat2Bedrooms, minimumM3);
+            _data.Add(SpaceType.Flat3Bedrooms, minimumM4);
+            _data.Add(SpaceType.Flat4Bedrooms, minimumM5);
             Instance.Goal = _data;
 
         }
@@ -99,7 +91,7 @@ namespace CallaNex.Buildings.Kernel.Goals
 
         /// <summary>
         /// Can return several types when an area sits on a bound that two neighbouring intervals
-        /// share and DoesContain includes it. Returns Undefined when the area is at or below the
+        /// share and DoesContain includes it. Returns NotFlat when the area is at or below the
         /// minimum, and NotValid when no interval matches.
         /// </summary>
         public List<SpaceType> GetByArea(double area)
@@ -107,7 +99,7 @@ namespace CallaNex.Buildings.Kernel.Goals
             List<SpaceType> SpaceTypes = new List<SpaceType>();
             if (!IsValidGoal(area))
             {
-                SpaceTypes.Add(SpaceType.Undefined);
+                SpaceTypes.Add(SpaceType.NotFlat);
                 return SpaceTypes;
             }
 
@@ -132,7 +124,7 @@ namespace CallaNex.Buildings.Kernel.Goals
         public SpaceType GetByAreaObsolete(double area)
         {
             if (!IsValidGoal(area))
-                return SpaceType.Undefined;
+                return SpaceType.NotFlat;
 
             foreach (var kvp in Goal)
             {
@@ -148,8 +140,8 @@ namespace CallaNex.Buildings.Kernel.Goals
 
         public override Dictionary<SpaceType, IInterval> SetDefault()
         {
-            // Neighbouring ranges share their bounds, for example 35 ends Studio and starts
-            // OneBedroom.
+            // Neighbouring ranges share their bounds, for example 35 ends Flat0Bedroom and starts
+            // Flat1Bedroom.
             Interval1D intervalStudio = new Interval1D(25, 35);
             Interval1D intervalOne = new Interval1D(35, 55);
             Interval1D intervalTwo = new Interval1D(55, 75);
@@ -158,11 +150,11 @@ namespace CallaNex.Buildings.Kernel.Goals
 
             return new Dictionary<SpaceType, IInterval>()
             {
-            {SpaceType.Studio, intervalStudio },
-            {SpaceType.OneBedroom, intervalOne },
-            {SpaceType.TwoBedroom, intervalTwo },
-            {SpaceType.ThreeBedroom, intervalTree },
-            {SpaceType.FourBedroom, intervalFour },
+            {SpaceType.Flat0Bedroom, intervalStudio },
+            {SpaceType.Flat1Bedroom, intervalOne },
+            {SpaceType.Flat2Bedrooms, intervalTwo },
+            {SpaceType.Flat3Bedrooms, intervalTree },
+            {SpaceType.Flat4Bedrooms, intervalFour },
 
             };
 

@@ -1,22 +1,12 @@
-using CallaNex.Buildings.Kernel.Evaluate;
 using CallaNex.Buildings.Kernel.Graph;
 using CallaNex.Buildings.Kernel.Goals;
-using CallaNex.Buildings.Kernel.Other;
-using CallaNex.Buildings.Kernel.Topology;
 using NextDesignerGeometry.Extensions;
-using NextDesignerCategories.Polylines;
 using System;
 using System.Collections.Generic;
 using NextDesignerElements;
-using NextDesignerGeometry.Adapters;
-using NextDesignerGeometry.BuildersAPI;
-using NextDesignerGeometry.Tessellation;
-using NextDesignerGeometry.Visualization;
 using NextDesignerMathematics.Interfaces;
 using NextDesignerMathematics.Data;
 using NextDesignerElements.Enums;
-using CallaNex.Buildings.Kernel.Generators;
-using NextDesignerGeometry.Goal;
 
 namespace CallaNex.Buildings.Kernel.Goals
 {

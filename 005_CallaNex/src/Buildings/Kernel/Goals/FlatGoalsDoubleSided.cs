@@ -1,18 +1,10 @@
-using CallaNex.Buildings.Kernel.Evaluate;
 using CallaNex.Buildings.Kernel.Graph;
 using CallaNex.Buildings.Kernel.Goals;
-using CallaNex.Buildings.Kernel.Other;
-using CallaNex.Buildings.Kernel.Topology;
 using NextDesignerGeometry.Extensions;
-using NextDesignerCategories.Polylines;
 using System;
 using System.Collections.Generic;
 using System.Text;
 using NextDesignerElements;
-using NextDesignerGeometry.Adapters;
-using NextDesignerGeometry.BuildersAPI;
-using NextDesignerGeometry.Tessellation;
-using NextDesignerGeometry.Visualization;
 using NextDesignerMathematics.Interfaces;
 using NextDesignerMathematics.Data;
 using NextDesignerElements.Enums;
@@ -51,11 +43,11 @@ namespace CallaNex.Buildings.Kernel.Goals
         public FlatGoalsDoubleSided(Interval2D minimumM1, Interval2D minimumM2, Interval2D minimumM3, Interval2D minimumM4, Interval2D minimumM5)
         {
             _data = new Dictionary<SpaceType, IInterval>();
-            _data.Add( SpaceType.Studio, minimumM1);
-            _data.Add( SpaceType.OneBedroom, minimumM2);
-            _data.Add( SpaceType.TwoBedroom, minimumM3);
-            _data.Add( SpaceType.ThreeBedroom, minimumM4);
-            _data.Add( SpaceType.FourBedroom, minimumM5 );
+            _data.Add( SpaceType.Flat0Bedroom, minimumM1);
+            _data.Add( SpaceType.Flat1Bedroom, minimumM2);
+            _data.Add( SpaceType.Flat2Bedrooms, minimumM3);
+            _data.Add( SpaceType.Flat3Bedrooms, minimumM4);
+            _data.Add( SpaceType.Flat4Bedrooms, minimumM5 );
             Instance.Goal = _data;
 
         }
@@ -66,8 +58,8 @@ namespace CallaNex.Buildings.Kernel.Goals
             switch (SpaceType)
             {
                 case SpaceType.NotValid:
-                case SpaceType.Undefined:
-                case SpaceType.Corridor:
+                case SpaceType.NotFlat:
+                case SpaceType.Circulation:
                     throw new Exception("not valid flat type for Dimension Check");
                 default:
                     break;
@@ -135,11 +127,11 @@ namespace CallaNex.Buildings.Kernel.Goals
             // zero range.
             return new Dictionary<SpaceType, IInterval>()
             {
-                {SpaceType.Studio, intervalUndefiend },
-                {SpaceType.OneBedroom, intervalStudio },
-                {SpaceType.TwoBedroom, intervalOne },
-                {SpaceType.ThreeBedroom, intervalTwo },
-                {SpaceType.FourBedroom, intervalTree }
+                {SpaceType.Flat0Bedroom, intervalUndefiend },
+                {SpaceType.Flat1Bedroom, intervalStudio },
+                {SpaceType.Flat2Bedrooms, intervalOne },
+                {SpaceType.Flat3Bedrooms, intervalTwo },
+                {SpaceType.Flat4Bedrooms, intervalTree }
 
             };
 

@@ -62,11 +62,11 @@ namespace CallaNex.Buildings.Kernel.Goals
         {
             _data = new Dictionary<NextDesignerElements.Enums.SpaceType, IInterval>();
             // Add throws on a duplicate key, so each type appears once.
-            _data.Add(NextDesignerElements.Enums.SpaceType.MICRO_APARTMENT_1, minimumM1);
-            _data.Add(NextDesignerElements.Enums.SpaceType.MICRO_APARTMENT_2, minimumM2);
-            _data.Add(NextDesignerElements.Enums.SpaceType.MICRO_APARTMENT_3, minimumM3);
-            _data.Add(NextDesignerElements.Enums.SpaceType.MICRO_APARTMENT_4, minimumM4);
-            _data.Add(NextDesignerElements.Enums.SpaceType.MICRO_APARTMENT_5, minimumM5);
+            _data.Add(NextDesignerElements.Enums.SpaceType.Flat0Bedroom, minimumM1);
+            _data.Add(NextDesignerElements.Enums.SpaceType.Flat1Bedroom, minimumM2);
+            _data.Add(NextDesignerElements.Enums.SpaceType.Flat2Bedrooms, minimumM3);
+            _data.Add(NextDesignerElements.Enums.SpaceType.Flat3Bedrooms, minimumM4);
+            _data.Add(NextDesignerElements.Enums.SpaceType.Flat4Bedrooms, minimumM5);
             // This writes the static shared dictionary, so every instance and Instance now see
             // these ranges, not only this object.
             FlatGoalsSingleSided.Instance.Goal = _data;
@@ -75,7 +75,7 @@ namespace CallaNex.Buildings.Kernel.Goals
         public Interval2D GetByType(NextDesignerElements.Enums.SpaceType flatType)
         {
             // These types hold no size range, so they are refused before the lookup.
-            if (flatType == NextDesignerElements.Enums.SpaceType.NONE || flatType == NextDesignerElements.Enums.SpaceType.TERRACE || flatType == NextDesignerElements.Enums.SpaceType.PROJECTION)
+            if (flatType == NextDesignerElements.Enums.SpaceType.None || flatType == NextDesignerElements.Enums.SpaceType.TERRACE || flatType == NextDesignerElements.Enums.SpaceType.PROJECTION)
             {
                 throw new System.Exception("not valid flat type for Dimension Check");
             }
@@ -88,7 +88,7 @@ namespace CallaNex.Buildings.Kernel.Goals
 
         public NextDesignerElements.Enums.SpaceType CheckWidthRequirements(NextDesignerElements.Enums.SpaceType assignedFlatType, double width)
         {
-            var emptyResult = NextDesignerElements.Enums.SpaceType.NONE;
+            var emptyResult = NextDesignerElements.Enums.SpaceType.None;
 
             var typedInterval = GetByType(assignedFlatType);
             // Unlike CheckDimensionsRequirements, no tolerance is applied here.
@@ -102,7 +102,7 @@ namespace CallaNex.Buildings.Kernel.Goals
 
         public NextDesignerElements.Enums.SpaceType CheckDepthRequirements(NextDesignerElements.Enums.SpaceType assignedFlatType, double depth)
         {
-            var emptyResult = NextDesignerElements.Enums.SpaceType.NONE;
+            var emptyResult = NextDesignerElements.Enums.SpaceType.None;
 
             var typedInterval = GetByType(assignedFlatType);
             if (!typedInterval.IntervalY.DoesContain(depth))
@@ -119,16 +119,16 @@ namespace CallaNex.Buildings.Kernel.Goals
         /// </summary>
         public NextDesignerElements.Enums.SpaceType CheckDimensionsRequirements(NextDesignerElements.Enums.SpaceType assignedFlatType, Value2D values)
         {
-            var emptyResult = NextDesignerElements.Enums.SpaceType.NONE;
-            // Any width below the smallest allowed width of MICRO_APARTMENT_1 (3.7 by default) is
+            var emptyResult = NextDesignerElements.Enums.SpaceType.None;
+            // Any width below the smallest allowed width of Flat0Bedroom (3.7 by default) is
             // classed as TERRACE, whatever type was assigned, e.g. width 3.0.
-            if (values.Position.Item1 < this.GetByType(NextDesignerElements.Enums.SpaceType.MICRO_APARTMENT_1).IntervalX.Start)
+            if (values.Position.Item1 < this.GetByType(NextDesignerElements.Enums.SpaceType.Flat0Bedroom).IntervalX.Start)
             {
                 return NextDesignerElements.Enums.SpaceType.TERRACE;
             }
             var typedInterval = GetByType(assignedFlatType);
 
-            // Each bound is widened by 0.5 before the check, so by default MICRO_APARTMENT_2
+            // Each bound is widened by 0.5 before the check, so by default Flat1Bedroom
             // accepts widths near 5.9 to 7.9 rather than 6.4 to 7.4.
             typedInterval = typedInterval.GetWithOffset(0.5);
 
@@ -147,17 +147,17 @@ namespace CallaNex.Buildings.Kernel.Goals
             var m1 = new Interval2D(new Interval1D(3.7, 7.0), new Interval1D(5.0, 8.0));
             var m2 = new Interval2D(new Interval1D(6.4, 7.4), new Interval1D(6.0, 8.0));
             var m3 = new Interval2D(new Interval1D(8.8, 11), new Interval1D(6.4, 8.0));
-            // Zero-size ranges mean MICRO_APARTMENT_4 and 5 match almost nothing in the checks.
+            // Zero-size ranges mean Flat3Bedrooms and Flat4Bedrooms match almost nothing in the checks.
             var m4 = new Interval2D(new Interval1D(0, 0), new Interval1D(0, 0));
             var m5 = new Interval2D(new Interval1D(0, 0), new Interval1D(0, 0));
 
             return new Dictionary<NextDesignerElements.Enums.SpaceType, IInterval>()
             {
-                {NextDesignerElements.Enums.SpaceType.MICRO_APARTMENT_1, m1},
-                {NextDesignerElements.Enums.SpaceType.MICRO_APARTMENT_2, m2},
-                {NextDesignerElements.Enums.SpaceType.MICRO_APARTMENT_3, m3},
-                {NextDesignerElements.Enums.SpaceType.MICRO_APARTMENT_4, m4},
-                {NextDesignerElements.Enums.SpaceType.MICRO_APARTMENT_5, m5}
+                {NextDesignerElements.Enums.SpaceType.Flat0Bedroom, m1},
+                {NextDesignerElements.Enums.SpaceType.Flat1Bedroom, m2},
+                {NextDesignerElements.Enums.SpaceType.Flat2Bedrooms, m3},
+                {NextDesignerElements.Enums.SpaceType.Flat3Bedrooms, m4},
+                {NextDesignerElements.Enums.SpaceType.Flat4Bedrooms, m5}
             };
         }
 

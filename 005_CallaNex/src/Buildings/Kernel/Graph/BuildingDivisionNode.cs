@@ -1,5 +1,4 @@
 using CallaNex.Buildings.Kernel.Enums;
-using NextDesignerGeometry.Elements;
 using NextDesignerGeometry.Geometry;
 using System.Drawing;
 using System.Text;

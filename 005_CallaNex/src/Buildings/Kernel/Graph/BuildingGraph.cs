@@ -677,7 +677,7 @@ namespace CallaNex.Buildings.Kernel.Graph
                     var pointIndex = polyline.Points.IndexOf(point);
                     // Interior points turning counter-clockwise in XY become Pass nodes; clockwise
                     // or collinear turns become Corner nodes.
-                    if (Point.GetOrientationForXY(polyline.Points[pointIndex - 1], polyline.Points[pointIndex], polyline.Points[pointIndex + 1]) == Orientation.CCW)
+                    if (Point.GetOrientationForXY(polyline.Points[pointIndex - 1], polyline.Points[pointIndex], polyline.Points[pointIndex + 1]) == Orientation.CounterClockwise)
                         nodes.Add(new BuildingDivisionNode(DivisionType.Pass, point));
                     else
                         nodes.Add(new BuildingDivisionNode(DivisionType.Corner, point));

@@ -1,11 +1,7 @@
 using NextDesignerElements;
-using NextDesignerElements.SceneEventArgs;
-using CallaNex.Buildings.Kernel.Topology;
 using CallaNex.Extensions;
-using CallaNex.Kernel.Graph;
 using NextDesignerGeometry.Extensions;
 using NextDesignerGeometry.Geometry;
-using NextDesignerGeometry.Goal;
 using NextDesignerMathematics.GraphTheory;
 using NextDesignerMathematics.Interfaces;
 using System;
@@ -93,6 +89,25 @@ namespace CallaNex.Buildings.Kernel.Graph
             // Node order comes from a breadth-first walk, so the output follows graph connectivity
             // rather than list order.
             return new Polyline(GetNodesBreadthFirstSearchOrder(true).Select(node => node.Point).ToList());
+        }
+        /// <summary>
+        /// Splits the edge at the node; each half is weighted by its length and keeps the edge data.
+        /// </summary>
+        public void AddNodeOnEdge(TNode node, Edge<TEdgeData> edge)
+        {
+            AddNodeOnEdge(node, edge, Nodes[edge.StartIndex].Point.GetDistanceTo(node.Point), node.Point.GetDistanceTo(Nodes[edge.EndIndex].Point));
+        }
+        /// <summary>
+        /// Splits the edge at each node in turn, so the nodes must be ordered from the edge start;
+        /// each next node goes on the second half of the previous split.
+        /// </summary>
+        public void AddNodesOnEdge(List<TNode> nodes, Edge<TEdgeData> edge)
+        {
+            foreach (TNode node in nodes)
+            {
+                AddNodeOnEdge(node, edge);
+                edge = Edges.Last();
+            }
         }
         public int GetEdgeIndex(Edge<TEdgeData> edge)
         {

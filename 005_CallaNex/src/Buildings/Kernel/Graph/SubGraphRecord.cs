@@ -1,4 +1,3 @@
-using NextDesignerElements.Generative.GraphConnection;
 using NextDesignerMathematics.GraphTheory;
 using CallaNex.Buildings.Kernel.Graph;
 using System.Linq;

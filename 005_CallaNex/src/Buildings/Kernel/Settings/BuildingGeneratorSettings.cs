@@ -2,13 +2,8 @@ using System;
 using NextDesignerMathematics.GraphTheory;
 using NextDesignerElements.Enums;
 using CallaNex.Buildings.Kernel.Enums;
-using CallaNex.Buildings.Kernel.Solvers;
 using CallaNex.Buildings.Kernel.Goals;
 using CallaNex.Buildings.Kernel.Elements;
-using CallaNex.Snapping;
-using CallaNex.Data;
-using CallaNex.Buildings.Kernel.Slicers.GridSlicer;
-using CallaNex.Buildings.Kernel.Elements.LayoutElements;
 using NextDesignerAnalysis.Interfaces;
 using CallaNex.Solvers;
 

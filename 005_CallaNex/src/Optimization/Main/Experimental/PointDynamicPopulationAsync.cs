@@ -469,7 +469,7 @@ namespace CallaNex.Optimization.Main.Experimental
                     // Crossover takes two consecutive ids, one for each child.
                     int id2 = _enqueuedTotal++;
 
-                    var children_raw = (chr1.SimulatedBinaryCrossover(chr2, CrossoverProbability, CrossoverDistributionIndex, _rng.NextRandomInteger(), crossoverRate: 0.65));
+                    var children_raw = (chr1.SimulatedBinaryCrossover(chr2, CrossoverProbability, CrossoverDistributionIndex, _rng.NextRandomInteger(), uMax: 0.65));
                     children = ((T)children_raw.Item1, (T)children_raw.Item2);
 
                     children.child1.Id = id1;

@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using CallaNex.Buildings.Kernel.Goals;
+using CallaNex.Config.Parameters;
+using CallaNex.Config.Settings;
+using CallaNex.Extensions;
+using CallaNex.Optimization;
+using CallaNex.Optimization.Elements;
+using CallaNex.Solvers;
+using NextDesignerElements;
+using NextDesignerElements.Enums;
+using NextDesignerGeometry.Geometry;
+using NextDesignerMathematics.Data;
+using Xunit;
+using static CallaNex.Solvers.BuildingZoneSolver;
+
+namespace NextDesigner.Tests.CallaNex
+{
+    /// <summary>
+    /// A site as the program builds it: default project data, zones taking their defaults with a drawn
+    /// outline (InputModel import), parents from geometry, and the solution the generator service hands
+    /// to the solvers. Check zone 0..100 x 0..80, building zone 10..90 x 10..70.
+    /// </summary>
+    internal static class Site
+    {
+        internal static Polyline Rect(double x0, double y0, double x1, double y1) =>
+            new Polyline(new List<Point> { new(x0, y0, 0), new(x1, y0, 0), new(x1, y1, 0), new(x0, y1, 0), new(x0, y0, 0) });
+
+        internal static Solution Create(Polyline buildingZone, Polyline excludedZone = null, Action<BuildingZone> zone = null, bool analyses = true)
+        {
+            var model = InputModel.GetWithEmptyLists();
+            model.CheckZones.Add(CheckZone.GetDefault(Rect(0, 0, 100, 80)));
+            model.BuildingZones.Add(BuildingZone.GetDefault(buildingZone));
+            zone?.Invoke(model.BuildingZones[0]);
+            if (excludedZone != null) model.ExcludedZones.Add(ExcludedZone.GetDefault(excludedZone));
+            model.TryGeometricallyReplaceParentGuids();
+            var projectData = ProjectData.GetDefault();
+            projectData.AnalyzeDaylight = projectData.AnalyzeObstruction = analyses;
+            return new Solution { Input = new Input(projectData, model) };
+        }
+
+        internal static double Area(IEnumerable<Polyline> regions) => regions.Sum(r => r.CalculateArea());
+
+        /// <summary>
+        /// Parcels of the zone (the first stage), then buildings solved from the axes stage on rails along
+        /// the given lines, each a child of the largest parcel, as a stored solution carries them. The
+        /// rails stage itself always runs the rail length tuner (450 NSGA-II generations, tens of seconds).
+        /// </summary>
+        internal static Solution Buildings(Solution site, params (double x0, double x1, double y)[] rails)
+        {
+            Assert.True(new SiteSolver(site, false, false).TrySolvePhase(SolutionStartingPoint.Parcels, FineTuningStage.Never, out Solution parcels, out _));
+            var parcel = parcels.PhysicalModel.Parcels.OrderByDescending(p => p.Boundary.CalculateArea()).First();
+            foreach (var (x0, x1, y) in rails)
+                parcels.PhysicalModel.BuildingRails.Add(new BuildingRail(new Polyline(new List<Point> { new(x0, y, 0), new(x1, y, 0) }), Guid.NewGuid(), parcel.Guid));
+            Assert.True(new SiteSolver(parcels, false, false).TrySolveFrom(SolutionStartingPoint.Axes, FineTuningStage.Never, out Solution result, out string report));
+            Assert.Equal("", report);
+            return result;
+        }
+    }
+
+    [Collection("CallaNex")]
+    public class KernelTests
+    {
+        // BuildingZoneSolver.SolveBuildings: the flat generator on one L-shaped axis, with the settings
+        // the site solver derives from the zone (3 to 5 levels; a gable roof pitched 30 to 45 deg).
+        [Theory]
+        [InlineData(RoofType.Flat)]
+        [InlineData(RoofType.Gable)]
+        public void LShapedAxisGivesFlatsWithinGoalAreasCoresCirculationOnEveryLevelAndRoof(RoofType roof)
+        {
+            var site = Site.Create(Site.Rect(10, 10, 90, 70), zone: z => { z.RoofType = roof; z.RoofPitch = roof == RoofType.Flat ? new Interval1D(0, 0) : new Interval1D(30, 45); });
+            var zoneSolver = new SiteSolver(site, false, false).PartialSolvers.Single();
+            var settings = zoneSolver.BuildingSettings;
+            var axis = new BuildingAxis(new Polyline(new List<Point> { new(36.5, 16.5, 0), new(82.5, 16.5, 0), new(82.5, 34, 0) }), Guid.NewGuid(), Guid.Empty);
+            var structure = Structure.CreateZeroStructure();
+
+            var masses = BuildingSolver.ByFlatGenerator(axis, settings, zoneSolver.ApartmentSettings, site.GetDaylightAnalysis(), ref structure, out var spaces, out var analytic);
+
+            Assert.NotEmpty(masses);
+            int levels = settings.BuildingFloorCount.Value;
+            Assert.All(masses, m => Assert.Equal(levels, m.LevelHeights.Count));
+            var flats = spaces.Where(s => s.IsFlat()).ToList();
+            Assert.Equal(Enumerable.Range(0, levels), flats.Select(f => f.Level).Distinct().OrderBy(l => l));
+            Assert.Contains(spaces, s => s.SpaceType == SpaceType.Core);
+            Assert.Contains(spaces, s => s.SpaceType == SpaceType.Circulation);
+            Assert.All(flats, f => Assert.True(FlatGoalArea.Instance.GetByType(f.SpaceType).DoesContain(f.BottomOutline.CalculateArea()), $"{f.SpaceType} of {f.BottomOutline.CalculateArea():F1} m2"));
+            // The running mix handed back counts exactly the flats placed.
+            var counted = flats.Aggregate(Structure.CreateZeroStructure(), (sum, f) => sum + Structure.CreateFromFlatType(f.SpaceType));
+            Assert.Equal(counted.ToString(), structure.ToString());
+            Assert.Equal(spaces.Count, analytic.Count);
+            Assert.Contains(analytic, a => a.Samples.Count > 0);
+
+            Assert.All(masses, m =>
+            {
+                var z = m.RoofRepresentation.ToInterval3D().IntervalZ;
+                Assert.Equal(m.LevelHeights.Sum(), z.Start, 6);
+                if (roof == RoofType.Flat) Assert.Equal(z.Start + Math.Abs(settings.BuildingKneeWallHeight.Value), z.End, 6);
+                else Assert.True(z.End - z.Start > 3, $"roof rises {z.End - z.Start:F2} m");
+            });
+        }
+    }
+
+    [Collection("CallaNex")]
+    public class SiteSolverTests
+    {
+        [Fact]
+        public void ParcelsAvoidTheExcludedZoneAndBuildingsStayInTheBuildingZone()
+        {
+            var zone = Site.Rect(10, 10, 90, 70);
+            var excluded = Site.Rect(10, 40, 40, 70);
+            var site = Site.Create(zone, excluded);
+
+            Assert.True(new SiteSolver(site, false, false).TrySolvePhase(SolutionStartingPoint.Parcels, FineTuningStage.Never, out Solution parcels, out _));
+            Assert.NotEmpty(parcels.PhysicalModel.Parcels);
+            Assert.All(parcels.PhysicalModel.Parcels, p =>
+            {
+                Assert.Equal(p.Boundary.CalculateArea(), Site.Area(Polyline.CalculateRegionsIntersection(p.Boundary, zone)), 3);
+                Assert.True(Site.Area(Polyline.CalculateRegionsIntersection(p.Boundary, excluded)) < 0.01);
+            });
+
+            var result = Site.Buildings(site, (12, 88, 17.5), (50, 88, 62.5));
+            var model = result.PhysicalModel;
+            Assert.Equal(2, model.BuildingAxes.Count);
+            Assert.True(model.BuildingMasses.Count >= 2);
+            Assert.All(model.BuildingMasses, m =>
+            {
+                Assert.Equal(m.BottomOutline.CalculateArea(), Site.Area(Polyline.CalculateRegionsIntersection(m.BottomOutline, zone)), 3);
+                Assert.True(Site.Area(Polyline.CalculateRegionsIntersection(m.BottomOutline, excluded)) < 0.01);
+            });
+            Assert.Equal(model.BuildingMasses.Count, result.Input.InputModel.CheckZones[0].GetAllChildren<BuildingMass>(result).Count);
+            Assert.Contains(model.SpaceMasses, s => s.IsFlat());
+            Assert.Equal(SolutionAnalyzer.GeneratedBuildingsKey, result.AnalyticModels.Single().Name);
+        }
+
+        [Fact]
+        public void ZoneTooSmallForAnyBuildingGivesNoBuildingsAndSaysWhy()
+        {
+            var site = Site.Create(Site.Rect(10, 10, 20, 18));
+
+            Assert.True(new SiteSolver(site, false, false).TrySolveFrom(SolutionStartingPoint.Parcels, FineTuningStage.Never, out Solution result, out string report));
+
+            Assert.Empty(result.PhysicalModel.BuildingMasses);
+            Assert.Contains("No Parcels left after cleaning and creating streets", report);
+            Assert.Contains("has no Parcels. Creating Rails in not possible", report);
+            Assert.Equal(report, result.Data[SiteSolver.SolverReportKey]);
+        }
+    }
+
+    [Collection("CallaNex")]
+    public class EvaluatorTests
+    {
+        [Fact]
+        public void AnalysedSolutionScoresFlatAreaWeightedByPassedSamples()
+        {
+            var solution = Site.Buildings(Site.Create(Site.Rect(10, 10, 90, 70)), (12, 33, 17.5));
+            var flatsArea = solution.GetFlatsAreaWithRatio();
+
+            var objectives = SolutionEvaluator.EvaluateSolution(ref solution, OptimizationSettings.GetDefault(), out bool isValid, out string report);
+
+            Assert.True(isValid, report);
+            // SolutionAnalyzer ran daylight and obstruction on the generated buildings; the neighbour
+            // slots stayed empty and were dropped.
+            Assert.Equal(new[] { "Daylight", "Obstructing" }, solution.ResultModels.Select(r => r.NameOfAnalysisUsed));
+            double daylight = solution.ResultModels[0].HowManyPassed(), obstruction = solution.ResultModels[1].HowManyPassed();
+            Assert.InRange(daylight, 0.01, 1);
+            Assert.InRange(obstruction, 0.01, 1);
+            // Fitness function 3: -((d + o) / 2)^3 * flats area, within the coverage limits.
+            Assert.Equal(-Math.Pow((daylight + obstruction) / 2, 3) * flatsArea, Assert.Single(objectives).Value, 6);
+        }
+
+        [Fact]
+        public void BuildingOutsideTheZoneIsPenalisedAndCloseBuildingsAreReported()
+        {
+            var solution = Site.Buildings(Site.Create(Site.Rect(10, 10, 90, 70), analyses: false), (12, 40, 17.5), (50, 88, 62.5));
+            var settings = OptimizationSettings.GetDefault();
+            var inside = solution.GetCloned();
+            double baseValue = SolutionEvaluator.EvaluateSolution(ref inside, settings, out bool isValid, out string report)[0].Value;
+            Assert.True(isValid, report);
+            Assert.Equal(-solution.GetFlatsAreaWithRatio(), baseValue, 6);
+
+            // The last building moved 60 m south lies wholly outside the zone: its footprint counts twice
+            // per level.
+            var moved = solution.GetCloned();
+            var last = moved.PhysicalModel.BuildingMasses.Last();
+            last.Move(new Vector(0, -60, 0));
+            moved.Input.ProjectData.MinimumDistanceBetweenBuildings = 40;
+            double movedValue = SolutionEvaluator.EvaluateSolution(ref moved, settings, out isValid, out report)[0].Value;
+            Assert.Equal(last.BottomOutline.CalculateArea() * last.LevelHeights.Count * 2, movedValue - baseValue, 3);
+            // Buildings of different axes closer than the minimum distance are named in the report.
+            Assert.Contains("Minimum distance check failed for buildings [000] and [001]", report);
+
+            settings.PenalizeBuildingsOutsideBuildingZone.Value = false;
+            moved = solution.GetCloned();
+            moved.PhysicalModel.BuildingMasses.Last().Move(new Vector(0, -60, 0));
+            Assert.Equal(baseValue, SolutionEvaluator.EvaluateSolution(ref moved, settings, out _, out _)[0].Value, 6);
+        }
+
+        [Fact]
+        public void SolutionWithoutBuildingsIsNotAnalysedAndInvalid()
+        {
+            var solution = Site.Create(Site.Rect(10, 10, 90, 70));
+            solution.PhysicalModel = new PhysicalModel { Parcels = new(), BuildingRails = new(), BuildingAxes = new(), BuildingMasses = new(), SpaceMasses = new() };
+
+            Assert.False(SolutionAnalyzer.TryAnalyze(ref solution, new(), out string log));
+            Assert.Contains("Analysis is not possible", log);
+            SolutionEvaluator.EvaluateSolution(ref solution, OptimizationSettings.GetDefault(), out bool isValid, out string report);
+            Assert.False(isValid);
+            Assert.Contains("no parcels", report);
+            Assert.Contains("no flats", report);
+        }
+    }
+
+    [Collection("CallaNex")]
+    public class GeneratorTests
+    {
+        private sealed class Reports : IProgress<OptimizationProgress>
+        {
+            public readonly ConcurrentQueue<OptimizationProgress> All = new();
+            public void Report(OptimizationProgress value) => All.Enqueue(value);
+        }
+
+        // Driven as NextDesignerGeneratorSolutionOptimizerServiceAsync drives it. On a zone too small for
+        // a building every candidate is evaluated in well under a second (one with buildings costs the
+        // rail tuner's tens of seconds) and is rejected.
+        [Fact]
+        public void GeneratorEvaluatesCandidatesReportsProgressAndStopsWithRejectedOnesLabelled()
+        {
+            var solution = Site.Create(Site.Rect(10, 10, 25, 20));
+            var settings = OptimizationSettings.GetDefault();
+            settings.Seed = new OptimizationSeed { Value = 7 };
+            var solver = new SiteSolver_Dynamic(solution, settings);
+            solver.OptimizationSettings = settings;
+            solver.Reset();
+            var reports = new Reports();
+
+            solver.StartSolving(reports, cancellationTokenSource: new CancellationTokenSource());
+            var watch = Stopwatch.StartNew();
+            while (reports.All.Count < 3 && watch.Elapsed < System.TimeSpan.FromSeconds(30)) Thread.Sleep(20);
+            solver.StopSolving();
+
+            Assert.False(solver.IsRunning);
+            var last = reports.All.Last();
+            Assert.True(last.ProcessedCount >= 3);
+            Assert.Equal(last.ProcessedCount, last.InvalidCount);
+            Assert.Empty(solver.GetResults(out var solutionData));
+            Assert.Empty(solutionData);
+            var rejected = solver.GetInvalidSolutions();
+            Assert.True(rejected.Count >= 3);
+            Assert.All(rejected, s =>
+            {
+                Assert.Equal("False", s.Data["Evaluation_isValid"]);
+                Assert.Equal("-1", s.Data["Optimization_rank"]);
+                Assert.Equal("7", s.Data["Optimization_seed"]);
+                Assert.Contains("Solution failed because there are no parcels.", s.Data["Evaluation_report"]);
+                Assert.Equal(solver.VariableParameters.Select(p => p.ShortName), s.Data["VariableParametersNames"].Split('\n'));
+            });
+        }
+    }
+}
