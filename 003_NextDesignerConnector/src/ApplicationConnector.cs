@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows.Threading;
 using Connector;
 using Connector.DataModels;
-using Connector.DataModels.ConfigModels;
 using Connector.DataModels.EventArgs;
 using Connector.Enums;
 using Connector.Exceptions;
@@ -21,6 +20,7 @@ using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using NextDesignerAnalysis.Interfaces;
+using NextDesignerConnector.Resources;
 using NextDesignerConnector.DataModels;
 using NextDesignerConnector.DataModels.Enums;
 using NextDesignerConnector.Extensions;
@@ -168,7 +168,7 @@ namespace NextDesignerConnector
                     Thread.CurrentThread.CurrentCulture = currentLanguage;
                     Thread.CurrentThread.CurrentUICulture = currentLanguage;
                     string mdString =
-                        solution.ToMarkdownReport(_stringLocalization, pathIconsExported: pathIconsExported);
+                        solution.ToMarkdownReport(_stringLocalization, pathTo2DBitmap: pathIconsExported);
                     await this._dataService.StoreDataAsync(mdString, path + ".md");
                 });
                 Task saveHtml = Task.Run(async () =>
@@ -180,7 +180,7 @@ namespace NextDesignerConnector
                     string cssPath = Path.Combine(this._settings.GetPathToExcecutingLocation(),
                         $"Resources\\files\\github-markdown.css");
                     string html = MarkdownReportTools.ConvertMarkdownToHtml(
-                        solution.ToMarkdownReport(_stringLocalization, pathIconsExported: pathIconsExported),
+                        solution.ToMarkdownReport(_stringLocalization, pathTo2DBitmap: pathIconsExported),
                         new Style(cssPath));
                     await this._dataService.StoreDataAsync(html, path + ".html");
                 });
@@ -868,7 +868,7 @@ namespace NextDesignerConnector
    {
        // .Result blocks inside the dialog callback, and any load failure arrives wrapped in an
        // AggregateException, which the catch below unpacks message by message.
-       return this._dataService.LoadDataAsync<InputModel>(fileLocation, str => InputModel.GetFromDxf(fileLocation, out errors, combineBuildingZones: true), false).Result;
+       return this._dataService.LoadDataAsync<InputModel>(fileLocation, str => InputModel.GetFromDxf(fileLocation, out errors, tryClose: true), false).Result;
    },
    no: () => null);
                     }
@@ -982,10 +982,10 @@ namespace NextDesignerConnector
                     // the geometry is then read a second time through the data service.
                     DxfTools.TryGetGeometriesFromDxfFile(fileLocation, out report);
                     this._dialogService.ShowDialog("File imported", this.ComposeMessegeFromReport(report, "File imported "));
-                    // Only the polylines (Item2) are kept, with their names dropped; the cast
+                    // Only the polylines are kept, with their layer names dropped; the cast
                     // yields null unless T accepts Polyline.
-                    converted = (await this._dataService.LoadDataAsync<(List<(Line, string)>, List<(Polyline, string)>)>(fileLocation, str => DxfTools.TryGetGeometriesFromDxfFile(str, out report), false))
-                        .Item2.Select(x => x.Item1) as IEnumerable<T>;
+                    converted = (await this._dataService.LoadDataAsync<List<NextDesignerImportExport.Wrappers.DxfGeometryObject>>(fileLocation, str => DxfTools.TryGetGeometriesFromDxfFile(str, out report), false))
+                        .Select(x => x.GeometryElement).OfType<Polyline>() as IEnumerable<T>;
 
                 }
                 if (extension == ".bim")
@@ -1041,9 +1041,9 @@ namespace NextDesignerConnector
                     IxMilia.Dxf.DxfFile dFileOpen = IxMilia.Dxf.DxfFile.Load(fileLocation);
                     var report = new List<string>();
                     DxfTools.TryGetGeometriesFromDxfFile(fileLocation, out report);
-                    var geometries = await this._dataService.LoadDataAsync<(List<(Line, string)>, List<(Polyline, string)>)>(fileLocation, str => DxfTools.TryGetGeometriesFromDxfFile(str, out report), false);
+                    var geometries = await this._dataService.LoadDataAsync<List<NextDesignerImportExport.Wrappers.DxfGeometryObject>>(fileLocation, str => DxfTools.TryGetGeometriesFromDxfFile(str, out report), false);
                     this._dialogService.ShowDialog("File imported", this.ComposeMessegeFromReport(report, "File imported "));
-                    converted = geometries.Item2.First().Item1;
+                    converted = geometries.Select(x => x.GeometryElement).OfType<Polyline>().First();
                 }
                 if (extension == ".bmp")
                 {

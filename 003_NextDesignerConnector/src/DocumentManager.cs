@@ -13,7 +13,6 @@ using NextDesignerElements.Interfaces;
 using NextDesignerElements.Parameters;
 using NextDesignerGeometry.Interfaces;
 using NextDesignerMathematics.GraphTheory;
-using NextDesignerMathematics.GraphTheory.Algorithms;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -25,13 +24,10 @@ using System.Threading.Channels;
 using System.Threading.Tasks;
 using Connector;
 using NextDesignerConnector.Extensions;
-using NextDesignerElements.Layers;
 using CallaNex.Config;
 using CallaNex.Config.Settings;
 using NextDesignerGeometry.Extensions;
 using NextDesignerGeometry.Geometry;
-using NextDesignerMathematics.Mathematics.Rule;
-using Rectangle = NextDesignerMathematics.Mathematics.Rule.Rectangle;
 
 namespace NextDesignerConnector
 {
@@ -56,8 +52,8 @@ namespace NextDesignerConnector
 
         public Project ActiveProject { get => _activeProject; set { _activeProject = value; } }
         public bool IsActiveProjectChange { get; set; }
-        public string IconPaths => _activeProject.ProjectPath + @"\icons\";
-        public string ExportPath => _activeProject.ProjectPath + @"\export\";
+        public string IconPaths => Path.Combine(_activeProject.ProjectPath, "icons") + Path.DirectorySeparatorChar;
+        public string ExportPath => Path.Combine(_activeProject.ProjectPath, "export") + Path.DirectorySeparatorChar;
         /// <summary>
         /// The setter first starts UpdateSolutions on the current set, which persists starred
         /// changes still flagged IsChanged, and only then swaps in the new set. The call is not
@@ -141,7 +137,7 @@ namespace NextDesignerConnector
             {
                 await Task.Run(async () =>
                 {
-                    loadedBitmap = elementScene.ToBitmap();
+                    loadedBitmap = elementScene.ToBitmap(NextDesignerGeometry.Enums.PartOfCube.TopFace);
                     iconPath = IconPaths + solution.Guid.ToString() + ".bmp";
                     await _dataService.StoreDataAsync(loadedBitmap, iconPath);
                 });
@@ -212,7 +208,7 @@ namespace NextDesignerConnector
                         {
                             await Task.Run(async () =>
                             {
-                                loadedBitmap = elementScene.ToBitmap();
+                                loadedBitmap = elementScene.ToBitmap(NextDesignerGeometry.Enums.PartOfCube.TopFace);
                                 iconPath = IconPaths + solution.Guid.ToString() + ".bmp";
                                 await _dataService.StoreDataAsync(loadedBitmap, iconPath);
                             });
@@ -307,7 +303,7 @@ namespace NextDesignerConnector
                     {
                         await Task.Run(async () =>
                         {
-                            loadedBitmap = elementScene.ToBitmap();
+                            loadedBitmap = elementScene.ToBitmap(NextDesignerGeometry.Enums.PartOfCube.TopFace);
                             iconPath = IconPaths + solution.Guid.ToString() + ".bmp";
                             await _dataService.StoreDataAsync(loadedBitmap, iconPath);
                         });

@@ -32,10 +32,10 @@ namespace NextDesignerConnector.DataModels
         /// </summary>
         public string PlanningData => "Planning Data";
 
-        [Property(UserMode.Professional)]
+        [Property(UserMode.Expert)]
         public double TotalFloorAreaRequired { get; set; }
 
-        [Property(UserMode.Professional)]
+        [Property(UserMode.Expert)]
         public double TotalBuildingAreaRequired { get; set; }
 
         [Property()]

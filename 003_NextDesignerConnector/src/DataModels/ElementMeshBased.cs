@@ -1,5 +1,3 @@
-using NextDesignerElements.ArchLib.Attributes;
-using NextDesignerElements.ArchLib.GoogleMapModels;
 using NextDesignerElements.Extensions;
 using NextDesignerGeometry.Extensions;
 using NextDesignerGeometry.Geometry;

@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Policy;
-using NextDesignerElements.ArchLib.Attributes;
-using NextDesignerElements.ArchLib.GoogleMapModels;
 using NextDesignerGeometry.Interfaces;
 
 namespace NextDesignerConnector.DataModels

@@ -2,13 +2,10 @@ using Connector.Interfaces;
 using Newtonsoft.Json;
 using NextDesignerElements;
 using NextDesignerElements.Attributes;
-using NextDesignerElements.ArchLib.GoogleMapModels;
 using NextDesignerElements.Enums;
-using NextDesignerElements.General;
 using NextDesignerElements.Parameters;
 using NextDesignerGeometry.Extensions;
 using NextDesignerGeometry.Geometry;
-using RTree;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,11 +20,11 @@ namespace NextDesignerConnector.DataModels
     /// </summary>
     public class FlatData
     {
-        [Property(UserMode.User)] public StructureRatio StructureTarget { get; set; }
+        [Property(UserMode.Basic)] public StructureRatio StructureTarget { get; set; }
 
-        [Property(UserMode.User)] public ParkingMultiplier ParkingRequirements { get; set; }
+        [Property(UserMode.Basic)] public ParkingMultiplier ParkingRequirements { get; set; }
 
-        [Property(UserMode.User)] private FlatGoalArea FlatAreaRequirements { get; set; }
+        [Property(UserMode.Basic)] private FlatGoalArea FlatAreaRequirements { get; set; }
 
         [Property(UserMode.Developer)] private FlatGoalsSingleSided FlatSingleSideRequirements { get; set; }
         [Property(UserMode.Developer)] private FlatGoalsDoubleSided FlatDoubleSideRequirements { get; set; }
@@ -58,7 +55,7 @@ namespace NextDesignerConnector.DataModels
             // Retrieve only properties with [Property] attribute
             var properties = GetPropertiesWithAttributes(GetType());
 
-            list.Add(new ParameterLabel(DisplayName));
+            list.Add(new ParameterLabel(DisplayName, UserMode.Basic));
 
             foreach (var prop in properties)
             {

@@ -1,17 +1,11 @@
 using Connector.DataModels;
 using Newtonsoft.Json;
-using NextDesignerAnalysis.Algorithms;
 using NextDesignerAnalysis.Interfaces;
 using NextDesignerElements;
 using NextDesignerElements.Enums;
-using NextDesignerElements.ErrorElements;
-using NextDesignerElements.General;
-using NextDesignerElements.MetricRequirements;
 using NextDesignerElements.Parameters;
-using CallaNex.Buildings.Kernel.ParametersFeeder;
 using CallaNex.Config;
 using NextDesignerGeometry.Extensions;
-using RTree;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -11,20 +11,20 @@ namespace NextDesignerConnector.DataModels
     /// </summary>
     public class SiteData : ParameterGroup
     {
-        [Property(UserMode.MostUsed)] public Task AddParcel { get; set; }
-        [Property(UserMode.MostUsed)] public double SiteArea { get; set; }
-        [Property(UserMode.MostUsed)] public LocationOnEarth LocationOnEarth { get; set; }
-        [Property(UserMode.MostUsed)] public string Country  { get; set; }
-        [Property(UserMode.MostUsed)] public bool WinterIsComming { get; set; }
-        [Property(UserMode.MostUsed)] public bool IsDowntown { get; set; }
+        [Property(UserMode.Basic)] public Task AddParcel { get; set; }
+        [Property(UserMode.Basic)] public double SiteArea { get; set; }
+        [Property(UserMode.Basic)] public LocationOnEarth LocationOnEarth { get; set; }
+        [Property(UserMode.Basic)] public string Country  { get; set; }
+        [Property(UserMode.Basic)] public bool WinterIsComming { get; set; }
+        [Property(UserMode.Basic)] public bool IsDowntown { get; set; }
         /// <summary>
         /// Has no [Property] attribute and holds a fixed section title.
         /// </summary>
         public string PlanningData => "Planning Data";
-        [Property(UserMode.User)] public double TotalFloorAreaRequired { get; set; }
-        [Property(UserMode.User)] public double TotalBuildingAreaRequired { get; set; }
-        [Property(UserMode.MostUsed)] public double FloorAreaRatioRequired { get; set; }
-        [Property(UserMode.MostUsed)] public double BuildingCoverageRatioRequired { get; set; }
+        [Property(UserMode.Basic)] public double TotalFloorAreaRequired { get; set; }
+        [Property(UserMode.Basic)] public double TotalBuildingAreaRequired { get; set; }
+        [Property(UserMode.Basic)] public double FloorAreaRatioRequired { get; set; }
+        [Property(UserMode.Basic)] public double BuildingCoverageRatioRequired { get; set; }
 
         /// <summary>
         /// Defaults to a site area of 10 at location 50,50. Country and the required values stay at

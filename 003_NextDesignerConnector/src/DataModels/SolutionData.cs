@@ -59,7 +59,7 @@ namespace NextDesignerConnector.DataModels
             Guid = solution.Guid;
             IconPath = iconPath;
             Name = solution.Data[SolutionDataKeyEnum.Name.ToString()];
-            Rank = int.Parse(solution.Data[SolutionDataKeyEnum.Rank.ToString()]);
+            Rank = int.Parse(solution.Data[SolutionDataKeyEnum.Optimization_rank.ToString()]);
             Generation = generation;
             IsStar = false;
 

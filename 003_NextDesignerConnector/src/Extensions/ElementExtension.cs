@@ -1,7 +1,5 @@
 using NextDesignerConnector.DataModels;
-using NextDesignerConnector.DataModels.DesignerDataModelEnums;
 using NextDesignerConnector.DataModels.Enums;
-using NextDesignerGeometry.Buildings.Shared;
 using NextDesignerGeometry.Enums;
 using NextDesignerGeometry.Extensions;
 using NextDesignerGeometry.Geometry;

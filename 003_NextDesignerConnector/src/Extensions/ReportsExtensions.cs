@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using NextDesignerConnector.DataModels.DesignerDataModelEnums;
 using NextDesignerConnector.DataModels.Enums;
 using Microsoft.Extensions.Localization;
 

@@ -5,12 +5,9 @@ using System.Text;
 using Microsoft.Extensions.Localization;
 using Newtonsoft.Json;
 using NextDesignerElements;
-using NextDesignerElements.DirectModels;
 using NextDesignerImportExport;
 using NextDesignerElements.Extensions;
-using NextDesignerElements.IO;
 using NextDesignerGeometry.Geometry;
-using NextDesignerImportExport.Result;
 using NextDesignerMathematics;
 using NextDesignerAnalysis;
 

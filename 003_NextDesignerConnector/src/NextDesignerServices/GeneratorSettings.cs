@@ -1,9 +1,7 @@
-using NextDesignerConnector.AppManagement;
 using CallaNex.Config;
-using CallaNex.Config.Design;
 using CallaNex.Config.Settings;
-using CallaNex.Generators;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace NextDesignerConnector.NextDesignerServices
 {
@@ -32,6 +30,10 @@ namespace NextDesignerConnector.NextDesignerServices
         public GeneratorSettings()
         {
         }
+
+        public T GetSetting<T>() where T : SettingsBase => GetAllSettigns().OfType<T>().FirstOrDefault();
+
+        public List<SettingsBase> GetAllSettigns() => new List<SettingsBase> { projectSettings, parcelSettings, railSettings, buildingSettings, apartmentSettings, optimizationSettings };
 
       
     }

@@ -49,6 +49,7 @@ namespace NextDesignerConnector.NextDesignerServices
         private OptimizationUtility utility;
         private EventHandler<TaskStatusEventArgs> _handler;
         
+        public bool HasSolutions => GeneratedSolutions.Count > 0;
         public bool IsRunning { get; private set; }
 
         private bool _isPaused { get; set; }
@@ -136,7 +137,7 @@ namespace NextDesignerConnector.NextDesignerServices
                         Value = Guid.NewGuid().GetHashCode()
                     };
 
-                    _solver = new SiteSolver_Dynamic(solution, optimalizationSettings, full:true);
+                    _solver = new SiteSolver_Dynamic(solution, optimalizationSettings);
 
                     _solver.OptimizationSettings = optimalizationSettings;
                     _solver.Reset();
@@ -309,7 +310,7 @@ namespace NextDesignerConnector.NextDesignerServices
                 {
                     // No results ends the stop with Faulted. If getting results throws, the dialog
                     // is shown and the method carries on.
-                    if (_solver?.GetResults(ref passedConstraints).Count == 0)
+                    if (_solver?.GetResults(out passedConstraints).Count == 0)
                     {
                         _handler?.Invoke(this, new TaskStatusEventArgs(TaskStatus.Faulted));
                         return;
@@ -321,7 +322,7 @@ namespace NextDesignerConnector.NextDesignerServices
                     _handler?.Invoke(this, new TaskStatusEventArgs(TaskStatus.Faulted));
                 }
 
-                List<Solution> solutuions = _solver?.GetResults(ref passedConstraints);
+                List<Solution> solutuions = _solver?.GetResults(out passedConstraints);
 
                 if (solutuions == null || solutuions.Count==0)
                 {

@@ -1,7 +1,6 @@
 using Connector.Containers;
 using Connector.DataModels;
 using Connector.Interfaces;
-using Connector.Repositories;
 using Microsoft.Extensions.Options;
 using NextDesignerConnector.DataModels;
 using NextDesignerConnector.DataModels.Enums;
@@ -101,7 +100,7 @@ public class SolutionDataService : ISolutionDataService, IDisposable
         {
             var newSolution = await _solutionChannel.channel.Reader.ReadAsync();
 
-            newSolution.Data.TryGetValue(SolutionDataKeyEnum.Visible.ToString(), out var vis);
+            newSolution.Data.TryGetValue(SolutionDataKeyEnum.Display.ToString(), out var vis);
             // Any solution without a Visible entry makes bool.Parse throw and ends the loop.
             if (!bool.Parse(vis)) continue;
             _solutions.Add(newSolution);
@@ -121,7 +120,7 @@ public class SolutionDataService : ISolutionDataService, IDisposable
 
         // only visible
         var visibleSolutions = solutions
-            .Where(sol => sol.Data.TryGetValue(SolutionDataKeyEnum.Visible.ToString(), out var flag) && bool.TryParse(flag, out var f) && f)
+            .Where(sol => sol.Data.TryGetValue(SolutionDataKeyEnum.Display.ToString(), out var flag) && bool.TryParse(flag, out var f) && f)
             .ToList();
 
         // The GUIDs are taken as a snapshot before adding, so the new and existing sets stay
@@ -213,7 +212,7 @@ public class SolutionDataService : ISolutionDataService, IDisposable
                 // returns null.
                 iconPath = await Task.Run(() =>
                         ElementSceneComposer.ComposeSolutionIcon(solution, _documentManager.ActiveProject.InputModel)?
-                            .ToBitmap(NextDesignerGeometry.Enums.PartOfCube.Z, 400)
+                            .ToBitmap(NextDesignerGeometry.Enums.PartOfCube.TopFace, 400)
                     )
                     .ContinueWith(async bmpTask =>
                     {
@@ -229,7 +228,7 @@ public class SolutionDataService : ISolutionDataService, IDisposable
             var solData = new SolutionData(solution, iconPath, "")
             {
                 Rank = int.Parse(
-                    solution.Data[SolutionDataKeyEnum.SolutionRank.ToString()]
+                    solution.Data[SolutionDataKeyEnum.Optimization_rank.ToString()]
                 ),
                 Name = $"Solution {sn:D4}",
                 IsStar = solution.Data.TryGetValue(SolutionDatasEnum.Starred.ToString(), out var starValue)
@@ -328,7 +327,7 @@ public class SolutionDataService : ISolutionDataService, IDisposable
             try
             {
 
-                loadedBitmap = elementScene?.ToBitmap(NextDesignerGeometry.Enums.PartOfCube.Z, 400);
+                loadedBitmap = elementScene?.ToBitmap(NextDesignerGeometry.Enums.PartOfCube.TopFace, 400);
                 icon = _documentManager.IconPaths + solution.Guid + ".bmp";
                 await _dataService.StoreDataAsync(loadedBitmap, icon);
                 return icon;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Connector.AppManagement;
 using Connector.Containers;
 using Connector.Interfaces;
 using Newtonsoft.Json;

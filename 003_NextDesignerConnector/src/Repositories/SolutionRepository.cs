@@ -1,6 +1,4 @@
 using Connector;
-using Connector.AppManagement;
-using Connector.Assistants;
 using Connector.Containers;
 using Connector.DataModels;
 using Connector.Interfaces;

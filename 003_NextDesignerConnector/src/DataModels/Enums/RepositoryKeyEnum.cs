@@ -6,6 +6,7 @@ namespace NextDesignerConnector.DataModels.Enums
     public enum RepositoryKeyEnum
     {
         SolutionsLoaded,
-        SolutionsGenerated
+        SolutionsGenerated,
+        ActiveProject
     }
 }

@@ -11,6 +11,17 @@ namespace NextDesignerConnector.DataModels.Enums
         ObstructionResultsView,
         AnalyticalView,
         InputView,
-        Section
+        Section,
+        // Names the pages ask for, each the view it is built as.
+        Site3D = InputView,
+        Site = InputView,
+        OverlapZone = InputView,
+        TotalModel = InputView,
+        AnalyticalModel = AnalyticalView,
+        BuildingMass = BuildingMassView,
+        FlatMass = FlatMassView,
+        FlattenSection = FlatMassView,
+        SunResult = SunResultsView,
+        ObstructionResult = ObstructionResultsView
     }
 }

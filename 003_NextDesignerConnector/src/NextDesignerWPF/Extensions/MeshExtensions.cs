@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NextDesignerGeometry.Geometry;
-using NextDesignerGeometry.Geometry.GeometryData;
 
 namespace NextDesignerWPF.Extensions
 {

@@ -1,0 +1,9 @@
+namespace NextDesignerConnector.Interfaces
+{
+    /// <summary>
+    /// Service that turns generated solutions into SolutionData records (SolutionDataService).
+    /// </summary>
+    public interface ISolutionDataService
+    {
+    }
+}
