@@ -11,7 +11,6 @@ using NextDesignerGeometry.Extensions;
 using NextDesignerWPF.Components;
 using NextDesignerWPF.Components.ThreeJsViewport;
 using NextDesignerWPF.Interfaces;
-using NextDesignerWPF.MessageActions;
 using NextDesignerWPF.Model;
 using System;
 using System.Linq;

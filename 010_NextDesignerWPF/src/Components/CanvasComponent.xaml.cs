@@ -141,7 +141,7 @@ namespace NextDesignerWPF.Components
         {
             BuildingZone buildingZone = BuildingZone.GetDefault();
 
-            buildingZone.RoofType = RoofType.Saddle;
+            buildingZone.RoofType = RoofType.Gable;
 
             var crosssectionSchemes = BuildingZoneVisualizer.CreateCrossSectionScheme(buildingZone, new Point(0, 0, 0));
 

@@ -18,6 +18,7 @@ using NextDesignerConnector.DataModels;
 using NextDesignerConnector.Interfaces;
 using CallaNex.SolverSettings.Enums;
 using NextDesignerWPF.Converters;
+using EnumConverter = NextDesignerWPF.Converters.EnumConverter;
 using NextDesignerWPF.Commands;
 
 #endregion

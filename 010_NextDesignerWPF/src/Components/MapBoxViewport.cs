@@ -116,7 +116,7 @@ namespace NextDesignerWPF.Components
             {
                 // The token is escaped so characters such as '+', '/' or '=' survive as one query
                 // parameter.
-                await SetSource(new Uri("https://mapviewer.dradalio.space/sign-in?token=" + Uri.EscapeDataString(customToken)));
+                await SetSource(new Uri("https://app.local/index.html?token=" + Uri.EscapeDataString(customToken)));
                 _isLoaded = true;
             }
             // The DataContext is set before Show so bindings resolve against this viewport on

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using NextDesignerElements.Nodes;
 using NextDesignerMathematics.Converters;
 using System;
 using System.Collections.Generic;
@@ -16,7 +15,7 @@ namespace NextDesignerWPF.Components
     /// Exposes grouped collections of DictionaryItem for General, Input and Output sections.
     /// </summary>
     [ObservableObject]
-    public partial class ProprtiesPanelViewModel : ViewModel.ISettingsPanel
+    public partial class ProprtiesPanelViewModel : UI_WPF.Interfaces.ISettingsPanel
     {
         /// <summary>
         /// All properties (no prefix) split into rows.

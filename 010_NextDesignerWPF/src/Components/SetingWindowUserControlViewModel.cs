@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using NextDesignerWPF.Commands;
 using NextDesignerWPF.ViewModel;
+using UI_WPF.Interfaces;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,4 +1,3 @@
-using NextDesignerWPF.CustomBase;
 using NextDesignerWPF.Services;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using NextDesigner;
 using NextDesignerWPF.Components;
 using System.Windows.Controls;
 

@@ -1,8 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using NextDesigner.BackgroundOperations;
 using NextDesignerWPF.Components;
-using NextDesignerWPF.OutputPanel;
-using NextDesignerWPF.SideBar;
 using System.Collections.Generic;
 
 namespace NextDesignerWPF.Components

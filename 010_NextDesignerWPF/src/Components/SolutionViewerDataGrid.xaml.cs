@@ -1,10 +1,8 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using NextDesignerConnector.DataModels;
-using NextDesignerElements.Arranges;
 using NextDesignerWPF;
 using NextDesignerWPF.Interfaces;
-using NextDesignerWPF.Models;
 using NextDesignerWPF.Views;
 using PresentationControls;
 using System.ComponentModel;

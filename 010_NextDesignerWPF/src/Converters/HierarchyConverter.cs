@@ -1,5 +1,4 @@
 using NextDesignerElements;
-using NextDesignerElements.Geometry;
 using NextDesignerWPF.Model;
 using System;
 using System.Collections.Generic;

@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using NextDesignerWPF.Views;
 using NextDesignerWPF.Components;
-using System.Collections.Transactional;
 using NextDesignerElements;
 using Vector = NextDesignerGeometry.Geometry.Vector;
 

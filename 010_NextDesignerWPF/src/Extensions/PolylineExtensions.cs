@@ -1,12 +1,10 @@
 using System.Runtime.ExceptionServices;
 using System.Security.AccessControl;
-using NextDesignerElements.Extentions;
 using NextDesignerElements.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using NextDesignerGeometry.Interfaces;
-using NextDesignerUI.Interfaces.Nodes;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
@@ -14,7 +12,6 @@ using NextDesignerWPF.Converters;
 using NextDesignerGeometry.Geometry;
 using NextDesignerGeometry;
 using NextDesignerGeometry.Extensions;
-using NextDesignerElements.Extentions.Elements;
 
 namespace NextDesignerWPF.Extensions
 {

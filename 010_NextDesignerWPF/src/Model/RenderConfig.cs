@@ -1,4 +1,3 @@
-using NextDesigner.Geometry.Extensions;
 using NextDesignerWPF.Components.ThreeJsViewport;
 
 namespace NextDesignerWPF.Model

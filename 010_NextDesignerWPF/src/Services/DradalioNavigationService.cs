@@ -1,7 +1,6 @@
 using System;
 using Connector.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
-using NextDesignerConnector.Builders;
 using NextDesignerConnector.Interfaces;
 using NextDesignerWPF.Repositories;
 using NextDesignerWPF.ViewModel;

@@ -1,5 +1,4 @@
 using System;
-using NextDesignerConnector.Data.Model;
 using NextDesignerConnector.Interfaces;
 
 namespace NextDesignerWPF.Services

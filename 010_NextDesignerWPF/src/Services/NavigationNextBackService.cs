@@ -162,5 +162,26 @@ namespace NextDesignerWPF.Services
 
             return currentViewModelType;
         }
+
+        /// <summary>
+        /// The pages in workflow order (start, site, architecture, generate, gallery, solution),
+        /// each with its creator from the page factory.
+        /// </summary>
+        private LinkedList<Type> NavigationOrder()
+        {
+            var order = new LinkedList<Type>();
+            void Add<T>() where T : PageViewModelBase
+            {
+                order.AddLast(typeof(T));
+                _factoryWrapper[typeof(T)] = () => _pageFactory.CreateViewModel<T>();
+            }
+            Add<NextDesignerWPF.ViewModel.PageStartViewModel>();
+            Add<NextDesignerWPF.ViewModel.PageSiteInputViewModel>();
+            Add<NextDesignerWPF.ViewModel.PageArchitectureInputViewModel>();
+            Add<NextDesignerWPF.ViewModel.PageGenerateViewModel>();
+            Add<NextDesignerWPF.ViewModel.PageSolutionsGalleryViewModel>();
+            Add<NextDesignerWPF.ViewModel.PageSolutionBrowserViewModel>();
+            return order;
+        }
     }
 }

@@ -6,7 +6,6 @@ using System;
 using Connector.Enums;
 using Connector.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
-using NextDesignerWPF.Services.Navigation;
 
 namespace NextDesignerWPF.Services
 {

@@ -3,7 +3,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Connector.Containers;
-using Connector.DataModels.Enums;
 using Connector.DataModels.EventArgs;
 using Connector.Enums;
 using Connector.Interfaces;
@@ -345,7 +344,7 @@ namespace NextDesignerWPF.ViewModel
             var status = e.Status;
             switch (status)
             {
-                case TaskStatus.Start:
+                case TaskStatus.Started:
                     _timer.Start();
                     CanNavigateFrom = false;
                     // The settings shown on screen are read back from the document manager, where
@@ -354,10 +353,10 @@ namespace NextDesignerWPF.ViewModel
                     SettingsPreview = Settings.ToString();
                     DradalioChat = "Dradalio has started generating…";
                     break;
-                case TaskStatus.FinishingUp:
+                case TaskStatus.Stopping:
                     Loading = true;
                     break;
-                case TaskStatus.Progress:
+                case TaskStatus.Running:
                     if (e.Data is GeneratorData data)
                     {
                         // ConfigureAwait(false) keeps the worker thread from waiting on the UI
@@ -368,7 +367,7 @@ namespace NextDesignerWPF.ViewModel
 
 
                     break;
-                case TaskStatus.Completed:
+                case TaskStatus.Success:
                     await _timer.StopAsync();
                     CanNavigateFrom = true;
                     IsProgress = false;
@@ -380,7 +379,7 @@ namespace NextDesignerWPF.ViewModel
                     // its own state.
                     _navigationService.NavigateTo<PageSolutionsGalleryViewModel>();
                     break;
-                case TaskStatus.Cancelled:
+                case TaskStatus.Canceled:
                     CanNavigateFrom = true;
                     DradalioChat = "Dradalio is ready…";
                     IsProgress = false;
@@ -392,7 +391,7 @@ namespace NextDesignerWPF.ViewModel
                     ResetProgress();
                     _timer.Pause();
                     break;
-                case TaskStatus.Failed:
+                case TaskStatus.Faulted:
                     ResetProgress();
                     _timer.Pause();
                     CanNavigateFrom = true;
@@ -541,7 +540,7 @@ namespace NextDesignerWPF.ViewModel
                  _applicationService.GetSolutionModel(ViewTypeEnum.FlattenSection, _elementSelectionService.Current.Guid)
                  );
                 if (scene != null)
-                    await _render.LoadSceneAsync(scene, ClearScene: false, AddLights: true);
+                    await _render.LoadSceneAsync(scene, false, true);
                
             }
 

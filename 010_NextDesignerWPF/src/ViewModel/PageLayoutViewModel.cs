@@ -99,7 +99,7 @@ namespace NextDesignerWPF.ViewModel
             if (IsAdvanced)
                 VisibilityService.CurrentVisiblityState = UserMode.Advanced;
             else
-                VisibilityService.CurrentVisiblityState = UserMode.Novice;
+                VisibilityService.CurrentVisiblityState = UserMode.Basic;
         }
 
         #region Commands
@@ -261,7 +261,7 @@ namespace NextDesignerWPF.ViewModel
             if (IsAdvanced)
                 VisibilityService.CurrentVisiblityState = UserMode.Advanced;
             else
-                VisibilityService.CurrentVisiblityState = UserMode.Novice;
+                VisibilityService.CurrentVisiblityState = UserMode.Basic;
         }
 
 

@@ -6,9 +6,6 @@ using NextDesignerConnector;
 using NextDesignerConnector.DataModels;
 using NextDesignerConnector.Interfaces;
 using NextDesignerConnector.Repositories;
-using NextDesignerDataModels;
-using NextDesignerWPF.Controls;
-using NextDesignerWPF.Navigation;
 using NextDesignerWPF.Services;
 using System;
 using System.Collections.Generic;
@@ -18,9 +15,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using UI_WPF.Extensions;
 using UI_WPF.Interfaces;
-using UI_WPF.Navigation;
 using UI_WPF.ViewModel;
-using UI_WPF.ViewModelCommand;
 
 namespace NextDesignerWPF.ViewModel
 {

@@ -10,7 +10,6 @@ using CommunityToolkit.Mvvm.Input;
 using Connector;
 using Connector.DataModels;
 using Connector.Interfaces;
-using Connector.Processes;
 using Connector.Services;
 
 using Microsoft.Extensions.DependencyInjection;
@@ -18,8 +17,6 @@ using Microsoft.Win32;
 
 using NextDesignerConnector.DataModels;
 using NextDesignerElements;
-using NextDesignerElements.DataModels.Descriptions;
-using NextDesignerElements.Scopes;
 using NextDesignerConnector.DataModels.Enums;
 using NextDesignerConnector.Factories;
 using NextDesignerConnector.Interfaces;
@@ -31,7 +28,6 @@ using NextDesignerWPF.Commands;
 using NextDesignerWPF.Components;
 using NextDesignerGeometry.Extensions;
 using System.Windows.Threading;
-using HelixToolkit.Wpf.SharpDX;
 using UI_WPF.ViewModel;
 using UI_WPF.Interfaces;
 using NextDesignerGeometry.Graphics;

@@ -26,13 +26,10 @@ using NextDesignerElements.Parameters;
 using NextDesignerWPF.Components;
 using NextDesignerWPF.Commands;
 using NextDesignerWPF.Model;
-using NextDesignerWPF.DataModels.XamlModel.Model;
 using NextDesignerWPF.Components.HelixWindow;
 
 using UI_WPF.Components;
 using NextDesignerGeometry.Extensions;
-using HelixToolkit.Wpf.SharpDX;
-using UI_WPF;
 
 namespace NextDesignerWPF.ViewModel
 {

@@ -68,7 +68,7 @@ namespace NextDesignerWPF.ViewModel
         public ObservableCollection<ElementBasedItem> _elementsTree;
 
         [ObservableProperty]
-        protected HelixWindow.HelixUserControlViewModel _viewportViewModel;
+        protected Components.HelixWindow.HelixUserControlViewModel _viewportViewModel;
 
         [ObservableProperty]
         public CanvasComponentViewModel _canvasViewModel;
@@ -184,7 +184,7 @@ namespace NextDesignerWPF.ViewModel
                 {
                     if(e.Guid != null)
                     {
-                        IGeometryDocumentElement element = _documentManager.GetSelectedElement((Guid)e.Guid);
+                        NextDesignerGeometry.Interfaces.IElementConvertable element = _documentManager.GetSelectedElement((Guid)e.Guid);
                         // An element outside the tree still becomes selectable through a new item
                         // built from the event's guid.
                         SelectedElement = new ElementBasedItem((Guid)e.Guid, e.ToString());
@@ -324,7 +324,7 @@ namespace NextDesignerWPF.ViewModel
         [RelayCommand]
         public async void AddParcel(Guid value)
         {
-            Parcel result = await _applicationService.AddNewElement<Parcel>();
+            Parcel result = await _applicationService.AddNewElement<Parcel>(null);
             if (result != null)
             {
                 Polyline boundary = result.Boundary;

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using NextDesignerConnector.Interfaces;
 using NextDesignerElements;
-using NextDesignerElements.Analysis.Thermal;
 using NextDesignerElements.Parameters;
 using NextDesignerGeometry.Geometry;
 using NextDesignerWPF.Components.HelixWindow;
@@ -12,13 +11,10 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using UI_WPF.Components;
-using UI_WPF.Constants;
 using UI_WPF.Interfaces;
 using UI_WPF.ViewModel;
-using NextDesignerWPF.Constants;
 using UI_WPF.Services;
 using NextDesignerElements.Interfaces;
-using CallaNex.Generation;
 using NextDesignerConnector.DataModels;
 
 namespace NextDesignerWPF.ViewModel

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using UI_WPF.Commands;
 using UI_WPF.Extensions;
 
 namespace NextDesignerWPF.ViewModel

@@ -30,11 +30,11 @@ namespace NextDesignerWPF.Views
         }
 
         /// <summary>
-        /// Saves this whole view, header buttons included, as a one-page PDF at a fixed path.
+        /// Saves this whole view, header buttons included, as a one-page PDF on the desktop.
         /// </summary>
         private void OnClick(object sender, RoutedEventArgs e)
         {
-            PdfPrinter.PrintToPdf(this, "C:\\Users\\exampleuser\\OneDrive\\Pulpit\\NextDesigner.pdf");
+            PdfPrinter.PrintToPdf(this, System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory), "NextDesigner.pdf"));
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)

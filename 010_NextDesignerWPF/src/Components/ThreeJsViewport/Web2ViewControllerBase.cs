@@ -9,7 +9,6 @@ using NextDesignerConnector.DataModels;
 using NextDesignerConnector.NextDesignerServices;
 using NextDesignerWPF.Adapters;
 using NextDesignerWPF.Interfaces;
-using NextDesignerWPF.Models;
 using System;
 using System.IO;
 using System.Threading.Tasks;

@@ -5,7 +5,6 @@ using NextDesignerConnector.DataModels;
 using NextDesignerWPF.Adapters;
 using NextDesignerWPF.Commands;
 using NextDesignerWPF.Interfaces;
-using NextDesignerWPF.Models;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
