@@ -16,9 +16,11 @@ namespace Embree
     public interface IInstance { Geometry Geometry { get; } bool Enabled { get; } IEmbreeMatrix Transform { get; } }
     public interface IMesh { }
 
-    public class Device
+    public class Device : IDisposable
     {
         public Device(bool traversalStatistics = false) { }
+
+        public void Dispose() { }
     }
 
     public class TriangleMesh : IMesh

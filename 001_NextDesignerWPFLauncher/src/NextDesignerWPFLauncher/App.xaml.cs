@@ -1,5 +1,4 @@
 using Authenticator;
-using AuthenticatorWPF;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -7,10 +6,6 @@ using NextDesignerConnector.Interfaces;
 using NextDesignerWPF.Services;
 using NextDesignerWPF.ViewModel;
 using NextDesignerWPFLauncher;
-using NextDesignerWPFLauncher.Generators;
-using NextDesignerWPFLauncher.Additionals;
-using NextDesignerWPFLauncher.Controls;
-using NextDesignerWPFLauncher.ViewModel;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -24,12 +19,9 @@ using UI_WPF.ViewModel;
 using UI_WPF.Components;
 using UI_WPF.Services;
 using Connector.Interfaces;
-using AuthenticatorConnector.Components;
 using AuthenticatorConnector.Bootstrap;
 using NextDesignerWPF.Components;
 using WPFLocalizeExtension.Engine;
-using FluentUI;
-using FluentUI.Indicator;
 using System.Windows.Interactivity;
 using NextDesignerWPF.Views;
 using UI_WPF.Interfaces;
@@ -42,7 +34,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Connector.Services;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
-using SuperSimpleTcp;
 using Serilog.Events;
 using System.Diagnostics.CodeAnalysis;
 using NextDesignerConnector.Repositories;
@@ -51,6 +42,8 @@ using NextDesignerConnector;
 using NextDesignerConnector.Services;
 using NextDesignerConnector.Factories;
 using NextDesignerWPF.UserControls;
+using NextDesignerWPF;
+using NextDesignerConnector.DataServices;
 
 namespace NextDesignerWPFLauncher {
     [System.Reflection.Obfuscation(Exclude = true, ApplyToMembers = false)]
@@ -96,7 +89,7 @@ namespace NextDesignerWPFLauncher {
 
                     services.AddSingleton<IMainWindow, MainWindow>();
 
-                     services.AddSingleton<IMainPage, PageLayout>();
+                     services.AddSingleton<IMainPage, NextDesignerWPF.Views.PageLayout>();
                      services.AddSingleton<PageLayoutViewModel>();
                      // MainPageViewModel resolves to PageLayoutFlattenViewModel; startup casts it
                      // back to that type, so changing this mapping makes that cast return null.
@@ -123,6 +116,7 @@ namespace NextDesignerWPFLauncher {
                      mapper.RegisterMapping<PageSolutionBrowserViewModel, PageSiteOutput>();
                      mapper.RegisterMapping<PageSolutionsGalleryViewModel, PageSolutionsGallery>();
                      mapper.RegisterMapping<PageNewProjectViewModel, PageNewProject>();
+                     mapper.RegisterMapping<Authenticator.Components.ModalLoginViewModel, Authenticator.Components.ModalLogin>();
 
                      services.AddSingleton<IViewModelToViewMapper>(mapper);
                     // All resolutions share the process-wide default messenger, which holds
@@ -148,6 +142,7 @@ namespace NextDesignerWPFLauncher {
                      services.AddSingleton<NavigationNextBackService>();
                      services.AddSingleton<UI_WPF.Services.NavigationModalService>();
                      services.AddSingleton<UI_WPF.Containers.PageContainer>();
+                     services.AddSingleton<UI_WPF.Containers.ModalContainer>();
                      services.AddSingleton<ModalRepository>();
                      services.AddSingleton<PageLayoutViewModelFactory>();
                      services.AddSingleton<UI_WPF.Factories.ViewModelFactory>();

@@ -1,4 +1,3 @@
-using NextDesignerWPFLauncher.Controls;
 
 namespace NextDesignerWPFLauncher
 {

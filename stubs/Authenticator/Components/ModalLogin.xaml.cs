@@ -1,0 +1,16 @@
+// Stands in for the Authenticator library's login modal view.
+using System.Windows.Controls;
+
+namespace Authenticator.Components
+{
+    /// <summary>
+    /// The view of ModalLoginViewModel: the login modal's title and text; there is no sign-in.
+    /// </summary>
+    public partial class ModalLogin : UserControl
+    {
+        public ModalLogin()
+        {
+            InitializeComponent();
+        }
+    }
+}
