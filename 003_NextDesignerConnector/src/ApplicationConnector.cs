@@ -147,7 +147,7 @@ namespace NextDesignerConnector
             // Relative icon path, used both as the copy target under the export path and as the
             // link written into the markdown and HTML reports, so the reports resolve the icon
             // relative to the export folder.
-            string pathIconsExported = "img\\" + solutionGUID.ToString() + ".bmp";
+            string pathIconsExported = Path.Combine("img", solutionGUID.ToString() + ".bmp");
             var currentLanguage = Thread.CurrentThread.CurrentCulture;
             try
             {
@@ -178,7 +178,7 @@ namespace NextDesignerConnector
                     Thread.CurrentThread.CurrentCulture = currentLanguage;
                     Thread.CurrentThread.CurrentUICulture = currentLanguage;
                     string cssPath = Path.Combine(this._settings.GetPathToExcecutingLocation(),
-                        $"Resources\\files\\github-markdown.css");
+                        "Resources", "files", "github-markdown.css");
                     string html = MarkdownReportTools.ConvertMarkdownToHtml(
                         solution.ToMarkdownReport(_stringLocalization, pathTo2DBitmap: pathIconsExported),
                         new Style(cssPath));
@@ -199,7 +199,7 @@ namespace NextDesignerConnector
                         // Tables are written under a shared "csv" folder in the export path, named
                         // "<solution guid>_<table name>.csv", e.g. "…\csv\<guid>_Daylight.csv", so
                         // tables from different solutions sit side by side.
-                        string folder = Path.Combine(this._documentManager.ExportPath, $"csv\\");
+                        string folder = Path.Combine(this._documentManager.ExportPath, "csv") + Path.DirectorySeparatorChar;
                         await this._dataService.StoreDataAsync(csvContent,
                             folder + solution.Guid.ToString() + "_" + nameOfResult + ".csv");
                     }

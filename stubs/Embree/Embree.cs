@@ -122,12 +122,14 @@ namespace Embree
         {
             var result = new RayStruct1 { geomID = RayStruct1.InvalidGeometryId, tfar = float.PositiveInfinity };
             var nearest = double.PositiveInfinity;
+            double[] o = { ray.Origin.X, ray.Origin.Y, ray.Origin.Z }, d = { ray.Direction.X, ray.Direction.Y, ray.Direction.Z };
             foreach (var mesh in _meshes)
             {
-                if (BoxEntry(ray, mesh.min, mesh.max) > nearest) continue;
+                // A missed box, or one entered no nearer than the hit so far, holds no nearer hit.
+                if (BoxEntry(o, d, mesh.min, mesh.max) >= nearest) continue;
                 foreach (var triangle in mesh.triangles)
                 {
-                    var t = Hit(ray, triangle[0], triangle[1], triangle[2]);
+                    var t = Hit(o, d, triangle[0], triangle[1], triangle[2]);
                     if (t < nearest)
                     {
                         nearest = t;
@@ -143,11 +145,12 @@ namespace Embree
         /// </summary>
         public bool Occludes(IEmbreeRay ray)
         {
+            double[] o = { ray.Origin.X, ray.Origin.Y, ray.Origin.Z }, d = { ray.Direction.X, ray.Direction.Y, ray.Direction.Z };
             foreach (var mesh in _meshes)
             {
-                if (double.IsPositiveInfinity(BoxEntry(ray, mesh.min, mesh.max))) continue;
+                if (double.IsPositiveInfinity(BoxEntry(o, d, mesh.min, mesh.max))) continue;
                 foreach (var triangle in mesh.triangles)
-                    if (!double.IsPositiveInfinity(Hit(ray, triangle[0], triangle[1], triangle[2]))) return true;
+                    if (!double.IsPositiveInfinity(Hit(o, d, triangle[0], triangle[1], triangle[2]))) return true;
             }
             return false;
         }
@@ -155,9 +158,8 @@ namespace Embree
         /// <summary>
         /// Slab test: the ray parameter where the ray enters the box (0 when it starts inside), or +infinity when it misses; a small margin keeps flat boxes.
         /// </summary>
-        private static double BoxEntry(IEmbreeRay ray, double[] min, double[] max)
+        private static double BoxEntry(double[] o, double[] d, double[] min, double[] max)
         {
-            double[] o = { ray.Origin.X, ray.Origin.Y, ray.Origin.Z }, d = { ray.Direction.X, ray.Direction.Y, ray.Direction.Z };
             double near = 0, far = double.PositiveInfinity;
             for (var k = 0; k < 3; k++)
             {
@@ -179,25 +181,20 @@ namespace Embree
         /// <summary>
         /// Moeller-Trumbore ray/triangle test, both faces; the ray parameter of the hit or +infinity.
         /// </summary>
-        private static double Hit(IEmbreeRay ray, double[] a, double[] b, double[] c)
+        private static double Hit(double[] o, double[] d, double[] a, double[] b, double[] c)
         {
-            double[] o = { ray.Origin.X, ray.Origin.Y, ray.Origin.Z }, d = { ray.Direction.X, ray.Direction.Y, ray.Direction.Z };
-            double[] e1 = { b[0] - a[0], b[1] - a[1], b[2] - a[2] }, e2 = { c[0] - a[0], c[1] - a[1], c[2] - a[2] };
-            var p = Cross(d, e2);
-            var det = Dot(e1, p);
+            double e1x = b[0] - a[0], e1y = b[1] - a[1], e1z = b[2] - a[2], e2x = c[0] - a[0], e2y = c[1] - a[1], e2z = c[2] - a[2];
+            double px = d[1] * e2z - d[2] * e2y, py = d[2] * e2x - d[0] * e2z, pz = d[0] * e2y - d[1] * e2x;
+            var det = e1x * px + e1y * py + e1z * pz;
             if (Math.Abs(det) < 1e-12) return double.PositiveInfinity;
-            double[] s = { o[0] - a[0], o[1] - a[1], o[2] - a[2] };
-            var u = Dot(s, p) / det;
+            double sx = o[0] - a[0], sy = o[1] - a[1], sz = o[2] - a[2];
+            var u = (sx * px + sy * py + sz * pz) / det;
             if (u < 0 || u > 1) return double.PositiveInfinity;
-            var q = Cross(s, e1);
-            var v = Dot(d, q) / det;
+            double qx = sy * e1z - sz * e1y, qy = sz * e1x - sx * e1z, qz = sx * e1y - sy * e1x;
+            var v = (d[0] * qx + d[1] * qy + d[2] * qz) / det;
             if (v < 0 || u + v > 1) return double.PositiveInfinity;
-            var t = Dot(e2, q) / det;
+            var t = (e2x * qx + e2y * qy + e2z * qz) / det;
             return t >= 0 ? t : double.PositiveInfinity;
         }
-
-        private static double Dot(double[] a, double[] b) => a[0] * b[0] + a[1] * b[1] + a[2] * b[2];
-
-        private static double[] Cross(double[] a, double[] b) => new[] { a[1] * b[2] - a[2] * b[1], a[2] * b[0] - a[0] * b[2], a[0] * b[1] - a[1] * b[0] };
     }
 }

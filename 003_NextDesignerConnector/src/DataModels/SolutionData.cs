@@ -58,7 +58,7 @@ namespace NextDesignerConnector.DataModels
         {
             Guid = solution.Guid;
             IconPath = iconPath;
-            Name = solution.Data[SolutionDataKeyEnum.Name.ToString()];
+            Name = solution.Data[SolutionDataKeyEnum.SolutionName.ToString()];
             Rank = int.Parse(solution.Data[SolutionDataKeyEnum.Optimization_rank.ToString()]);
             Generation = generation;
             IsStar = false;

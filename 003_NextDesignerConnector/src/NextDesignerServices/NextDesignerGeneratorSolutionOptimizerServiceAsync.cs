@@ -282,6 +282,8 @@ namespace NextDesignerConnector.NextDesignerServices
         public async Task StopGeneration(List<Guid>? starredSolutions = null)
         {
             _logger.LogInformation("Generator Stopping");
+            // Progress still arriving while stopping must not start another stop.
+            IsStopping = true;
             _handler?.Invoke(this, new TaskStatusEventArgs(TaskStatus.Stopping));
             try
             {

@@ -244,8 +244,9 @@ namespace NextDesignerConnector.Repositories
             // get all the solutions already stored on the disk.
             var solutionPaths = await GetSolutionPaths();
 
-            // go through all the loaded solutions.
-            foreach (var solution in _data)
+            // go through all the loaded solutions, as they are now: solutions still being
+            // processed may be added meanwhile.
+            foreach (var solution in GetAll())
             {
                 //check if the solution was not stored on the disk yet
                 var alreadyStored = solutionPaths.Any(x => x.Contains(solution.Guid.ToString()));

@@ -77,10 +77,11 @@ namespace NextDesignerElements.Factories
                 case TimeRequirementPresetType.PolandAutumnDowntown:
                     return GetPolandAutumn(true);
                 case TimeRequirementPresetType.NorwegianSquare:
-                    // Norwegian norm for outdoor squares: 5 hours of sun on the spring equinox, 21 March.
+                    // Norwegian norm for outdoor squares: 5 hours of sun on the spring equinox, 21 March,
+                    // within the day from 06:00 to 18:00 UTC (a sun path needs a window under 24 h).
                     return new List<TimeRequirement>() {
-                        new TimeRequirement(new TimeInterval(new DateTime(now.Year, 3, 21, 0, 0, 0, DateTimeKind.Utc),
-                                                             new DateTime(now.Year, 3, 22, 0, 0, 0, DateTimeKind.Utc)),
+                        new TimeRequirement(new TimeInterval(new DateTime(now.Year, 3, 21, 6, 0, 0, DateTimeKind.Utc),
+                                                             new DateTime(now.Year, 3, 21, 18, 0, 0, DateTimeKind.Utc)),
                                                                             new TimeSpan(5, 0, 0), "W. Europe Standard Time") };
                 default:
                     throw new ArgumentException("Unknown TimeRequirementPresetType");

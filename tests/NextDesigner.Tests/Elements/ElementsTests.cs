@@ -249,7 +249,7 @@ namespace NextDesigner.Tests.Elements
 
             var path = new SunPath(projectData.LocationOnEarth, requirement.TimeIntervalAvailable, new NextDesignerElements.TimeSpan(1, 0, 0), projectData.TrueNorth);
 
-            Assert.Equal(25, path.PositionsInSky.Count);
+            Assert.Equal(13, path.PositionsInSky.Count);
             var highest = path.PositionsInSky.OrderByDescending(p => p.TrueAltitude).First();
             Assert.InRange(highest.TrueAltitude * 180 / Math.PI, 33, 36);   // 90 - 54.4 at the equinox
             Assert.InRange(highest.TrueAzimuth, Math.PI - 0.3, Math.PI + 0.3); // south

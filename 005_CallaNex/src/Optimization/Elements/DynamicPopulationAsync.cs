@@ -547,10 +547,9 @@ namespace CallaNex.Optimization.Elements
                                 OptimizationSettings
                                 ))
                             {
-                                lock (_counterLock)
-                                {
-                                    _invalidResultsCount++;
-                                }
+                                // Counted without taking _counterLock while _resultLock is held:
+                                // a failing worker takes the two locks in the opposite order.
+                                Interlocked.Increment(ref _invalidResultsCount);
 
                                 // Only the first identical match found is considered, in pool
                                 // order. Replacement keeps the pool size unchanged, so nothing is

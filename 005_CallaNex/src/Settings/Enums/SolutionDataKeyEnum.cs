@@ -11,6 +11,6 @@ namespace CallaNex.Settings.Enums
         Optimization_objectives,
         originKey,
         Display,
-        Name,
+        SolutionName,
     }
 }
