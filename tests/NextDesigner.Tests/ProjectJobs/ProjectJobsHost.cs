@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading.Tasks;
+using AuthenticatorConnector.Bootstrap;
 using Connector.Bootstraper;
 using Connector.Containers;
 using Connector.Interfaces;
@@ -38,18 +38,8 @@ namespace NextDesigner.Tests.ProjectJobs
     }
 
     /// <summary>
-    /// Nobody is signed in, as with the sign-in stand-in.
-    /// </summary>
-    public sealed class SignedOut : IAuthenticationService
-    {
-        public Task Configure() => Task.CompletedTask;
-        public bool GetIsAuthenticated() => false;
-        public Task<string> GetToken() => Task.FromResult<string>(null);
-        public Task Logout(object parameter) => Task.CompletedTask;
-    }
-
-    /// <summary>
-    /// The services of 003 joined as App joins them, on the real folder store, with a scripted user.
+    /// The services of 003 joined as App joins them (with the sign-in stand-in: nobody is signed
+    /// in), on the real folder store, with a scripted user.
     /// The per-user folders (examples, recent projects) lie in a temporary home and the settings
     /// NextDesignerSettings reads are the App.config shipped with 003. The dispatcher is WPF's, so
     /// none is given: the jobs tested here do not use it.
@@ -72,8 +62,8 @@ namespace NextDesigner.Tests.ProjectJobs
         public ProjectJobsHost()
         {
             Directory.CreateDirectory(Root);
-            _host = BasicBuilder.AddDefaultServices(Host.CreateDefaultBuilder()
-                    .ConfigureAppConfiguration(c => c.AddInMemoryCollection(new Dictionary<string, string> { ["AppSettings:AppName"] = "NextDesignerTests" })))
+            _host = AuthenticatorBootstrap.ConfigureAuthenticatorBuilder(BasicBuilder.AddDefaultServices(Host.CreateDefaultBuilder()
+                    .ConfigureAppConfiguration(c => c.AddInMemoryCollection(new Dictionary<string, string> { ["AppSettings:AppName"] = "NextDesignerTests" }))), false)
                 .ConfigureServices((context, services) =>
                 {
                     services.AddLocalization(o => { o.ResourcesPath = "Resources"; });
@@ -90,7 +80,6 @@ namespace NextDesigner.Tests.ProjectJobs
                     services.AddSingleton<ExampleProjectService>();
                     services.AddSingleton<SolutionRepository<Solution>>();
                     services.AddSingleton<SolutionDataRepository<SolutionData>>();
-                    services.AddSingleton<IAuthenticationService, SignedOut>();
                     services.AddSingleton<IMessagePrompter>(Prompter);
                 }).Build();
         }
