@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace Authenticator.Components
 {
     /// <summary>
-    /// The view of ModalLoginViewModel: the login modal's title and text; there is no sign-in.
+    /// The view of ModalLoginViewModel: the login modal's title and text and a button that closes it; there is no sign-in.
     /// </summary>
     public partial class ModalLogin : UserControl
     {
