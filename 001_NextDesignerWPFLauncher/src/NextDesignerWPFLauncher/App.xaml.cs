@@ -110,8 +110,9 @@ namespace NextDesignerWPFLauncher {
 
                      mapper.RegisterMapping<PageStartViewModel, NextDesignerWPF.Views.PageStart>();
                      mapper.RegisterMapping<PageSiteInputViewModel, PageSiteInput>();
-                     // Two view models map to the same PageSiteInput view.
+                     // Three view models map to the same PageSiteInput view.
                      mapper.RegisterMapping<PageArchitectureInputViewModel, PageSiteInput>();
+                     mapper.RegisterMapping<PageUrbanInputViewModel, PageSiteInput>();
                      mapper.RegisterMapping<PageGenerateViewModel, PageGenerate>();
                      mapper.RegisterMapping<PageSolutionBrowserViewModel, PageSiteOutput>();
                      mapper.RegisterMapping<PageSolutionsGalleryViewModel, PageSolutionsGallery>();

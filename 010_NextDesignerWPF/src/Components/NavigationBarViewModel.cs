@@ -31,6 +31,7 @@ namespace NextDesignerWPF.Components
         [NotifyCanExecuteChangedFor(nameof(NavigateStartPageCommand))]
         [NotifyCanExecuteChangedFor(nameof(NavigatePageArchitectureInputCommand))]
         [NotifyCanExecuteChangedFor(nameof(NavigatePageSiteInputCommand))]
+        [NotifyCanExecuteChangedFor(nameof(NavigatePageUrbanInputCommand))]
         [NotifyCanExecuteChangedFor(nameof(NavigatePageGenerateCommand))]
         [NotifyCanExecuteChangedFor(nameof(NavigatePageSolutionsCommand))]
         bool _canOpenSections;

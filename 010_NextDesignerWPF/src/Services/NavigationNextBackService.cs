@@ -74,9 +74,20 @@ namespace NextDesignerWPF.Services
             _previousPageViewModel = args.Data;
         }
         
+        /// <summary>
+        /// Shows a new page of the previous page's type, found by simple name as in the order: the
+        /// previous page itself was disposed when it was left. A type with no creator is not
+        /// navigated to.
+        /// </summary>
         public void NavigateBack()
         {
-            _pageRepository.CurrentViewModel = PreviousPageViewModel;
+            string name = PreviousPageViewModel?.GetType().Name;
+            var viewModelFuncAction = _factoryWrapper.FirstOrDefault(x => x.Key.Name == name).Value;
+
+            if (viewModelFuncAction != null)
+            {
+                _pageRepository.CurrentViewModel = viewModelFuncAction.Invoke();
+            }
         }
         
         //Navigate
