@@ -286,13 +286,10 @@ namespace NextDesignerConnector
 
                 Project project = await this._documentManager.LoadProject(projectPath, cancellationTokenSource);
 
-                // The project is only activated here when nothing is active yet; if OnFileLoaded
-                // already set it during loading, the handler is not invoked by this method.
-                if (this._documentManager.ActiveProject == null)
-                {
-                    this._documentManager.SetActiveDocument(project);
-                    handler(this, new FileLoadedEventArgs(true, project));
-                }
+                // The loaded project is activated and reported whether or not another project was
+                // active.
+                this._documentManager.SetActiveDocument(project);
+                handler(this, new FileLoadedEventArgs(true, project));
             }
             catch (Exception ex)
             {

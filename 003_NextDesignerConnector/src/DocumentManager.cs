@@ -634,13 +634,14 @@ namespace NextDesignerConnector
         }
 
         /// <summary>
-        /// Saves each SolutionData flagged IsChanged, writing its IsStar into the solution's Data
-        /// under "Starred". IsChanged is cleared before the save. A stored Starred value that is
-        /// not a bool makes bool.Parse throw.
+        /// Saves each SolutionData flagged IsChanged, in SolutionsData or in the solution data
+        /// repository that the gallery's cards come from, writing its IsStar into the solution's
+        /// Data under "Starred". IsChanged is cleared before the save. A stored Starred value that
+        /// is not a bool makes bool.Parse throw.
         /// </summary>
         public async Task UpdateSolutions()
         {
-            var solutionDataUpdated = SolutionsData.Where(x => x.IsChanged);
+            var solutionDataUpdated = SolutionsData.Concat(_solutionDataRepository.GetAll()).Where(x => x.IsChanged);
             foreach (var solutionData in solutionDataUpdated)
             {
                 var newSolution = _activeProject.Solutions.FirstOrDefault(x => x.Guid.Equals(solutionData.Guid));

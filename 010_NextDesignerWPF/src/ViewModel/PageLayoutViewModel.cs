@@ -107,37 +107,37 @@ namespace NextDesignerWPF.ViewModel
         public void OpenProfile()
         {
             // Each command opens its address in the system's default browser through the shell.
-            Process.Start("https://account.vendor-suite.example/sign-in");
+            Process.Start(new ProcessStartInfo("https://account.vendor-suite.example/sign-in") { UseShellExecute = true });
         }
         [RelayCommand]
         public void HomePage()
         {
-            Process.Start("http://www.product-home.example");
+            Process.Start(new ProcessStartInfo("http://www.product-home.example") { UseShellExecute = true });
         }
         [RelayCommand]
         public void RenviLiaPage()
         {
-            Process.Start("http://www.vendor-studio.example");
+            Process.Start(new ProcessStartInfo("http://www.vendor-studio.example") { UseShellExecute = true });
         }
         [RelayCommand]
         public void UserGuidePage()
         {
-            Process.Start("https://www.vendor-suite.example/user-instructions");
+            Process.Start(new ProcessStartInfo("https://www.vendor-suite.example/user-instructions") { UseShellExecute = true });
         }
         [RelayCommand]
         public void ContactPage()
         {
-            Process.Start("https://www.product-home.example/contact");
+            Process.Start(new ProcessStartInfo("https://www.product-home.example/contact") { UseShellExecute = true });
         }
         [RelayCommand]
         public void BugReportPage()
         {
-            Process.Start("https://docs.google.com/forms/d/e/BUG_REPORT_FORM_ID/viewform?usp=sharing");
+            Process.Start(new ProcessStartInfo("https://docs.google.com/forms/d/e/BUG_REPORT_FORM_ID/viewform?usp=sharing") { UseShellExecute = true });
         }
         [RelayCommand]
         public void AddSuggestionPage()
         {
-            Process.Start("https://docs.google.com/forms/d/e/SUGGESTION_FORM_ID/viewform?usp=sharing");
+            Process.Start(new ProcessStartInfo("https://docs.google.com/forms/d/e/SUGGESTION_FORM_ID/viewform?usp=sharing") { UseShellExecute = true });
         }
         [RelayCommand]
         public async Task Logout()
@@ -275,27 +275,27 @@ namespace NextDesignerWPF.ViewModel
         [RelayCommand]
         public void HomePage()
         {
-           Process.Start("http://www.product-home.example");
+           Process.Start(new ProcessStartInfo("http://www.product-home.example") { UseShellExecute = true });
         }
         [RelayCommand]
         public void RenviLiaPage()
         {
-            Process.Start("http://www.vendor-studio.example");
+            Process.Start(new ProcessStartInfo("http://www.vendor-studio.example") { UseShellExecute = true });
         }
         [RelayCommand]
         public void ContactPage()
         {
-            Process.Start("https://www.product-home.example/contact");
+            Process.Start(new ProcessStartInfo("https://www.product-home.example/contact") { UseShellExecute = true });
         }
         [RelayCommand]
         public void BugReportPage()
         {
-            Process.Start("https://docs.google.com/forms/d/e/BUG_REPORT_FORM_ID/viewform?usp=sharing");
+            Process.Start(new ProcessStartInfo("https://docs.google.com/forms/d/e/BUG_REPORT_FORM_ID/viewform?usp=sharing") { UseShellExecute = true });
         }
         [RelayCommand]
         public void AddSuggestionPage()
         {
-            Process.Start("https://docs.google.com/forms/d/e/SUGGESTION_FORM_ID/viewform?usp=sharing");
+            Process.Start(new ProcessStartInfo("https://docs.google.com/forms/d/e/SUGGESTION_FORM_ID/viewform?usp=sharing") { UseShellExecute = true });
         }
 
         #endregion

@@ -111,8 +111,8 @@ namespace NextDesignerWPF.ViewModel
                 return;
             }
 
-            // The project is created in Location; FullPath is used only for validation.
-            var projectInfo = new DradalioProjectInfo(Name, Description, Location, null);
+            // The project is created in its own folder, FullPath, inside Location.
+            var projectInfo = new DradalioProjectInfo(Name, Description, FullPath, null);
 
             _aplicationService.CreateProject(projectInfo, OnCreated);
             _render?.ClearScene();

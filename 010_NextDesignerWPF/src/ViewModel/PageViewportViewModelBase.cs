@@ -352,7 +352,7 @@ namespace NextDesignerWPF.ViewModel
                 var location = new LocationOnEarth(parameter.Value.Latitude, parameter.Value.Longitude);
                 location.GenerateGoogleMapsLink();
                 // Opens the coordinates in the default browser via the shell.
-                System.Diagnostics.Process.Start(string.Format("http://www.google.com/maps/place/{0},{1}", parameter.Value.Latitude, parameter.Value.Longitude));
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(string.Format("http://www.google.com/maps/place/{0},{1}", parameter.Value.Latitude, parameter.Value.Longitude)) { UseShellExecute = true });
             }
         }
 
@@ -381,14 +381,14 @@ namespace NextDesignerWPF.ViewModel
         [RelayCommand]
         public async void GoToMapPortal()
         {
-            Process.Start("https://mapviewer.mapportal.example/");
+            Process.Start(new ProcessStartInfo("https://mapviewer.mapportal.example/") { UseShellExecute = true });
         }
 
         [RelayCommand]
         public async void GoToMapDxfHelp()
         {
 
-            Process.Start("https://www.drawinghelp.example/dxf-file-instructions");
+            Process.Start(new ProcessStartInfo("https://www.drawinghelp.example/dxf-file-instructions") { UseShellExecute = true });
         }
 
 

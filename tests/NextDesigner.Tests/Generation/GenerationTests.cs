@@ -214,13 +214,14 @@ namespace NextDesigner.Tests.Generation
             var streamed = new List<SolutionData>();
             await foreach (var item in loader.StreamSolutionsAsync(new[] { guid, guid }))
                 streamed.Add(item);
-            Assert.Equal(guid, Assert.Single(streamed).Guid);
+            var card = Assert.Single(streamed);
+            Assert.Equal(guid, card.Guid);
 
-            // The card's star is written into the solution file when the project is saved.
-            data.IsStar = true;
+            // The gallery card's star is written into the solution file when the project is saved.
+            card.IsStar = true;
             await Run.Documents.SaveActiveProject();
             Assert.Equal("True", Run.Saved(guid).Data[SolutionDatasEnum.Starred.ToString()]);
-            Assert.False(data.IsChanged);
+            Assert.False(card.IsChanged);
         }
 
         // The browser page's views; the generate page's preview (FlattenSection) is FlatMass.

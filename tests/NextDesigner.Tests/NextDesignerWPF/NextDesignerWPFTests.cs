@@ -2,6 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Connector.Interfaces;
+using Connector.Services;
+using Microsoft.Extensions.DependencyInjection;
+using NextDesigner.Tests.ProjectJobs;
+using NextDesignerGeometry.Extensions;
+using NextDesignerWPF.Interfaces;
+using NextDesignerWPF.Model;
 using NextDesignerConnector.DataModels;
 using NextDesignerWPF.Services;
 using NextDesignerWPF.ViewModel;
@@ -61,11 +69,11 @@ namespace NextDesigner.Tests.NextDesignerWPF
         }
 
         [Fact]
-        public void Ends_HaveNoFurtherPageAndBackReturnsToThePreviousPage()
+        public void Ends_HaveNoFurtherPageAndBackShowsANewPageOfThePreviousType()
         {
-            var start = new Pages.PageStartViewModel();
-            var pages = new PageContainer { CurrentViewModel = start };
-            var service = new NavigationNextBackService(pages, new Factory());
+            var factory = new Factory();
+            var pages = new PageContainer { CurrentViewModel = new Pages.PageStartViewModel() };
+            var service = new NavigationNextBackService(pages, factory);
 
             Assert.False(service.CanGoPrevious);
             Assert.True(service.CanGoNext);
@@ -74,7 +82,7 @@ namespace NextDesigner.Tests.NextDesignerWPF
             Assert.False(service.CanGoNext);
 
             service.NavigateBack();
-            Assert.Same(start, pages.CurrentViewModel);
+            Assert.Equal(typeof(PageStartViewModel), Assert.Single(factory.Asked));
         }
     }
 
@@ -147,6 +155,49 @@ namespace NextDesigner.Tests.NextDesignerWPF
 
             Assert.Equal(expected, Ranks(vm));
             Assert.Equal(option == "UNKNOWN" ? "RANK" : option, vm.SelectedSortingOption);
+        }
+    }
+
+    public class PageNewProjectViewModelTests
+    {
+        /// <summary>
+        /// No viewer is shown here: the page only asks whether it is ready and clears it.
+        /// </summary>
+        private sealed class NoRender : IRender
+        {
+            public IRenderHost RenderHost => null;
+            public bool IsInitialized { get; set; }
+            public event EventHandler<ViewPortEvent> SelectionChanged { add { } remove { } }
+            public Task InitializeAsync() => Task.CompletedTask;
+            public Task LoadSceneAsync(ElementScene scene, bool wireframe = false, bool zoomExtents = true) => Task.CompletedTask;
+            public void ClearScene() { }
+            public void SetCamera(CameraConfig cameraConfig) { }
+            public void ZoomExtents() { }
+            public Task SelectObject(Guid objectGuid) => Task.CompletedTask;
+            public void Resize(int width, int height) { }
+            public void Dispose() { }
+        }
+
+        private sealed class Navigation : INavigationService
+        {
+            public readonly TaskCompletionSource<Type> Page = new();
+            public void NavigateTo<TViewModel>() where TViewModel : PageViewModelBase => Page.TrySetResult(typeof(TViewModel));
+        }
+
+        [Fact]
+        public async Task CreateProject_MakesTheProjectInANewFolderNamedAfterIt()
+        {
+            using var host = new ProjectJobsHost();
+            var navigation = new Navigation();
+            var page = new PageNewProjectViewModel(host.App, navigation, host.Services.GetRequiredService<RecentProjectService>(),
+                new NoRender(), host.Services.GetRequiredService<IExceptionHandler>())
+            { Location = host.Root, Name = "Site" };
+
+            page.CreateProject();
+
+            Assert.Equal(typeof(PageSiteInputViewModel), await navigation.Page.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+            Assert.Equal(host.In("Site"), host.Documents.ActiveProject.ProjectPath);
+            Assert.Empty(host.Prompter.Messages);
         }
     }
 }

@@ -120,7 +120,8 @@ namespace NextDesigner.Tests.ProjectJobs
                 Assert.Equal(TaskStatus.Completed, await Import(first, first.Write("site.dxf", Site)));
                 await first.Documents.SaveActiveProject();
 
-                using var second = new ProjectJobsHost();
+                // Another project is open when this one is opened.
+                using var second = await WithNewProject("Other");
                 var (success, loaded) = await Open(second, folder);
 
                 Assert.True(success);
