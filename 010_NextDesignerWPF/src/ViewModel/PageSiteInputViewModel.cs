@@ -168,6 +168,7 @@ namespace NextDesignerWPF.ViewModel
 
         protected override void StoreSelectedElementData()
         {
+            base.StoreSelectedElementData();
         }
 
         protected override void OnSelectionChanged(object sender, ViewPortEvent e)

@@ -159,6 +159,8 @@ namespace NextDesignerWPF.ViewModel
 
         protected virtual void StoreSelectedElementData()
         {
+            // The panel being left writes its parameters back into its element or project data.
+            SelectedElementViewModel?.UpdateData();
         }
         /// <summary>
         /// Runs on every active-document change; CurrentProject becomes null when there is no

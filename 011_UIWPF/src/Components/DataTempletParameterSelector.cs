@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using NextDesignerElements.Parameters;
+using UI_WPF.Services;
 
 namespace UI_WPF.Components;
 
@@ -33,6 +34,9 @@ public class DataTempletParameterSelector : DataTemplateSelector
         var cont = parent.DataContext;
         if (item is Parameter parameter)
         {
+            // A parameter the current user mode does not show gets the empty template.
+            if (!VisibilityService.IsParameterVisable(parameter.Exposure)) return ParameterEmpty;
+
             // Order matters: the first matching type check wins, so a type derived from a listed
             // type gets the earlier match.
             if (parameter is ParameterInteger) return ParameterIntegerTemplate;

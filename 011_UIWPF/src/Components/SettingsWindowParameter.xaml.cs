@@ -30,6 +30,21 @@ public partial class SettingsWindowParameter : IDisposable
     public SettingsWindowParameter()
     {
         InitializeComponent();
+        DataContextChanged += OnDataContextChanged;
+    }
+
+    private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+    {
+        if (e.OldValue is SettingsWindowParameterViewModel oldViewModel) oldViewModel.PanelChanged -= OnPanelChanged;
+        if (e.NewValue is SettingsWindowParameterViewModel newViewModel) newViewModel.PanelChanged += OnPanelChanged;
+    }
+
+    /// <summary>
+    /// Rebuilds the parameter rows, so the template selector picks again for the new user mode.
+    /// </summary>
+    private void OnPanelChanged(object sender, EventArgs e)
+    {
+        ParameterList.Items.Refresh();
     }
 
     public void Dispose()

@@ -13,6 +13,7 @@ using CommunityToolkit.Mvvm.Input;
 using NextDesignerElements;
 using NextDesignerElements.Parameters;
 using UI_WPF.Interfaces;
+using UI_WPF.Services;
 using UI_WPF.Validators;
 
 namespace UI_WPF.Components;
@@ -27,6 +28,9 @@ public partial class SettingsWindowParameterViewModel : ObservableValidator, ISe
         ElementGUID = elementGuid;
         Data = settings;
         Title = settings?.ParameterGroupName;
+        // A change of the user mode raises PanelChanged, so the panel shows what the new mode
+        // makes visible.
+        VisibilityService.VisibilityChanged += OnVisibilityChanged;
 
         if (settings == null)
         {
@@ -215,5 +219,6 @@ public partial class SettingsWindowParameterViewModel : ObservableValidator, ISe
         // Writes edits back to the group before dropping the parameter list.
         UpdateData();
         Parameters = null;
+        VisibilityService.VisibilityChanged -= OnVisibilityChanged;
     }
 }

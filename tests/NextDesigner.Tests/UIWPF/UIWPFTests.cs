@@ -1,7 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using NextDesigner.Tests.ProjectJobs;
+using NextDesignerConnector.DataModels;
 using NextDesignerElements;
 using NextDesignerElements.Enums;
 using NextDesignerElements.Factories;
@@ -11,6 +17,7 @@ using UI_WPF.Components;
 using UI_WPF.Extensions;
 using UI_WPF.Services;
 using UI_WPF.Validators;
+using NextDesignerWPF.ViewModel;
 using Xunit;
 using TimeSpan = System.TimeSpan;
 
@@ -155,6 +162,36 @@ namespace NextDesigner.Tests.UIWPF
 
             Assert.True(vm.HasErrors);
             Assert.Equal(new[] { 0.5, 0.6 }, vm.GetData().Select(x => x.Ratio));
+        }
+    }
+
+    // SettingsWindowParameterViewModel listens to VisibilityService's static event, so it shares the collection.
+    [Collection("VisibilityService")]
+    public class SettingsPanelTests
+    {
+        [Fact]
+        public async Task ZoneEdit_ThroughTheSettingsPanel_IsInTheProjectZoneAfterTheSelectionMovesOn()
+        {
+            using var host = new ProjectJobsHost();
+            await host.App.CreateProject(new DradalioProjectInfo("Site", "", host.In("Site"), null), (_, _) => { });
+            host.Prompter.File = Path.Combine(AppContext.BaseDirectory, "Resources", "files", "Example3", "InitialSolution.json");
+            await host.App.ImportInputModel((_, _) => { });
+            var model = host.Documents.ActiveProject.InputModel;
+            var zone = model.BuildingZones.First();
+            var checkZone = model.CheckZones.First();
+
+            // The site page's viewport and render are WPF's, so the page is made without its
+            // constructor and given the panel its LoadData builds for the selected zone.
+            var page = (PageSiteInputViewModel)RuntimeHelpers.GetUninitializedObject(typeof(PageSiteInputViewModel));
+            page.SelectedElementViewModel = new SettingsWindowParameterViewModel(host.Documents.GetSelectedElement(zone.Guid) as ParameterGroup, zone.Guid);
+            page.SelectedElementViewModel.Parameters.OfType<ParameterDouble>().Single(p => p.PropertyName == nameof(BuildingZone.BuildingAtticHeight)).Value = 2.5;
+
+            // A new selection first stores the panel being left (OnSelectedElementChangedAsync),
+            // then gets the panel of the element selected.
+            typeof(PageSiteInputViewModel).GetMethod("StoreSelectedElementData", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, null);
+            page.SelectedElementViewModel = new SettingsWindowParameterViewModel(host.Documents.GetSelectedElement(checkZone.Guid) as ParameterGroup, checkZone.Guid);
+
+            Assert.Equal(2.5, model.BuildingZones.First().BuildingAtticHeight);
         }
     }
 }
