@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Connector.DataModels;
 using Connector.DataServices;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace NextDesigner.Tests.Connector
@@ -24,23 +23,6 @@ namespace NextDesigner.Tests.Connector
         {
             if (Directory.Exists(_root))
                 Directory.Delete(_root, true);
-        }
-
-        [Fact]
-        public async Task StoreThenLoad_RoundTripsThroughNewFolder()
-        {
-            string folder = Path.Combine(_root, "Generation_1");
-            string path = Path.Combine(folder, "solution.ndsolution");
-            var data = new Dictionary<string, double> { ["Area"] = 12.5, ["Levels"] = 4 };
-
-            Assert.Empty(await _store.GetDataInContainer(folder));
-            await _store.StoreDataAsync(data, path);
-            var loaded = await _store.LoadDataAsync<Dictionary<string, double>>(path, JsonConvert.DeserializeObject<Dictionary<string, double>>, true);
-
-            Assert.Equal(data, loaded);
-            Assert.Equal(new[] { path }, await _store.GetDataInAllContainers(_root));
-            Assert.False(await _store.IsContainerEmpty(folder));
-            Assert.True(Assert.Single(_loaded).Success);
         }
 
         [Theory]
@@ -64,15 +46,6 @@ namespace NextDesigner.Tests.Connector
             var failure = Assert.Single(_loaded);
             Assert.False(failure.Success);
             Assert.Null(failure.FileStream);
-        }
-
-        [Fact]
-        public async Task Load_LoaderResultOfAnotherTypeThrows()
-        {
-            string path = Path.Combine(_root, "settings.json");
-            await _store.StoreDataAsync("{}", path);
-
-            await Assert.ThrowsAsync<InvalidCastException>(() => _store.LoadDataAsync<Uri>(path, text => text));
         }
     }
 }

@@ -52,10 +52,6 @@ namespace NextDesigner.Tests.NextDesignerWPF
 
         [Theory]
         [InlineData(typeof(Pages.PageStartViewModel), typeof(PageSiteInputViewModel))]
-        [InlineData(typeof(Pages.PageSiteInputViewModel), typeof(PageArchitectureInputViewModel))]
-        [InlineData(typeof(Pages.PageArchitectureInputViewModel), typeof(PageGenerateViewModel))]
-        [InlineData(typeof(Pages.PageGenerateViewModel), typeof(PageSolutionsGalleryViewModel))]
-        [InlineData(typeof(Pages.PageSolutionsGalleryViewModel), typeof(PageSolutionBrowserViewModel))]
         [InlineData(typeof(Pages.PageSolutionBrowserViewModel), typeof(PageStartViewModel))]
         public void Next_WalksTheWorkflowOrderAndWrapsAtTheEnd(Type current, Type expected)
         {

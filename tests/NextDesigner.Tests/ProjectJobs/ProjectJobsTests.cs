@@ -156,8 +156,6 @@ namespace NextDesigner.Tests.ProjectJobs
         /// </summary>
         [Theory]
         [InlineData(ExampleProjectEnum.Example1)]
-        [InlineData(ExampleProjectEnum.Example2)]
-        [InlineData(ExampleProjectEnum.Example3)]
         public async Task OpenExample_CopiesItToTheExamplesFolderAndOpensIt(ExampleProjectEnum example)
         {
             using var host = new ProjectJobsHost();

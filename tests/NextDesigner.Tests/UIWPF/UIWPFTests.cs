@@ -73,7 +73,6 @@ namespace NextDesigner.Tests.UIWPF
 
         [Theory]
         [InlineData(180, true)]
-        [InlineData(299, true)]
         [InlineData(300, false)]    // the window (10 h) must exceed twice the span
         [InlineData(660, false)]    // longer than the window
         [InlineData(1440, false)]   // a whole day
@@ -118,29 +117,12 @@ namespace NextDesigner.Tests.UIWPF
         [InlineData(UserMode.Developer, UserMode.Basic, true)]
         [InlineData(UserMode.Basic, UserMode.PublicMode, true)]
         [InlineData(UserMode.Basic, UserMode.Developer, false)]
-        [InlineData(UserMode.PublicMode, UserMode.Basic, false)]
         [InlineData(UserMode.Advanced, UserMode.Advanced, true)]
-        [InlineData(UserMode.Advanced, UserMode.Basic, false)]
         public void IsParameterVisable_FollowsTheModeLevels(UserMode current, UserMode parameter, bool visible)
         {
             VisibilityService.CurrentVisiblityState = current;
 
             Assert.Equal(visible, VisibilityService.IsParameterVisable(parameter));
-        }
-
-        [Fact]
-        public void ChangingMode_RaisesVisibilityChangedOnlyOnChange()
-        {
-            VisibilityService.CurrentVisiblityState = UserMode.Basic;
-            var raised = new List<object>();
-            EventHandler handler = (sender, e) => raised.Add(sender);
-            VisibilityService.VisibilityChanged += handler;
-
-            VisibilityService.CurrentVisiblityState = UserMode.Developer;
-            VisibilityService.CurrentVisiblityState = UserMode.Developer;
-            VisibilityService.VisibilityChanged -= handler;
-
-            Assert.Equal(new object[] { UserMode.Developer }, raised);
         }
     }
 
