@@ -125,7 +125,8 @@ namespace NextDesignerConnector
         /// <summary>
         /// Builds one SolutionData without using the cache. The solution is loaded or taken from
         /// ActiveProject.Solutions, and its icon is rendered and stored only when no bitmap exists
-        /// yet. An empty SolutionName falls back to "Solution " plus Get5DigitId.
+        /// yet. Starred is read as GetSolutionsDataWithCache reads it. An empty SolutionName falls
+        /// back to "Solution " plus Get5DigitId.
         /// </summary>
         public async Task<SolutionData> GetSolutionData(Guid solutionGuid)
         {
@@ -143,6 +144,8 @@ namespace NextDesignerConnector
                 });
             }
             var data = new SolutionData(solution, iconPath, "");
+            if (solution.Data.TryGetValue(SolutionDatasEnum.Starred.ToString(), out var starredValue) && bool.TryParse(starredValue, out bool starred))
+                data.IsStar = starred;
             solution.Data.TryGetValue("SolutionName", out string solutionName);
             if (string.IsNullOrEmpty(solutionName))
             {
@@ -636,12 +639,16 @@ namespace NextDesignerConnector
         /// <summary>
         /// Saves each SolutionData flagged IsChanged, in SolutionsData or in the solution data
         /// repository that the gallery's cards come from, writing its IsStar into the solution's
-        /// Data under "Starred". IsChanged is cleared before the save. A stored Starred value that
-        /// is not a bool makes bool.Parse throw.
+        /// Data under "Starred". A repository card counts only once its solution is stored in a
+        /// Generation_ folder; the cards of a running generation are left to StopGeneration.
+        /// IsChanged is cleared before the save. A stored Starred value that is not a bool makes
+        /// bool.Parse throw.
         /// </summary>
         public async Task UpdateSolutions()
         {
-            var solutionDataUpdated = SolutionsData.Concat(_solutionDataRepository.GetAll()).Where(x => x.IsChanged);
+            var storedPaths = (await _dataService.GetDataInAllContainers(_activeProject.ProjectPath)).Where(name => name.Contains("Generation_")).ToList();
+            var storedCards = _solutionDataRepository.GetAll().Where(x => storedPaths.Any(path => path.Contains(x.Guid.ToString())));
+            var solutionDataUpdated = SolutionsData.Concat(storedCards).Where(x => x.IsChanged);
             foreach (var solutionData in solutionDataUpdated)
             {
                 var newSolution = _activeProject.Solutions.FirstOrDefault(x => x.Guid.Equals(solutionData.Guid));

@@ -175,8 +175,8 @@ namespace NextDesignerWPF.Services
         }
 
         /// <summary>
-        /// The pages in workflow order (start, site, architecture, generate, gallery, solution),
-        /// each with its creator from the page factory.
+        /// The pages in workflow order (start, urban, site, architecture, generate, gallery,
+        /// solution), each with its creator from the page factory.
         /// </summary>
         private LinkedList<Type> NavigationOrder()
         {
@@ -187,6 +187,7 @@ namespace NextDesignerWPF.Services
                 _factoryWrapper[typeof(T)] = () => _pageFactory.CreateViewModel<T>();
             }
             Add<NextDesignerWPF.ViewModel.PageStartViewModel>();
+            Add<NextDesignerWPF.ViewModel.PageUrbanInputViewModel>();
             Add<NextDesignerWPF.ViewModel.PageSiteInputViewModel>();
             Add<NextDesignerWPF.ViewModel.PageArchitectureInputViewModel>();
             Add<NextDesignerWPF.ViewModel.PageGenerateViewModel>();

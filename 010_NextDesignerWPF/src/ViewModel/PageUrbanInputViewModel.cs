@@ -46,7 +46,8 @@ namespace NextDesignerWPF.ViewModel
             IsExcludedZoneButtonVisible = false;
             IsCheckZoneButtonVisible = true;
             IsBuildingZoneButtonVisible = false;
-
+            LoadData();
+            LoadElementScene();
         }
 
         protected override async Task LoadData()

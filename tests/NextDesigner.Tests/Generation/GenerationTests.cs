@@ -222,6 +222,13 @@ namespace NextDesigner.Tests.Generation
             await Run.Documents.SaveActiveProject();
             Assert.Equal("True", Run.Saved(guid).Data[SolutionDatasEnum.Starred.ToString()]);
             Assert.False(card.IsChanged);
+
+            // Opened again, the gallery's card carries the saved star.
+            await Run.Host.App.OpenProjectFile((_, _) => { });
+            streamed.Clear();
+            await foreach (var item in loader.StreamSolutionsAsync(new[] { guid }))
+                streamed.Add(item);
+            Assert.True(Assert.Single(streamed).IsStar);
         }
 
         // The browser page's views; the generate page's preview (FlattenSection) is FlatMass.
@@ -294,9 +301,12 @@ namespace NextDesigner.Tests.Generation
             await using var run = await ExampleRun.Open();
             await run.Start(solutionsLimit: 100);
             await run.WaitFor(() => run.Processed.Count > 0);
-            var starred = run.Progress.First(p => p.data.Count > 0).data[0].Guid;
+            var card = run.Progress.First(p => p.data.Count > 0).data[0];
+            var starred = card.Guid;
 
-            // The stop button cancels the run and then stops it with the starred solutions.
+            // The card's star button marks it; the stop button cancels the run and then stops it
+            // with the starred solutions.
+            card.IsStar = true;
             run.Cancellation.Cancel();
             await run.Generator.StopGeneration(new List<Guid> { starred });
 

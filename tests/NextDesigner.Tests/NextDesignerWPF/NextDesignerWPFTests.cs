@@ -51,7 +51,7 @@ namespace NextDesigner.Tests.NextDesignerWPF
         }
 
         [Theory]
-        [InlineData(typeof(Pages.PageStartViewModel), typeof(PageSiteInputViewModel))]
+        [InlineData(typeof(Pages.PageStartViewModel), typeof(PageUrbanInputViewModel))]
         [InlineData(typeof(Pages.PageSolutionBrowserViewModel), typeof(PageStartViewModel))]
         public void Next_WalksTheWorkflowOrderAndWrapsAtTheEnd(Type current, Type expected)
         {
