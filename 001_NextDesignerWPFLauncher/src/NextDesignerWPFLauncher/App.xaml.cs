@@ -407,10 +407,10 @@ namespace NextDesignerWPFLauncher {
         }
 
         /// <summary>
-        /// async void: WPF does not wait for the awaited steps, so the process may end before
-        /// saving or host shutdown completes.
+        /// Blocks until saving and host shutdown complete, so the process does not end before
+        /// they finish.
         /// </summary>
-        protected override async void OnExit(ExitEventArgs e)
+        protected override void OnExit(ExitEventArgs e)
         {
             try
             {
@@ -424,17 +424,17 @@ namespace NextDesignerWPFLauncher {
                     // arrive while the project is being written.
                     _serviceProvider.GetRequiredService<Connector.Containers.ChannelContainer<NextDesignerElements.Solution>>().Dispose();
                     _serviceProvider.GetRequiredService<Connector.Containers.ChannelContainer<SolutionData>>().Dispose();
-                    await Task.Run(() => docManager.SaveActiveProject());
-                    await _timer.StopAsync(default);
+                    Task.Run(() => docManager.SaveActiveProject()).GetAwaiter().GetResult();
+                    Task.Run(() => _timer.StopAsync(default)).GetAwaiter().GetResult();
                 }
 
-                await _timer.DisposeAsync();
+                Task.Run(async () => await _timer.DisposeAsync()).GetAwaiter().GetResult();
 
                 // The using block already disposes AppHost after StopAsync, so the following
                 // Dispose is a second call on the same host.
                 using (AppHost)
                 {
-                    await AppHost.StopAsync();
+                    Task.Run(() => AppHost.StopAsync()).GetAwaiter().GetResult();
                 }
 
                 AppHost?.Dispose();
