@@ -619,7 +619,7 @@ namespace NextDesignerConnector
         public async Task<ElementScene> GetSolutionModel(ViewTypeEnum typeName, Guid solutionGUID)
         {
             var elementScene = await GetSolutionModelFromType(typeName, solutionGUID);
-            if (this._stringLocalization != null)
+            if (this._stringLocalization != null && elementScene != null)
             {
                 elementScene = elementScene.GetTranslated(_stringLocalization);
             }
@@ -702,9 +702,11 @@ namespace NextDesignerConnector
                     return new ElementScene(elsFlat, elementSceneSpaceMass.Properties);
                 case ViewTypeEnum.SunResultsView:
                     // GetElementSceneForAnalizys returns null when the solution has no analytic or
-                    // result models, and this case uses its result without checking for that.
+                    // result models, and this case then returns null as well.
                     ElementScene daylightResultList = GetElementSceneForAnalizys(selectedSolution, 
                                                                                 nameOfAnalysis: "Daylight");
+                    if (daylightResultList == null)
+                        return null;
                     daylightResultList.Elements.AddRange(surroundingsElementsEditable);
                     daylightResultList.Elements.AddRange(context);
                     return new ElementScene(daylightResultList.Elements, daylightResultList.Properties);
@@ -715,6 +717,8 @@ namespace NextDesignerConnector
                         return null;
 
                     ElementScene obstructingResultList = GetElementSceneForAnalizys(selectedSolution, nameOfAnalysis: "Obstructing");
+                    if (obstructingResultList == null)
+                        return null;
 
                     obstructingResultList.Elements.AddRange(surroundingsElementsEditable);
                     obstructingResultList.Elements.AddRange(context);
@@ -1255,7 +1259,7 @@ namespace NextDesignerConnector
             if (typeName == null)
             {
                 this._dialogService.ShowDialog("Select element", "Select element");
-                handler?.Invoke(false, null);
+                handler?.Invoke(this, new TaskCompleteEventArgs(false));
                 return;
             }
             try
@@ -1299,7 +1303,7 @@ namespace NextDesignerConnector
             if (!this._documentManager.IsReady)
             {
                 this._dialogService.ShowDialog("Document Manger is not ready", "Not Ready");
-                handler?.Invoke(false, null);
+                handler?.Invoke(this, new TaskCompleteEventArgs(false));
                 return;
             }
             try
