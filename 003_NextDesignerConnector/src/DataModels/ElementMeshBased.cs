@@ -94,12 +94,12 @@ namespace NextDesignerConnector.DataModels
             }
 
             /// <summary>
-            /// Hashes by the cell of the 0.0001 grid that the point falls in. For example, X =
-            /// 1.23456 lands in cell 12345, so points in the same cell share a hash.
+            /// Returns the same hash for every point, since points within tolerance of each other
+            /// can fall in different cells of any grid, so all lookups rely on Equals.
             /// </summary>
             public int GetHashCode(Point obj)
             {
-                return (Math.Floor(obj.X / _tolerance), Math.Floor(obj.Y / _tolerance), Math.Floor(obj.Z / _tolerance)).GetHashCode();
+                return 0;
             }
         }
     }
