@@ -49,6 +49,7 @@ namespace NextDesignerConnector
 
         private Project _activeProject;
         private HashSet<SolutionData> _solutionsData;
+        private readonly object _solutionsLock = new object();
 
         public Project ActiveProject { get => _activeProject; set { _activeProject = value; } }
         public bool IsActiveProjectChange { get; set; }
@@ -617,9 +618,12 @@ namespace NextDesignerConnector
                 return null;
 
             Solution solution;
-            if (ActiveProject.Solutions == null)
-                ActiveProject.Solutions = new List<Solution>();
-            solution = ActiveProject.Solutions.Where(x => x.Guid == guid).FirstOrDefault();
+            lock (_solutionsLock)
+            {
+                if (ActiveProject.Solutions == null)
+                    ActiveProject.Solutions = new List<Solution>();
+                solution = ActiveProject.Solutions.Where(x => x.Guid == guid).FirstOrDefault();
+            }
 
             if (solution == null)
             {
@@ -631,7 +635,10 @@ namespace NextDesignerConnector
                 }
 
                 solution = await _dataService.LoadDataAsync<Solution>(solutions.First(), Solution.FromJson);
-                ActiveProject.Solutions.Add(solution);
+                lock (_solutionsLock)
+                {
+                    ActiveProject.Solutions.Add(solution);
+                }
             }
             return solution;
         }
@@ -651,7 +658,11 @@ namespace NextDesignerConnector
             var solutionDataUpdated = SolutionsData.Concat(storedCards).Where(x => x.IsChanged);
             foreach (var solutionData in solutionDataUpdated)
             {
-                var newSolution = _activeProject.Solutions.FirstOrDefault(x => x.Guid.Equals(solutionData.Guid));
+                Solution newSolution;
+                lock (_solutionsLock)
+                {
+                    newSolution = _activeProject.Solutions.FirstOrDefault(x => x.Guid.Equals(solutionData.Guid));
+                }
 
                 if (newSolution == null)
                     newSolution = await LoadSolution(solutionData.Guid);
@@ -776,7 +787,7 @@ namespace NextDesignerConnector
         {
             await Task.Run(() =>
             {
-                var oldInputModel = _activeProject.InputModel;
+                var oldInputModel = _activeProject.InputModel.ToJson();
                 if (element is BuildingZone buildingZone)
                 {
                     var locatedElement = ActiveProject.InputModel.BuildingZones.Where(x => x.Guid == element.Guid).SingleOrDefault();
@@ -800,7 +811,7 @@ namespace NextDesignerConnector
                 // exception, and OnModified is not raised.
                 if (ActiveProject.InputModel.IsTooLarge(5_000))
                 {
-                    ActiveProject.InputModel = oldInputModel;
+                    ActiveProject.InputModel = InputModel.FromJson(oldInputModel);
                     throw new Exception("Added element is too large or too far from 0,0");
                 }
 

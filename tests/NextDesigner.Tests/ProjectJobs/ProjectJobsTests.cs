@@ -242,6 +242,13 @@ namespace NextDesigner.Tests.ProjectJobs
             Assert.Equal(boundary.Points.Select(p => (p.X, p.Y)).Distinct().OrderBy(p => p),
                 model.BuildingZones.Single().Boundary.Points.Select(p => (p.X, p.Y)).Distinct().OrderBy(p => p));
 
+            // A zone moved 100 km off is refused, and the model keeps the zone where it was.
+            var far = model.BuildingZones.Single().Clone();
+            far.Move(new NextDesignerGeometry.Geometry.Vector(100_000, 0, 0));
+            await Assert.ThrowsAnyAsync<Exception>(() => host.Documents.UpdateElement(far));
+            model = host.Documents.ActiveProject.InputModel;
+            Assert.False(model.IsTooLarge(5_000));
+
             var removed = new List<bool>();
             await app.RemoveElement(terrain.Guid, nameof(Terrain), (_, e) => removed.Add(e.Success));
             await app.RemoveElement(excludedZone.Guid, nameof(ExcludedZone), (_, e) => removed.Add(e.Success));
