@@ -13,7 +13,7 @@ namespace NextDesignerConnector
     {
         public static ElementScene? ComposeSolutionIcon(Solution? solution, InputModel inputModel)
         {
-            var logo = solution.Input.InputModel.ToElementScene().GetWithout(new HashSet<string> { "Surrounding" });
+            if (solution == null) return null;
 
             ElementScene elementScene = null;
             try
