@@ -179,18 +179,18 @@ namespace NextDesignerElements
 
             // The image paths are inserted into the Markdown link as given, without escaping.
             if (pathTo2DBitmap != null)
-                stringBuilder.AppendFormat("![2DBitmap](" + pathTo2DBitmap + ")\r\n\r\n");
+                stringBuilder.Append("![2DBitmap](" + pathTo2DBitmap + ")\r\n\r\n");
 
             if (pathTo3DBitmap != null)
-                stringBuilder.AppendFormat("![3DBitmap](" + pathTo3DBitmap + ")\r\n\r\n");
+                stringBuilder.Append("![3DBitmap](" + pathTo3DBitmap + ")\r\n\r\n");
 
-            // AppendFormat is used with the title as the format string, so a translated title
-            // containing "{" or "}" throws a FormatException.
-            stringBuilder.AppendFormat("## " + titleTotalProjectResults);
+            // Titles are appended as plain text, so a translated title containing "{" or "}" is
+            // kept as it is.
+            stringBuilder.Append("## " + titleTotalProjectResults);
             stringBuilder.AppendFormat("{0}", Environment.NewLine);
             stringBuilder.AppendFormat("{0}", Environment.NewLine);
 
-            stringBuilder.AppendFormat("### " + titleAreas);
+            stringBuilder.Append("### " + titleAreas);
             stringBuilder.AppendFormat("{0}", Environment.NewLine);
             stringBuilder.AppendFormat("{0}", Environment.NewLine);
 
@@ -204,7 +204,7 @@ namespace NextDesignerElements
                 stringBuilder.AppendFormat("{0}", Environment.NewLine);
             }
 
-            stringBuilder.AppendFormat("### " + titleAnalyses);
+            stringBuilder.Append("### " + titleAnalyses);
             stringBuilder.AppendFormat("{0}", Environment.NewLine);
             stringBuilder.AppendFormat("{0}", Environment.NewLine);
 
@@ -219,7 +219,7 @@ namespace NextDesignerElements
                 stringBuilder.AppendFormat("{0}", Environment.NewLine);
             }
 
-            stringBuilder.AppendFormat("### " + titleFlatsStructure);
+            stringBuilder.Append("### " + titleFlatsStructure);
             stringBuilder.AppendFormat("{0}", Environment.NewLine);
             stringBuilder.AppendFormat("{0}", Environment.NewLine);
 
@@ -239,7 +239,7 @@ namespace NextDesignerElements
             stringBuilder.AppendFormat("{0}", Environment.NewLine);
             stringBuilder.AppendFormat("{0}", Environment.NewLine);
 
-            stringBuilder.AppendFormat("## " + titleCheckZoneResults);
+            stringBuilder.Append("## " + titleCheckZoneResults);
             stringBuilder.AppendFormat("{0}", Environment.NewLine);
             stringBuilder.AppendFormat("{0}", Environment.NewLine);
 
@@ -260,11 +260,11 @@ namespace NextDesignerElements
                 foreach (var checkZone in Input.InputModel.CheckZones)
                 {
                     //Add Subtitle to the Check Zone
-                    stringBuilder.AppendFormat("### " + titleCheckZone + " " + checkZone.Name);
+                    stringBuilder.Append("### " + titleCheckZone + " " + checkZone.Name);
                     stringBuilder.AppendFormat("{0}", Environment.NewLine);
                     stringBuilder.AppendFormat("{0}", Environment.NewLine);
 
-                    stringBuilder.AppendFormat("#### " + titleResult);
+                    stringBuilder.Append("#### " + titleResult);
                     stringBuilder.AppendFormat("{0}", Environment.NewLine);
                     stringBuilder.AppendFormat("{0}", Environment.NewLine);
 
@@ -287,7 +287,7 @@ namespace NextDesignerElements
                     stringBuilder.AppendFormat("{0}", Environment.NewLine);
                     stringBuilder.AppendFormat("{0}", Environment.NewLine);
 
-                    stringBuilder.AppendFormat("#### " + titleInput);
+                    stringBuilder.Append("#### " + titleInput);
                     stringBuilder.AppendFormat("{0}", Environment.NewLine);
                     stringBuilder.AppendFormat("{0}", Environment.NewLine);
 

@@ -52,9 +52,9 @@ namespace NextDesignerConnector.Extensions
             // A null name gives a plain heading, so the title never ends in ": ".
             var heading1 = solution.Name == null ? "# " + localizedSolution : "# " + localizedSolution + ": " + solution.Name;
 
-            // AppendFormat treats braces in the text as format items, so a name or translation
-            // containing "{" or "}" will throw a FormatException.
-            stringBuilder.AppendFormat(heading1);
+            // The heading is appended as plain text, so braces in a name or translation are kept
+            // as they are.
+            stringBuilder.Append(heading1);
             // The format string here is the newline itself, so this appends one newline. Two such
             // calls make the blank line that Markdown needs after a heading.
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
@@ -64,7 +64,7 @@ namespace NextDesignerConnector.Extensions
             {
                 // The input scene report is shifted down one level so its headings sit under the
                 // "#" solution title.
-                stringBuilder.AppendFormat(solution
+                stringBuilder.Append(solution
                     .Input
                     .ToElementScene()
                     .GetTranslated(stringLocalizer)
@@ -85,22 +85,22 @@ namespace NextDesignerConnector.Extensions
             {
                 // Images go straight after the input section, ahead of the results, and only when
                 // a path is given.
-                stringBuilder.AppendFormat($"![2DBitmap]({pathTo2DBitmap})\r\n\r\n");
+                stringBuilder.Append($"![2DBitmap]({pathTo2DBitmap})\r\n\r\n");
             }
 
             if (pathTo3DBitmap != null)
             {
-                stringBuilder.AppendFormat($"![3DBitmap]({pathTo3DBitmap})\r\n\r\n");
+                stringBuilder.Append($"![3DBitmap]({pathTo3DBitmap})\r\n\r\n");
             }
 
 
             // Total Results
-            stringBuilder.AppendFormat("## " + localizedTotalProjectResults);
+            stringBuilder.Append("## " + localizedTotalProjectResults);
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
 
             // Areas
-            stringBuilder.AppendFormat("### " + localizedAreas);
+            stringBuilder.Append("### " + localizedAreas);
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
 
@@ -108,7 +108,7 @@ namespace NextDesignerConnector.Extensions
             // null-checked here or below.
             if (solution.PhysicalModel.BuildingMasses != null && solution.PhysicalModel.SpaceMasses != null)
             {
-                stringBuilder.AppendFormat(
+                stringBuilder.Append(
                     solution
                     .GetAreasTable()
                     .GetTranslated(stringLocalizer)
@@ -119,13 +119,13 @@ namespace NextDesignerConnector.Extensions
             }
 
             // Analaysis
-            stringBuilder.AppendFormat("### " + localizedAnalyses);
+            stringBuilder.Append("### " + localizedAnalyses);
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
 
             if (solution.ResultModels != null)
             {
-                stringBuilder.AppendFormat(
+                stringBuilder.Append(
                     solution.GetResultModelsTableSimplified().GetTranslated(stringLocalizer).ToMarkdownUnorderedList());
 
                 stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
@@ -134,14 +134,14 @@ namespace NextDesignerConnector.Extensions
 
             // Spaces
 
-            stringBuilder.AppendFormat("### " + localizedFlatsStructure);
+            stringBuilder.Append("### " + localizedFlatsStructure);
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
             // The flat structure needs at least one space mass, so an empty list skips the table
             // but keeps the heading.
             if (solution.PhysicalModel.SpaceMasses != null && solution.PhysicalModel.SpaceMasses.Count > 0)
             {
-                stringBuilder.AppendFormat(
+                stringBuilder.Append(
                     solution.GetStructure().GetTable().GetTranslated(stringLocalizer)
                         .ToMarkdownTable(false));
                 stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
@@ -155,7 +155,7 @@ namespace NextDesignerConnector.Extensions
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
 
-            stringBuilder.AppendFormat("## " + localizedCheckZoneResults);
+            stringBuilder.Append("## " + localizedCheckZoneResults);
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
             stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
 
@@ -170,7 +170,7 @@ namespace NextDesignerConnector.Extensions
                 solution.PhysicalModel.SpaceMasses.Count > 0 &&
                 solution.Input.InputModel.CheckZones.Count > 0)
             {
-                stringBuilder.AppendFormat(
+                stringBuilder.Append(
                     solution
                     .GetCheckZonesTable()
                     .GetTranslated(stringLocalizer)
@@ -183,15 +183,15 @@ namespace NextDesignerConnector.Extensions
                 // inputs and those of its building zones.
                 foreach (var checkZone in solution.Input.InputModel.CheckZones)
                 {
-                    stringBuilder.AppendFormat("### " + localizedCheckZone + " " + checkZone.Name);
+                    stringBuilder.Append("### " + localizedCheckZone + " " + checkZone.Name);
                     stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
                     stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
 
-                    stringBuilder.AppendFormat("#### " + localizedResult);
+                    stringBuilder.Append("#### " + localizedResult);
                     stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
                     stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
 
-                    stringBuilder.AppendFormat(
+                    stringBuilder.Append(
                         solution.GetCheckZoneTable(checkZone)
                             .GetTranslated(stringLocalizer)
                             .ToMarkdownTable(false));
@@ -199,26 +199,26 @@ namespace NextDesignerConnector.Extensions
                     stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
                     stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
 
-                    stringBuilder.AppendFormat(
+                    stringBuilder.Append(
                         solution.GetCheckZoneListTable(checkZone)
                             .GetTranslated(stringLocalizer).ToMarkdownUnorderedList());
 
                     stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
                     stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
 
-                    stringBuilder.AppendFormat(
+                    stringBuilder.Append(
                         solution.GetStructure(checkZone).GetTable().GetTranslated(stringLocalizer)
                             .ToMarkdownTable(false));
 
                     stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
                     stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
 
-                    stringBuilder.AppendFormat("#### " + localizedInput);
+                    stringBuilder.Append("#### " + localizedInput);
                     stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
                     stringBuilder.AppendFormat(Environment.NewLine, Environment.NewLine);
                     // Property tables are shifted four levels so their headings nest below the
                     // "####" input heading.
-                    stringBuilder.AppendFormat(checkZone.ToDataTableProperties()
+                    stringBuilder.Append(checkZone.ToDataTableProperties()
                         .GetTranslated(stringLocalizer)
                         .ToMarkdownTable(false).ShiftHeadings(4));
 
@@ -229,7 +229,7 @@ namespace NextDesignerConnector.Extensions
                     // listed after the zone's own properties.
                     foreach (var buildingZone in checkZone.GetAllChildren<BuildingZone>(solution))
                     {
-                        stringBuilder.AppendFormat(buildingZone.ToDataTableProperties()
+                        stringBuilder.Append(buildingZone.ToDataTableProperties()
                             .GetTranslated(stringLocalizer)
                             .ToMarkdownTable(false).ShiftHeadings(4));
 
@@ -285,7 +285,7 @@ namespace NextDesignerConnector.Extensions
             // Total parcel area on XY must not exceed 30% of the building-zone boundary area. For
             // example, 1000 of zone area allows at most 300 of parcels. A zero zone area rejects
             // every solution that has parcels.
-            if (solution.PhysicalModel.Parcels.Sum(x=> x.GetAreaOnXY()) > 0.3 * solution.Input.InputModel.BuildingZones.Sum(x => x.Boundary.CalculateArea()))
+            if (solution.PhysicalModel.Parcels.Sum(x=> x.GetAreaOnXY()) > 0.3 * (solution.Input?.InputModel?.BuildingZones?.Sum(x => x.Boundary.CalculateArea()) ?? 0))
             {
                 return false;
             }
