@@ -99,8 +99,9 @@ namespace NextDesignerConnector.NextDesignerServices
 
             // A paused run resumes with its existing solver and collections. Any other state
             // starts from a full reset.
+            bool resuming = _isPaused;
             if (_isPaused == false)
-                Reset();
+                await Reset();
             else
                 _isPaused = false;
 
@@ -128,7 +129,7 @@ namespace NextDesignerConnector.NextDesignerServices
                 if (_documentManager.OptimalisationSettings == null)
                     optimalizationSettings = OptimizationSettings.GetDefault();
 
-                if (_isPaused == false)
+                if (resuming == false)
                 {
                     // A fresh random seed is drawn from a new Guid's hash on every new run, so
                     // repeated runs give different results.
