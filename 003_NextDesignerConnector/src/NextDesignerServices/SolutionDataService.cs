@@ -44,8 +44,8 @@ public class SolutionDataService : ISolutionDataService, IDisposable
     private IServiceProvider _serviceProvider;
     private AppSettings _appSettings;
     /// <summary>
-    /// _sync guards ActiveProject.Solutions and _quedSolutions, which are reached from several
-    /// background tasks at once.
+    /// _sync guards ActiveProject.Solutions, _quedSolutions and _solutionsData, which are reached
+    /// from several background tasks at once.
     /// </summary>
     object _lock = new();
     readonly object _sync = new();
@@ -79,8 +79,14 @@ public class SolutionDataService : ISolutionDataService, IDisposable
 
     public async void Restart()
     {
-        await _solutionDataRepository.Clean();
-        ProcessedSolutions = 0;
+        try
+        {
+            await _solutionDataRepository.Clean();
+            ProcessedSolutions = 0;
+        }
+        catch (Exception)
+        {
+        }
     }
 
     private SolutionDataRepository<SolutionData> _solutionDataRepository { get; set; }
@@ -101,8 +107,8 @@ public class SolutionDataService : ISolutionDataService, IDisposable
             var newSolution = await _solutionChannel.channel.Reader.ReadAsync();
 
             newSolution.Data.TryGetValue(SolutionDataKeyEnum.Display.ToString(), out var vis);
-            // Any solution without a Visible entry makes bool.Parse throw and ends the loop.
-            if (!bool.Parse(vis)) continue;
+            // Any solution without a readable Visible entry is skipped.
+            if (!bool.TryParse(vis, out var isVisible) || !isVisible) continue;
             _solutions.Add(newSolution);
             _ = ProcessSolution(newSolution);
         }
@@ -256,20 +262,23 @@ public class SolutionDataService : ISolutionDataService, IDisposable
     public async Task ProcessSolution(Solution solution)
     {
         bool loadedToCache = _solutionRepository.IsLoaded(solution.Guid);
-        bool hasData = _solutionsData.Any(x => x.Guid.Equals(solution.Guid));
+        bool hasData;
+        lock (_sync)
+        {
+            hasData = _solutionsData.Any(x => x.Guid.Equals(solution.Guid));
+        }
 
         bool isLoadedToPoject = false;
 
         lock (_sync)
         {
-            isLoadedToPoject = _documentManager.ActiveProject.Solutions.Any(x => x.Equals(solution.Guid));
+            isLoadedToPoject = _documentManager.ActiveProject.Solutions.Any(x => x.Guid.Equals(solution.Guid));
         }
         // A solution that is both cached and already has data is skipped without counting
         // progress.
         if (loadedToCache && hasData)
         {
             var sol = _solutionRepository.Get(solution.Guid);
-            _solutionsData.Any(x => x.Guid.Equals(solution.Guid));
             return;
         }
 
@@ -306,6 +315,10 @@ public class SolutionDataService : ISolutionDataService, IDisposable
             }
             icon = _documentManager.IconPaths + solution.Guid + ".bmp";
             var sd = new SolutionData(solution, icon, "");
+            lock (_sync)
+            {
+                _solutionsData.Add(sd);
+            }
         }
         // This is a plain, unsynchronised increment, unlike the Interlocked one used elsewhere.
         ProcessedSolutions++;
