@@ -255,7 +255,12 @@ namespace NextDesignerWPF.Extensions
                 }
 
                 // 5) Check outward orientation (signed volume of component)
-                double vol = ComponentSignedVolume(mesh.Vertices, mesh.Indices, component);
+                double vol = 0.0;
+                foreach (int f in component)
+                {
+                    double fv = ComponentSignedVolume(mesh.Vertices, mesh.Indices, new List<int> { f });
+                    vol += flip[f] ? -fv : fv;
+                }
                 // A negative volume means this component's faces, once made consistent, point
                 // inward. Toggling every flag in the component turns it outward and keeps the
                 // faces consistent with each other.
@@ -498,8 +503,8 @@ namespace NextDesignerWPF.Extensions
         }
 
         /// <summary>
-        /// Equality uses the point's own tolerance test, and the hash buckets coordinates by
-        /// _tolerance.
+        /// Equality uses the point's own tolerance test, and every point shares one hash so that
+        /// all candidates are compared by that test.
         /// </summary>
         private class PointComparer : IEqualityComparer<Point>
         {
@@ -516,19 +521,13 @@ namespace NextDesignerWPF.Extensions
             }
 
             /// <summary>
-            /// Coordinates are divided by the tolerance and floored, so points within the same cell
-            /// share a hash.
+            /// All points share one hash, so points that are equal within tolerance always meet in
+            /// the same bucket.
             /// </summary>
             public int GetHashCode(Point obj)
             {
-                // Quantize tolerance: must round values consistently
-                var rounded = (
-                    Math.Floor(obj.X / _tolerance),
-                    Math.Floor(obj.Y / _tolerance),
-                    Math.Floor(obj.Z / _tolerance)
-                );
-
-                return rounded.GetHashCode();
+                // Tolerance equality cannot be bucketed by cells without splitting matching points
+                return 0;
             }
         }
 
