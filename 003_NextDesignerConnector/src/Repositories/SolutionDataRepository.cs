@@ -60,9 +60,13 @@ namespace NextDesignerConnector.Repositories
         /// <returns></returns>
         public override async Task<TSolutionData> Get(Guid guid)
         {
-            // Unlike IsLoaded this reads _data without taking _lock, and it never falls back to
+            // Like IsLoaded this reads _data under _lock, and it never falls back to
             // disk.
-            var entity = _data.Where(x => x.Guid.Equals(guid)).FirstOrDefault();
+            TSolutionData entity;
+            lock (_lock)
+            {
+                entity = _data.Where(x => x.Guid.Equals(guid)).FirstOrDefault();
+            }
 
             if (entity != null)
             {

@@ -140,7 +140,11 @@ namespace NextDesignerConnector.Repositories
         {
             // SingleOrDefault throws if the list ever holds two entries with this guid, so Add and
             // LoadAll must keep guids unique.
-            var entity = _data.Where(x => x.Guid.Equals(guid)).SingleOrDefault();
+            TSolution entity;
+            lock (_lock)
+            {
+                entity = _data.Where(x => x.Guid.Equals(guid)).SingleOrDefault();
+            }
 
             if (entity != null)
             {
