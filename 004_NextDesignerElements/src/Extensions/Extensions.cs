@@ -82,9 +82,9 @@ namespace NextDesignerElements.Extensions
         {
             using (var transDict = new ResXResourceSet(pathToResources))
             {
-                // This copies the reference, so the caller's element is renamed and given new
-                // properties too.
-                var elementClone = element;
+                // This makes a separate copy, so the caller's element keeps its name and
+                // properties.
+                var elementClone = JsonConvert.DeserializeObject<Element>(JsonConvert.SerializeObject(element));
                 var translatedName = transDict.GetString(element.Name);
                 if (translatedName == null)
                     throw new ArgumentException("Cannot take translation for " + element.Name);
