@@ -548,7 +548,7 @@ namespace NextDesignerElements
             List<ElementNotification> result = new List<ElementNotification>();
 
             //check for all check zones
-            foreach (CheckZone checkZone in CheckZones)
+            foreach (CheckZone checkZone in CheckZones ?? Enumerable.Empty<CheckZone>())
             {
                 //that have parentGuid
                 if (checkZone.ParentGuid != Guid.Empty)
@@ -576,7 +576,7 @@ namespace NextDesignerElements
             List<ElementNotification> result = new List<ElementNotification>();
 
             //check for all building zones
-            foreach (BuildingZone buildingZone in BuildingZones)
+            foreach (BuildingZone buildingZone in BuildingZones ?? Enumerable.Empty<BuildingZone>())
             {
                 // A building zone must have a parent, so having none is reported as an invalid
                 // type of parent, unlike a check zone, which may have none.
@@ -608,7 +608,7 @@ namespace NextDesignerElements
             List<ElementNotification> result = new List<ElementNotification>();
 
             //check for all check zones
-            foreach (CheckZone checkZone in CheckZones)
+            foreach (CheckZone checkZone in CheckZones ?? Enumerable.Empty<CheckZone>())
             {
                 //that have any of direct parents of proper type
                 List<CheckZone> parents = HierarchyTools.GetAllParents<CheckZone>(checkZone, this);
@@ -636,7 +636,7 @@ namespace NextDesignerElements
             List<ElementNotification> result = new List<ElementNotification>();
 
             //check for all building zones
-            foreach (BuildingZone checkZone in BuildingZones)
+            foreach (BuildingZone checkZone in BuildingZones ?? Enumerable.Empty<BuildingZone>())
             {
                 //that have any of direct parents of proper type
                 List<CheckZone> parents = HierarchyTools.GetAllParents<CheckZone>(checkZone, this);
