@@ -6,12 +6,12 @@ using System.Linq;
 namespace NextDesignerElements.Parameters
 {
 	/// <summary>
-	/// Items live in a private inner list, so the hidden List members (AddRange, Remove,
-	/// enumeration) act on the empty base list, not on this data.
+	/// Items live in the base list, which the private elements property refers to, so the
+	/// hidden List members (AddRange, Remove, enumeration) act on this data.
 	/// </summary>
 	public class FlatTypeCollection<TFlatDataType> : List<TFlatDataType> where TFlatDataType : FlatTypeData
 	{
-		private List<TFlatDataType> elements = new List<TFlatDataType>();
+		private List<TFlatDataType> elements => this;
 
 		public FlatTypeCollection()
 		{
