@@ -102,6 +102,23 @@ namespace NextDesigner.Tests.CallaNex
                 else Assert.True(z.End - z.Start > 3, $"roof rises {z.End - z.Start:F2} m");
             });
         }
+
+        [Fact]
+        public void ZoneOfOneFloorGivesBuildingsOfOneLevel()
+        {
+            var site = Site.Create(Site.Rect(10, 10, 90, 70), zone: z => { z.RoofType = RoofType.Flat; z.RoofPitch = new Interval1D(0, 0); });
+            var zoneSolver = new SiteSolver(site, false, false).PartialSolvers.Single();
+            zoneSolver.BuildingSettings.BuildingFloorCount.LowerBound = 1;
+            zoneSolver.BuildingSettings.BuildingFloorCount.Value = 1;
+            var axis = new BuildingAxis(new Polyline(new List<Point> { new(36.5, 16.5, 0), new(82.5, 16.5, 0), new(82.5, 34, 0) }), Guid.NewGuid(), Guid.Empty);
+            var structure = Structure.CreateZeroStructure();
+
+            var masses = BuildingSolver.ByFlatGenerator(axis, zoneSolver.BuildingSettings, zoneSolver.ApartmentSettings, site.GetDaylightAnalysis(), ref structure, out var spaces, out _);
+
+            Assert.NotEmpty(masses);
+            Assert.All(masses, m => Assert.Single(m.LevelHeights));
+            Assert.All(spaces, s => Assert.Equal(0, s.Level));
+        }
     }
 
     [Collection("CallaNex")]

@@ -60,13 +60,15 @@ namespace CallaNex.Buildings.Kernel
 
                 // Heights run ground floor, then levelsCount - 2 typical floors, then the top
                 // floor; e.g. 5 levels at 3.0 gives [ground, 3.0, 3.0, 3.0, top].
-                // Enumerable.Repeat throws when levelsCount is below 2, so at least two levels are
-                // required.
+                // A single level gets only the ground floor height.
                 var levelsHeightsList = new List<double>() { buildingSettings.BuildingGroundFloorHeight};
-                levelsHeightsList.AddRange(
-                            Enumerable.Repeat(levelHeight, levelsCount - 2)
-                        );
-                levelsHeightsList.Add(buildingSettings.BuildingTopFloorHeight);
+                if (levelsCount > 1)
+                {
+                    levelsHeightsList.AddRange(
+                                Enumerable.Repeat(levelHeight, levelsCount - 2)
+                            );
+                    levelsHeightsList.Add(buildingSettings.BuildingTopFloorHeight);
+                }
 
 
                 buildingMass = new BuildingMass(boxOutline, levelsHeightsList, Guid.NewGuid(), parentGuid);
@@ -146,7 +148,7 @@ namespace CallaNex.Buildings.Kernel
                     // taller ground or top floor shifts every level above it correctly.
                     for (int i = 0; i < (int)flat.Level; i++)
                     {
-                        flatHeight += levelsHeightsList[i];
+                        flatHeight += i < levelsHeightsList.Count ? levelsHeightsList[i] : buildingSettings.BuildingTopFloorHeight;
                     }
 
                     var vec = Vector.CreateZUnit() * (flatHeight);
