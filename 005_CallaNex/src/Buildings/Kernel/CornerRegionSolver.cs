@@ -226,8 +226,8 @@ namespace CallaNex.Buildings.Kernel
                         foreach (var d in resultPolygon)
                         {
                             // GetCuttingLine throws unless exactly one division node is a Corner,
-                            // so this call can end the solve even though its result is not used.
-                            Line cutPipe = GetCuttingLine(region, true);
+                            // so it is only called in that case; its result is not used.
+                            Line cutPipe = region.DivisionNodes.Count(x => x.Division == DivisionType.Corner) == 1 ? GetCuttingLine(region, true) : null;
                             splitedOutline.Add(d);
                         }
                     }
