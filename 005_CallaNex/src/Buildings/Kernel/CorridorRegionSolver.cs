@@ -170,6 +170,8 @@ namespace CallaNex.Buildings.Kernel
             flatsList.AddRange(returnFlats.flatsList);
             if (doubleSided)
             {
+                foreach (var builtFlat in returnFlats.flatsList)
+                    currentStructure += Structure.CreateFromFlatType(builtFlat.SpaceType) * segment.Levels;
                 // The second side runs reversed along the opposite corridor edge, so both facades
                 // are filled from the same end in the same direction.
                 returnFlats = FlatFromGoalsWithCores(GetClosestFasadeSegment(circulationPolyline.GetSegments(), axisLineA).CreateReversed(), axisLineA.CreateReversed(),
@@ -344,6 +346,7 @@ namespace CallaNex.Buildings.Kernel
                 // The outline used up the whole corridor line, so nothing is left to place.
                 if (corridorLine == null) break;
             }
+            if (corridorLine == null) return flatsList;
 
 
             // Both branches give the same result: the remaining length becomes one last flat
