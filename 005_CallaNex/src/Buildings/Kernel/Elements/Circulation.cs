@@ -108,6 +108,7 @@ namespace CallaNex.Buildings.Kernel.Elements
             foreach (var flat in region.EdgeData.SingleOrDefault().Flats.Where(x => x.SpaceType == SpaceType.Core).Select(x => x).ToList())
             {
                 var layoutCore = SelectCoreFromLayout(region, false);
+                region.EdgeData.SingleOrDefault().Flats.Remove(layoutCore);
                 var Average = Point.Average(layoutCore.Outline.Points);
 
                 var coreLine = CoreBuilder.BuildSimpleSegmentCore(region, Average);
@@ -356,9 +357,10 @@ namespace CallaNex.Buildings.Kernel.Elements
 
             if (verifySize)
             {
-                // With verifySize, only pieces below the minimal area are kept here.
+                // With verifySize, only pieces that meet the core dimension requirements are kept
+                // here.
                 selectedCore = listOfCorePolylines.
-                      Where(core => CoreRequiements.GetMinimalArea(region.Levels) > core.CalculateArea())
+                      Where(core => CoreRequiements.CheckDimensionsRequirements(region.Levels, core))
                      .GroupBy(x => x.GetDistanceTo(PointOnNortWall))
                      .OrderBy(group => group.Key)
                      .SelectMany(group => group.OrderByDescending(y => y.CalculateArea()))
