@@ -19,8 +19,8 @@ namespace CallaNex.Buildings.Kernel.Elements
             get
             {
                 // Picks the layout with the largest footprint, so this is the maximum over floors,
-                // not a sum. With no layouts FirstOrDefault yields null and reading Item2 throws.
-                var value = Layouts.OrderByDescending(x => x.Item2.FootPrintArea).FirstOrDefault().Item2.FootPrintArea;
+                // not a sum. With no layouts the result is 0.
+                var value = Layouts.OrderByDescending(x => x.Item2.FootPrintArea).FirstOrDefault()?.Item2.FootPrintArea ?? 0;
                 return value;
             }
         }
