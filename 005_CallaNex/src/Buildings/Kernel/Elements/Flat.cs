@@ -473,7 +473,7 @@ namespace CallaNex.Buildings.Kernel.Elements
             }
             if (alongAxisWallsOnly)
             {
-                selectedEdges = (OutlineGraph.Edges.Where((edge) => edge.Data.WallType == WallType.Outer))
+                selectedEdges = (selectedEdges.Where((edge) => edge.Data.WallType == WallType.Outer))
                 .Select(edge => edge)
                 .ToList();
             }
