@@ -250,7 +250,7 @@ namespace CallaNex.Buildings.Kernel.Elements
             var segment = _subGraph.Edges.Where(x => x.Data.HasVerticalCirculation).Select(x => x).SingleOrDefault();
             // The length check reads the single edge with vertical circulation; SingleOrDefault
             // throws when more than one edge has it.
-            if (_subGraph.Edges.Any(x => Axis.IsNorthOriented(_subGraph.GetEdgeLine(x)) == false) && _subGraph.GetEdgeLine(segment).GetLength() < 15)
+            if (segment != null && _subGraph.Edges.Any(x => Axis.IsNorthOriented(_subGraph.GetEdgeLine(x)) == false) && _subGraph.GetEdgeLine(segment).GetLength() < 15)
             {
                 return true;
             }
