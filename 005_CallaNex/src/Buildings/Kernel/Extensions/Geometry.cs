@@ -144,8 +144,8 @@ namespace CallaNex.Buildings.Kernel.Extensions
                 var simplifiedPoly = GetSimplified(polylines[i], 0.01);
 
                 // If a union throws, the subject is inflated by 0.1 and simplified, and the union
-                // is retried. The method then throws regardless, carrying the first exception's
-                // message.
+                // is retried. If the retry also throws, the method throws, carrying the first
+                // exception's message.
                 try
                 {
                     polyList.AddRange(Polyline.CalculateRegionsUnion(subject, simplifiedPoly));
@@ -161,12 +161,11 @@ namespace CallaNex.Buildings.Kernel.Extensions
                     {
                         polyList.AddRange(Polyline.CalculateRegionsUnion(subject, simplifiedPoly));
                     }
-                    catch
+                    catch (Exception retryException)
                     {
                         var message = e.Message;
+                        throw new Exception(e.Message, retryException);
                     }
-
-                    throw new Exception(e.Message);
                 }
 
                 // Only the first region of each union is carried forward. Parts that do not touch
@@ -299,16 +298,16 @@ namespace CallaNex.Buildings.Kernel.Extensions
 
             var wall = Mesh.ExtrudePolyline(projectedP1, heigthVector) + offsetVector;
 
-            // The outline's Points are reversed and reversed back around the bottom cap, so the
-            // original order is restored only if the first triangulation succeeds.
-            poly.Points.Reverse();
+            // The projected copy's Points are reversed and reversed back around the bottom cap, so
+            // its original order is restored only if the first triangulation succeeds.
+            projectedP1.Points.Reverse();
             Mesh capBottom = null;
             Mesh capTop = null;
 
             try
             {
                 capBottom = projectedP1.TriangulateUsingEarClipping(false) + offsetVector;
-                poly.Points.Reverse();
+                projectedP1.Points.Reverse();
                 capTop = projectedP1.TriangulateUsingEarClipping(false) + (heigthVector + offsetVector);
             }
             catch
@@ -502,8 +501,8 @@ namespace CallaNex.Buildings.Kernel.Extensions
                 {
                     double angle = Vector.CalculateAngle(orientation, xVector);
                     // CalculateAngle is unsigned, so the turn direction comes from the quadrant.
-                    // In quadrants II and IV the sign is flipped.
-                    if (GetPlaneQuadrant(orientation, Plane.CreateWorldXY()) == PlaneQuadrant.II ||
+                    // In quadrants III and IV the sign is flipped.
+                    if (GetPlaneQuadrant(orientation, Plane.CreateWorldXY()) == PlaneQuadrant.III ||
                         GetPlaneQuadrant(orientation, Plane.CreateWorldXY()) == PlaneQuadrant.IV)
                     {
                         angle *= -1;
