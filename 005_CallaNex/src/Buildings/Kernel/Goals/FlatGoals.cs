@@ -148,7 +148,7 @@ namespace CallaNex.Buildings.Kernel.Goals
                     }
                 }
             }
-            return width;
+            return Math.Min(width, constraint.IntervalX.End);
         }
 
         private void SetDefault()
