@@ -103,6 +103,7 @@ namespace CallaNex.Buildings.Kernel.Graph
                 SegmentType = data.SegmentType,
                 LevelsNumber = data.LevelsNumber,
                 LevelHeight = data.LevelHeight,
+                Level = data.Level,
                 Offset = data.Offset,
                 OffsetBothSides = data.OffsetBothSides,
                 HasVerticalCirculation = data.HasVerticalCirculation,
