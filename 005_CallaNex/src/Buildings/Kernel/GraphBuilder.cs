@@ -708,13 +708,13 @@ namespace CallaNex.Buildings.Kernel
                         }
                         else
                         {
-                            // When the space is too small for that, half of floor(space - 0.1) is
-                            // added to each flat. This raises the widths rather than replacing
+                            // When the space is too small for that, each flat is set to half of
+                            // floor(space - 0.1). This replaces the widths rather than raising
                             // them.
                             double flat = Math.Floor(newFlatsWidth - 0.1) / 2;
 
-                            sub.startNode.EndFlatWidth += flat;
-                            sub.endNode.EndFlatWidth += flat;
+                            sub.startNode.EndFlatWidth = flat;
+                            sub.endNode.EndFlatWidth = flat;
                         }
                     }
                 }
