@@ -108,9 +108,10 @@ namespace CallaNex.Buildings
                             // Rounds down to 0.1 so the two ends never add up to more than the
                             // free width. For example, 4.37 becomes 4.3.
                             subGraph.endNode.EndFlatWidth = Math.Floor(endNodeDoubleSideLength * 10) / 10;
-                            // Counted once here, not twice as in the symmetric case, even though
-                            // both ends get a width.
+                            // Each end is counted with its own type: the minimum-width type for the
+                            // start and the best-fit type for the end.
                             currentStructure += (Structure.CreateFromFlatType(flatTypeTuple.Item1) * flatTypeTuple.Item3 * subGraph.edge.Data.LevelsNumber).Value;
+                            currentStructure += (Structure.CreateFromFlatType(endNodeDoubleSideTuple.Item1) * (int)endNodeDoubleSideTuple.Item3 * subGraph.edge.Data.LevelsNumber).Value;
 
 
                             return subGraph;
