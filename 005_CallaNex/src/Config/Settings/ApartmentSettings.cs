@@ -20,11 +20,11 @@ namespace CallaNex.Config.Settings
         /// </summary>
         public StructureRatio StructureRatio => new StructureRatio(
             new Structure(
-                (int)((double)M1Ratio * 100),
-                (int)((double)M2Ratio * 100),
-                (int)((double)M3Ratio * 100),
-                (int)((double)M4Ratio * 100),
-                (int)((double)M5Ratio * 100)
+                (int)System.Math.Round((double)M1Ratio * 100),
+                (int)System.Math.Round((double)M2Ratio * 100),
+                (int)System.Math.Round((double)M3Ratio * 100),
+                (int)System.Math.Round((double)M4Ratio * 100),
+                (int)System.Math.Round((double)M5Ratio * 100)
             )
         );
         
