@@ -94,8 +94,9 @@ namespace CallaNex.Extensions
 
             self.Input.InputModel.Move(vector);
             // Parcels are moved with their children, so rails, axes, masses and spaces are moved
-            // through the hierarchy rather than one by one. Parcels is not null-checked here,
-            // although GetBoundingBox checks it.
+            // through the hierarchy rather than one by one. Parcels is null-checked here, as in
+            // GetBoundingBox.
+            if (self.PhysicalModel.Parcels != null)
             for (int j = 0; j < self.PhysicalModel.Parcels.Count; j++)
             {
                 HierarchyTools.MoveWithChildren(self.PhysicalModel.Parcels[j], self, vector);
@@ -196,11 +197,11 @@ namespace CallaNex.Extensions
                 }
 
             // Info report
-            var parcelsRemoved = self.PhysicalModel.Parcels.Count() - correctedSolution.PhysicalModel.Parcels.Count();
-            var railsRemoved = self.PhysicalModel.BuildingRails.Count() - correctedSolution.PhysicalModel.BuildingRails.Count();
-            var axesRemoved = self.PhysicalModel.BuildingAxes.Count() - correctedSolution.PhysicalModel.BuildingAxes.Count();
-            var massesRemoved = self.PhysicalModel.BuildingMasses.Count() - correctedSolution.PhysicalModel.BuildingMasses.Count();
-            var spacesRemoved = self.PhysicalModel.SpaceMasses.Count() - correctedSolution.PhysicalModel.SpaceMasses.Count();
+            var parcelsRemoved = (self.PhysicalModel?.Parcels.Count() - correctedSolution.PhysicalModel?.Parcels.Count()) ?? 0;
+            var railsRemoved = (self.PhysicalModel?.BuildingRails.Count() - correctedSolution.PhysicalModel?.BuildingRails.Count()) ?? 0;
+            var axesRemoved = (self.PhysicalModel?.BuildingAxes.Count() - correctedSolution.PhysicalModel?.BuildingAxes.Count()) ?? 0;
+            var massesRemoved = (self.PhysicalModel?.BuildingMasses.Count() - correctedSolution.PhysicalModel?.BuildingMasses.Count()) ?? 0;
+            var spacesRemoved = (self.PhysicalModel?.SpaceMasses.Count() - correctedSolution.PhysicalModel?.SpaceMasses.Count()) ?? 0;
             if (parcelsRemoved > 0) infoSB.AppendLine($"Removed {parcelsRemoved} Parcels with bad hierarchy.");
             if (railsRemoved > 0) infoSB.AppendLine($"Removed {railsRemoved} BuildingRails with bad hierarchy.");
             if (axesRemoved > 0) infoSB.AppendLine($"Removed {axesRemoved} BuildingAxes with bad hierarchy.");
@@ -228,7 +229,7 @@ namespace CallaNex.Extensions
                 solution.PhysicalModel = self.PhysicalModel?.Clone();
                 solution.AnalyticModels = self.AnalyticModels?.Select(x => x.Clone(false)).ToList();
             }
-            catch { return new Solution(); }
+            catch { throw; }
 
             return solution;
         }
@@ -250,7 +251,7 @@ namespace CallaNex.Extensions
             {
                 solution.Input = self.Input?.Clone();
             }
-            catch { return new Solution(); }
+            catch { throw; }
 
             return solution;
         }
