@@ -217,6 +217,7 @@ namespace CallaNex.Extensions
 
             // Near-collinear vertices within 0.001 are merged before offsetting, as two almost
             // parallel edges have an unstable intersection point.
+            var originalSegments = orientedPolyline.GetSegments();
             orientedPolyline = orientedPolyline.GetSimplified(0.001);
             var segments = orientedPolyline.GetSegments();
 
@@ -226,7 +227,8 @@ namespace CallaNex.Extensions
             for (var i = 0; i < segments.Count; i++)
             {
                 var segmentUnitVersorPerpandecularOnSegment = Vector.CalculateCrossProduct(segments[i].Vector.GetUnitized(), Vector.CreateZUnit());
-                var segmentOffset = offsets[i >= offsets.Length ? offsets.Length - 1 : i];
+                var originalIndex = FindOriginalSegmentIndex(originalSegments, segments[i].StartPoint, i);
+                var segmentOffset = offsets[originalIndex >= offsets.Length ? offsets.Length - 1 : originalIndex];
                 var offsetVector = segmentUnitVersorPerpandecularOnSegment * segmentOffset;
                 var offsetSegment = new Line(segments[i].StartPoint + offsetVector, segments[i].EndPoint + offsetVector);
                 offsetedSegments[i] = offsetSegment;
@@ -263,6 +265,14 @@ namespace CallaNex.Extensions
             offsetPolylines = Polyline.CalculateRegionsUnion(offsetPolylines);
 
             return offsetPolylines;
+        }
+
+        private static int FindOriginalSegmentIndex(IList<Line> originalSegments, Point start, int fallback)
+        {
+            for (var k = 0; k < originalSegments.Count; k++)
+                if (Math.Abs(originalSegments[k].StartPoint.X - start.X) < 0.001 && Math.Abs(originalSegments[k].StartPoint.Y - start.Y) < 0.001)
+                    return k;
+            return fallback;
         }
 
         /// <summary>
