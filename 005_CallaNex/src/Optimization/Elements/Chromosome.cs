@@ -177,6 +177,8 @@ namespace CallaNex.Optimization.Elements
 
         public Boolean TryGetGeneByName(string name, out Gene gene)
         {
+            // Reading Genes first makes sure the dictionary has been built.
+            _ = Genes;
             if (_geneDictionary.ContainsKey(name) == true)
             {
                 gene = Genes[_geneDictionary[name]];
