@@ -472,7 +472,13 @@ namespace CallaNex.Optimization.Elements
                                 _processedCount = _processedCount + 1;
                             }
                         }
-                        catch (OperationCanceledException ex) { break; }
+                        catch (OperationCanceledException ex)
+                        {
+                            // A candidate taken but not evaluated goes back, so the in-order
+                            // collector still receives its id after a restart.
+                            if (candidateSolution != null) _unevaluatedSolutions.Add(candidateSolution);
+                            break;
+                        }
                         catch (Exception ex)
                         {
                             lock (_counterLock)

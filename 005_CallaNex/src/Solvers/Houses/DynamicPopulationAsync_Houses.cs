@@ -409,7 +409,8 @@ namespace CallaNex.Solvers.Houses
 					}
 					catch (OperationCanceledException)
 					{
-						// Ignore
+						// Put a taken but unevaluated candidate back, so the in-order collector still gets its id
+						if (candidateSolution != null) _unevaluatedSolutions.Add(candidateSolution);
 						break;
 					}
 					catch (Exception e2)

@@ -325,12 +325,13 @@ namespace CallaNex.Optimization.Main.Experimental
                         lock (_counterLock)
                         {
                             _processedCount++;
-                            _report.AppendLine($"ID={evaluationResult.Id}: Just evaluated: {evaluationResult.Genes[0].RealValue}{evaluationResult.Genes[1].RealValue}{evaluationResult.Genes[2].RealValue}");
+                            _report.AppendLine($"ID={evaluationResult.Id}: Just evaluated: {string.Join("", evaluationResult.Genes.Take(3).Select(g => g.RealValue))}");
 
                         }
                     }
                     catch (OperationCanceledException)
                     {
+                        _rawSolutions.Add(evaluationResult);
                         break;
                     }
                     catch (Exception)
@@ -373,10 +374,14 @@ namespace CallaNex.Optimization.Main.Experimental
                 }
                 // This cast assumes T is PointSolverChromosome_Async; for any other T, c is null.
                 var c = (product as PointSolverChromosome_Async);
-                _report.AppendLine($"ID={c.Id}: Just added genes: {c.Genes[0].RealValue}{c.Genes[1].RealValue}{c.Genes[2].RealValue}");
-                _report.AppendLine($"ID={c.Id}: Just added genes by name: {c.GeneByName("X").RealValue}{c.GeneByName("Y").RealValue}{c.GeneByName("Z").RealValue}");
+                if (c != null)
+                    lock (_counterLock)
+                    {
+                        _report.AppendLine($"ID={c.Id}: Just added genes: {c.Genes[0].RealValue}{c.Genes[1].RealValue}{c.Genes[2].RealValue}");
+                        _report.AppendLine($"ID={c.Id}: Just added genes by name: {c.GeneByName("X").RealValue}{c.GeneByName("Y").RealValue}{c.GeneByName("Z").RealValue}");
 
-                _report.AppendLine($"ID={c.Id}: Just ADDED: {c.Solution.X}{c.Solution.Y}{c.Solution.Z}");
+                        _report.AppendLine($"ID={c.Id}: Just ADDED: {c.Solution.X}{c.Solution.Y}{c.Solution.Z}");
+                    }
 
                 CalculateStrengthAndRawFitness();
                 CalculateGeneticDiversity();
