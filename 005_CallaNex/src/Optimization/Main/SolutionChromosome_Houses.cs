@@ -81,7 +81,7 @@ namespace CallaNex.Optimization.Main
             if (cloneSolution)
             {
                 clone.Solver = Solver.Clone(false);
-                clone.Solution = Solution.Clone();
+                clone.Solution = Solution?.Clone();
                 clone.IsEvaluated = IsEvaluated;
                 clone.IsValidSolution = IsValidSolution;
                 clone._reportBuilder = new StringBuilder(Report);
@@ -144,9 +144,9 @@ namespace CallaNex.Optimization.Main
 
             var selectedParameters = SelectSolverVariableParameters(_variableParameterList);
 
-            // Assumes selectedParameters holds as many entries as the list given, in the same
-            // order; a Guid with no match in the parcel settings makes the index run past the end.
-            for (int i = 0; i < _variableParameterList.Count; i++)
+            // Walks only the parameters found in the parcel settings; a Guid with no match there
+            // gets no gene.
+            for (int i = 0; i < selectedParameters.Count; i++)
             {
                 var p = selectedParameters[i];
 

@@ -173,24 +173,26 @@ namespace CallaNex.Optimization.Main
                 selectedParameters[i] = SelectSolverVariableParameters(_variableParameterList, i);
             }
 
-            var parameterMatches = new List<Parameter>[_variableParameterList.Count];
+            // Only parameters found in the solvers' settings are walked; a Guid with no match
+            // there gets no gene.
+            var parameterCount = selectedParameters.Length == 0 ? 0 : selectedParameters.Min(s => s.Count);
+            var parameterMatches = new List<Parameter>[parameterCount];
 
             //Gather possible matches for each parameter
             //If they are the same, assume a common parameter
-            for (int i = 0; i < _variableParameterList.Count; i++)
+            for (int i = 0; i < parameterCount; i++)
             {
                 parameterMatches[i] = new List<Parameter>();
 
                 for (int j = 0; j < Solver.PartialSolvers.Count; j++)
                 {
                     // Assumes every partial solver returns its selected parameters in the same
-                    // order and number as _variableParameterList, so index i names the same
-                    // parameter in each solver.
+                    // order, so index i names the same parameter in each solver.
                     parameterMatches[i].Add(selectedParameters[j][i]);
                 }
             }
 
-            for (int i = 0; i < _variableParameterList.Count; i++)
+            for (int i = 0; i < parameterCount; i++)
             {
                 //Flags if all parameters across solver configurations are the same (indicates a "common" parameter)
                 bool isSameAcrossConfigurations = true;
