@@ -101,7 +101,7 @@ namespace CallaNex.Optimization.Microoptimization
                     if (newSegmentCount >= 3)
                     {
                         Interval1D intervalOnBoundary = new Interval1D(0, angle);
-                        var angles = intervalOnBoundary.DivideByStepCount(newSegmentCount - 1).Select(stepAngle => -1 * stepAngle).ToList();
+                        var angles = intervalOnBoundary.DivideByStepCount(newSegmentCount - 1).Select(stepAngle => stepAngle).ToList();
 
                         // The first and last fan angles are skipped because they match the side
                         // rays of the two adjoining edges.
