@@ -166,7 +166,7 @@ namespace CallaNex.Optimization.Microoptimization
                 if (newSegmentCount >= 3)
                 {
                     Interval1D intervalOnBoundary = new Interval1D(0, angle);
-                    var angles = intervalOnBoundary.DivideByStepCount(newSegmentCount - 1).Select(stepAngle => -1 * stepAngle).ToList();
+                    var angles = intervalOnBoundary.DivideByStepCount(newSegmentCount - 1).Select(stepAngle => stepAngle).ToList();
 
                     // End angles coincide with the adjoining side rays and are skipped.
                     for (int j = 1; j < angles.Count - 1; j++)
