@@ -151,9 +151,8 @@ namespace CallaNex.Optimization.Microoptimization
             var optSettings = new OptimizationSettings();
 
             // With n rails this is 1/(2n-2). For example, 2 rails give 0.5 and 3 rails give 0.25.
-            // With a single rail the divisor is zero and the double division yields positive
-            // infinity.
-            double dynamicProbability = 1d / (2 * railsToImprove.Count - 2);
+            // With a single rail the divisor is held at 1, so the probability is 1.0.
+            double dynamicProbability = 1d / Math.Max(1, 2 * railsToImprove.Count - 2);
 
             // You should pay attention to the crossover distribution index: a high value is NOT good -> *creep interval*
 
@@ -316,9 +315,9 @@ namespace CallaNex.Optimization.Microoptimization
 
             var optSettings = new OptimizationSettings();
 
-            // As in TuneRailsCustomV2, this is 1/(2n-2), so a single rail divides by zero and
-            // gives positive infinity.
-            double dynamicProbability = 1d / (2 * railsToImprove.Count - 2);
+            // As in TuneRailsCustomV2, this is 1/(2n-2), with the divisor held at 1 for a single
+            // rail, so it gives 1.0.
+            double dynamicProbability = 1d / Math.Max(1, 2 * railsToImprove.Count - 2);
 
             // You should pay attention to the crossover distribution index: a high value is NOT good -> *creep interval*
 
