@@ -101,9 +101,8 @@ namespace CallaNex.Optimization
 
             if (measureObstructions)
             {
-                // This grows by one outline per mass and is never reset. Each later mass therefore
-                // re-clips every earlier outline, and their out-of-zone area is counted again for
-                // every subsequent mass.
+                // This holds only the current mass's outline. It is cleared for each mass, so
+                // every outline is clipped once and weighted by its own level count.
                 var obstructAreas = new List<Polyline>();
 
                 var buildingZones = resultSolution.Input.InputModel.BuildingZones.Select(zone => zone.Boundary).ToList();
@@ -111,6 +110,7 @@ namespace CallaNex.Optimization
 
                 foreach (var mass in resultSolution.PhysicalModel.BuildingMasses)
                 {
+                    obstructAreas.Clear();
                     obstructAreas.Add(mass.BottomOutline.CreateProjection(Plane.CreateWorldXY()));
                     // Difference with building zones leaves the footprint lying outside any
                     // building zone. XOR with excluded zones followed by difference with them

@@ -209,6 +209,12 @@ namespace NextDesigner.Tests.CallaNex
             Assert.Equal(last.BottomOutline.CalculateArea() * last.LevelHeights.Count * 2, movedValue - baseValue, 3);
             // Buildings of different axes closer than the minimum distance are named in the report.
             Assert.Contains("Minimum distance check failed for buildings [000] and [001]", report);
+            // The first building moved instead counts once as well, not again for the building after it.
+            moved = solution.GetCloned();
+            var first = moved.PhysicalModel.BuildingMasses.First();
+            first.Move(new Vector(0, -60, 0));
+            movedValue = SolutionEvaluator.EvaluateSolution(ref moved, settings, out _, out _)[0].Value;
+            Assert.Equal(first.BottomOutline.CalculateArea() * first.LevelHeights.Count * 2, movedValue - baseValue, 3);
 
             settings.PenalizeBuildingsOutsideBuildingZone.Value = false;
             moved = solution.GetCloned();
