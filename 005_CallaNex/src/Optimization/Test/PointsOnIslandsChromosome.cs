@@ -110,10 +110,10 @@ namespace CallaNex.Optimization.Test
                 bool penalize = false;
                 foreach (var island in _islands)
                 {
-                    // The loop stops at the first island that does not contain the point. With
-                    // more than one island, almost every point is therefore flagged.
+                    // The loop stops at the first island that contains the point, so only a point
+                    // outside every island is flagged.
                     penalize = point.WhereIsOn(island) != WherePointOnPolyline.Inside;
-                    if (penalize)
+                    if (!penalize)
                     {
                         break;
                     }
@@ -137,11 +137,10 @@ namespace CallaNex.Optimization.Test
                 int inIslandCount = 0;
                 foreach (var point in Points)
                 {
-                    if (point.WhereIsOn(island) != WherePointOnPolyline.Inside)
+                    if (point.WhereIsOn(island) == WherePointOnPolyline.Inside)
                     {
-                        // The counter is per island. Each further non-contained point adds 1, then
-                        // 2, and so on, and total is reduced for every one, so total can go
-                        // negative.
+                        // The counter is per island. Each further contained point adds 1, then
+                        // 2, and so on, and total is reduced for every one.
                         crowdingPenalty += ++inIslandCount; //penalty is related to index of position
                         total--;
                     }
