@@ -314,7 +314,7 @@ namespace CallaNex.Solvers
                 // deeper than the thinner building orientation.
                 double approxDepth = Math.Min(BuildingSettings.BuildingDepthNS.Value, BuildingSettings.BuildingDepthEW.Value) + 0.1;
                 List<Polyline> excludedZones = BuildingZoneSolution.Input.InputModel.ExcludedZones.Select(zone => zone.Boundary).ToList();
-                foreach (BuildingLine bLine in BuildingZoneSolution.Input.InputModel.BuildingLines)
+                foreach (BuildingLine bLine in BuildingZoneSolution.Input.InputModel.BuildingLines ?? Enumerable.Empty<BuildingLine>())
                 {
                     // Only building lines that survive clipping against the zone boundary produce
                     // exclusion zones.
@@ -634,7 +634,7 @@ namespace CallaNex.Solvers
             Parcel genericParentParcel = BuildingZoneSolution.PhysicalModel.Parcels[0];
             double approxDepth = Math.Min(BuildingSettings.BuildingDepthNS.Value, BuildingSettings.BuildingDepthEW.Value) + 0.1;
 
-            foreach (BuildingLine bLine in BuildingZoneSolution.Input.InputModel.BuildingLines)
+            foreach (BuildingLine bLine in BuildingZoneSolution.Input.InputModel?.BuildingLines ?? Enumerable.Empty<BuildingLine>())
             {
                 // The building lines are clipped against the whole zone boundary with the same
                 // depth plus 0.1 that was used for the excluded zones in SolveParcels. Those rails
