@@ -138,12 +138,11 @@ namespace CallaNex.Solvers
 
                 var polylinesInner = polylinesOuter.CreateInternalOffsetForClosed(wallThickness);
 
-                // The attic parapet walls use floor0Height without origin.Y, so they line up only
-                // when origin.Y is 0.
-                var polylineWalls_1 = new Polyline(new List<Point>() { new Point(origin.X, floor0Height - 0.5 * wallThickness),
-                                                                       new Point(origin.X + wallThickness, floor0Height - 0.5 * wallThickness),
-                                                                       new Point(origin.X + wallThickness, floor0Height + atticHeight),
-                                                                       new Point(origin.X, floor0Height + atticHeight)});
+                // The attic parapet walls are placed on top of the building, relative to origin.Y.
+                var polylineWalls_1 = new Polyline(new List<Point>() { new Point(origin.X, origin.Y + floor0Height - 0.5 * wallThickness),
+                                                                       new Point(origin.X + wallThickness, origin.Y + floor0Height - 0.5 * wallThickness),
+                                                                       new Point(origin.X + wallThickness, origin.Y + floor0Height + atticHeight),
+                                                                       new Point(origin.X, origin.Y + floor0Height + atticHeight)});
                 polylineWalls_1.Close();
                 var polylineWalls_2 = polylineWalls_1.Clone();
                 polylineWalls_2.Move(new Vector(width - wallThickness, 0, 0));
