@@ -63,6 +63,7 @@ namespace CallaNex.Solvers.Houses
         public ZoneSolver_Houses(ZoneSolver_Houses other, bool createEmpty = false)
         {
             this.Solution = new Solution_Houses(other.Solution, createEmpty);
+            Guid = other.Guid;
             ParcelSettings = other.ParcelSettings.CloneParcelSettings();
             SingleFamilySettings = other.SingleFamilySettings.CloneHousesSettings();
         }
