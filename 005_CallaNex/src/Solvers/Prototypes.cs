@@ -297,9 +297,13 @@ namespace CallaNex.Solvers
                 {
                     if (solution.PhysicalModel.Parcels[z].Guid == solution.PhysicalModel.BuildingRails[i].ParentGuid)
                     {
-                        // Indexing parcels[z] assumes every parcel found a zone. If one was
-                        // skipped above, the list positions shift and z points at the wrong chain.
-                        rails.Add(new Hierarchy(parcels[z], i));
+                        // The parcel chain is looked up by its parcel index, because parcels
+                        // skipped above leave the list shorter than the parcel collection.
+                        var parentChain = parcels.FirstOrDefault(p => p.Last == z);
+                        if (parentChain != null)
+                        {
+                            rails.Add(new Hierarchy(parentChain, i));
+                        }
                         break;
                     }
                 }
@@ -312,7 +316,11 @@ namespace CallaNex.Solvers
                 {
                     if (solution.PhysicalModel.BuildingRails[z].Guid == solution.PhysicalModel.BuildingAxes[i].ParentGuid)
                     {
-                        axis.Add(new Hierarchy(rails[z], i));
+                        var parentChain = rails.FirstOrDefault(r => r.Last == z);
+                        if (parentChain != null)
+                        {
+                            axis.Add(new Hierarchy(parentChain, i));
+                        }
                         break;
                     }
                 }
@@ -325,7 +333,11 @@ namespace CallaNex.Solvers
                 {
                     if (solution.PhysicalModel.BuildingAxes[z].Guid == solution.PhysicalModel.BuildingMasses[i].ParentGuid)
                     {
-                        masses.Add(new Hierarchy(axis[z], i));
+                        var parentChain = axis.FirstOrDefault(a => a.Last == z);
+                        if (parentChain != null)
+                        {
+                            masses.Add(new Hierarchy(parentChain, i));
+                        }
                         break;
                     }
                 }
