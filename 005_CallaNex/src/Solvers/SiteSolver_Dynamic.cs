@@ -168,8 +168,8 @@ namespace CallaNex.Solvers
             }
             var chromosomes = _population.GetReadySolutions();
 
-            // Each entry lines up by index with the chromosome list before filtering, so it
-            // matches the returned solutions only when nothing was already loaded.
+            // Each entry lines up by index with the chromosome list before filtering, and is
+            // filtered below together with the solutions.
             solutionData = chromosomes.Select(c => (c.IsValidSolution, c.Report, c.ToString(), string.Join("\n", c.Objectives.Select(o => o.ToString())))).ToList();
 
             var results = chromosomes.Select(c => c.MergedSolution).ToList();
@@ -180,9 +180,11 @@ namespace CallaNex.Solvers
                 results[k] = sol;
             }
             // Filtering by Guid happens after settings are appended, so already-loaded solutions
-            // are still labelled but dropped here; solutionData is not filtered and can hold more
-            // entries than the returned list.
-            return results.Where(solution => !alreadyLoadedSolutions.Contains(solution.Guid)).ToList();
+            // are still labelled but dropped here; solutionData is filtered the same way so it
+            // stays aligned with the returned list.
+            var keep = results.Select(solution => !alreadyLoadedSolutions.Contains(solution.Guid)).ToList();
+            solutionData = solutionData.Where((d, i) => keep[i]).ToList();
+            return results.Where((solution, i) => keep[i]).ToList();
         }
 
         /// <summary>

@@ -169,8 +169,8 @@ namespace CallaNex.Solvers.Houses
                 return new List<Solution_Houses>();
             }
 
-            // solutionData lines up with the ready chromosomes by index, before filtering by Guid.
-            // After filtering it can have more entries than the returned list.
+            // solutionData lines up with the ready chromosomes by index and is filtered by Guid
+            // together with the solutions below.
             var chromosomes = _population.GetReadySolutions();
             solutionData = chromosomes.Select(
                 c => (c.IsValidSolution,
@@ -189,8 +189,10 @@ namespace CallaNex.Solvers.Houses
             }
             // Solutions whose Guid is in alreadyLoadedSolutions are left out, so callers can poll
             // for only new results.
+            var keep = solutions.Select(solution => !alreadyLoadedSolutions.Contains(solution.Guid)).ToList();
+            solutionData = solutionData.Where((d, i) => keep[i]).ToList();
             return solutions
-                .Where(solution => !alreadyLoadedSolutions.Contains(solution.Guid))
+                .Where((solution, i) => keep[i])
                 .ToList();
         }
 
