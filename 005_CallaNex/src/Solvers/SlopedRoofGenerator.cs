@@ -43,10 +43,11 @@ namespace CallaNex.Solvers
             if (pitchAngleDegrees.Any(x => x < 1 || x > 90)) throw new ArgumentException("Pitch angle has to be larger than 1 degree and not larger than 90 degrees.", nameof(pitchAngleDegrees));
 
             BottomOutline = bottomRooftopOutline.GetSimplified(SimplificationTolerance);
+            if (pitchAngleDegrees.Count != 1 && BottomOutline.GetSegmentsCount() != pitchAngleDegrees.Count) BottomOutline = bottomRooftopOutline;
 
             // A single angle is repeated for every segment, so later code can always index one
             // pitch per segment.
-            if (pitchAngleDegrees.Count==1) RoofPitchDegrees = Enumerable.Repeat(pitchAngleDegrees[0], bottomRooftopOutline.GetSegmentsCount()).ToList();
+            if (pitchAngleDegrees.Count==1) RoofPitchDegrees = Enumerable.Repeat(pitchAngleDegrees[0], BottomOutline.GetSegmentsCount()).ToList();
             else RoofPitchDegrees = pitchAngleDegrees;
 
             // Only the magnitude is used, so a negative knee wall height still raises the slope
