@@ -192,10 +192,11 @@ namespace NextDesignerGeometry.Extensions {
             double aspectRatio = directionalIntervalX / directionalIntervalY;
             if (aspectRatio > 1) {
                 resolutionX = maxResolution;
-                resolutionY = (int)(maxResolution / aspectRatio);
+                resolutionY = Math.Max(2, (int)(maxResolution / aspectRatio));
             } else {
-                // The casts truncate, so very thin scenes can produce a dimension of 0.
-                resolutionX = (int)(maxResolution * aspectRatio);
+                // The casts truncate, so each dimension is kept at a minimum of 2 pixels, the
+                // least the Camera accepts.
+                resolutionX = Math.Max(2, (int)(maxResolution * aspectRatio));
                 resolutionY = maxResolution;
             }
             // The camera is placed 1e6 units away along the view plane, which is intended to put
@@ -421,7 +422,10 @@ namespace NextDesignerGeometry.Extensions {
                 elements.AddRange(scene.Elements);
                 foreach (KeyValuePair<string, string> pair in scene.Properties) {
                     // Dictionary.Add throws on a duplicate key, so two scenes that define the same
-                    // property key cannot be merged, even when the values are equal.
+                    // property key with different values cannot be merged; equal values are kept once.
+                    if (properties.TryGetValue(pair.Key, out string existingValue) && existingValue == pair.Value) {
+                        continue;
+                    }
                     properties.Add(pair.Key, pair.Value);
                 }
             }
