@@ -82,7 +82,7 @@ namespace NextDesignerGeometry.Geometry.Intersection
 
 				// The product is 1 only when both ends lie strictly on the same side, which rules
 				// out contact.
-				bool overlap = ((sideXCheck * sideYCheck) != 1);
+				bool overlap = ((sideXCheck * sideYCheck) == 0);
 
 				if (overlap)
 				{
@@ -134,7 +134,7 @@ namespace NextDesignerGeometry.Geometry.Intersection
 
 					return LineSegmentIntersectionRecord.NoIntersection;
 				}
-				else
+				else if ((sideXCheck * sideYCheck) == 1)
 				{
 					return LineSegmentIntersectionRecord.NoIntersection;
 				}
