@@ -613,6 +613,11 @@ namespace NextDesignerGeometry.Geometry
             Vector firstVector = new Vector(pointsList[0], pointsList[1]);
             Vector secondVector = new Vector(pointsList[0], pointsList[2]);
             Vector normalVector = Vector.CalculateCrossProduct(firstVector, secondVector);
+            for (int k = 3; k < pointsList.Count && normalVector.IsZeroLength(); k++)
+            {
+                secondVector = new Vector(pointsList[0], pointsList[k]);
+                normalVector = Vector.CalculateCrossProduct(firstVector, secondVector);
+            }
 
             // Check the rest of the points
             for (int i = 3; i < pointsList.Count; i++)
@@ -1420,6 +1425,10 @@ namespace NextDesignerGeometry.Geometry
 
             // This is the standard least-squares fit of y on x. ssxx is the X spread, and it is
             // zero when all X values are equal.
+            if (points.All(p => p.X == points[0].X))
+            {
+                throw new ArgumentException("Cannot fit a Line by Linear Regression for Points sharing the same X coordinate");
+            }
             var ssxx = sumXSquare - sumX * sumX / n;
             var ssxy = sumProductXY - (sumX * sumY) / n;
             var xMean = sumX / n;
