@@ -2050,7 +2050,7 @@ namespace NextDesignerGeometry.Geometry
                 for (int i = 1; i < remainingAngleTypes.Count; i++)
                 {
                     // If current index is a valid ear, save the triangle face indexes and perform a reseting for next search
-                    if (IsEarValid(remainingPolyline.Points[i - 1], remainingPolyline.Points[i], remainingPolyline.Points[i + 1], remainingAngleTypes[i], remainingPolyline.Points.Skip(3).ToList()))
+                    if (IsEarValid(remainingPolyline.Points[i - 1], remainingPolyline.Points[i], remainingPolyline.Points[i + 1], remainingAngleTypes[i], remainingPolyline.Points.Where((p, k) => k < i - 1 || k > i + 1).ToList()))
                     {
                         // Overwrite end index with value 0 if index reached the end
                         int earCounterClockwiseEndIndex = remainingPointsIndexes[i + 1] == pointsWithoutDuplicateClosing.Count
