@@ -66,9 +66,8 @@ namespace NextDesignerImportExport
         {
             var sb = new StringBuilder();
 
-            // The title text goes into the format string, so a '{' or '}' in a title makes
-            // AppendFormat throw a FormatException.
-            sb.AppendFormat("| " + nameTitle + " | " + valueTitle + " |");
+            // The titles are appended as plain text, so a '{' or '}' in a title is kept.
+            sb.Append("| " + nameTitle + " | " + valueTitle + " |");
             sb.AppendFormat(Environment.NewLine);
             // The separator row always has two columns, matching the two header cells.
             sb.AppendFormat("| -------------- | ------------- |");
@@ -93,9 +92,8 @@ namespace NextDesignerImportExport
             sb.AppendFormat("# {0} {1}", properties.GetType().Name, propertiesTitle);
             sb.AppendFormat(Environment.NewLine);
             sb.AppendFormat(Environment.NewLine);
-            // The table text is passed as a format string, so braces in property keys or values
-            // make it throw.
-            sb.AppendFormat(ToMarkdownTable(properties.ToProperties(), ignoreGuids, nameTitle, valueTitle));
+            // The table text is appended as it is, so braces in property keys or values are kept.
+            sb.Append(ToMarkdownTable(properties.ToProperties(), ignoreGuids, nameTitle, valueTitle));
             return sb.ToString();
         }
 
@@ -105,7 +103,7 @@ namespace NextDesignerImportExport
             sb.AppendFormat("# {0} {1}", title, propertiesTitle);
             sb.AppendFormat(Environment.NewLine);
             sb.AppendFormat(Environment.NewLine);
-            sb.AppendFormat(ToMarkdownTable(properties.ToProperties(), ignoreGuids, nameTitle, valueTitle));
+            sb.Append(ToMarkdownTable(properties.ToProperties(), ignoreGuids, nameTitle, valueTitle));
             return sb.ToString();
         }
 
@@ -151,8 +149,8 @@ namespace NextDesignerImportExport
             }
 
             var sb = new StringBuilder();
-            sb.AppendFormat(ToMarkdownRow(listA));
-            sb.AppendFormat(ToMarkdownRow(listB));
+            sb.Append(ToMarkdownRow(listA));
+            sb.Append(ToMarkdownRow(listB));
             return sb.ToString();
         }
 
@@ -206,21 +204,21 @@ namespace NextDesignerImportExport
 
             if (transpose)
             {
-                sb.AppendFormat(ToMarkdownTableHeader(dataTable.Columns[0], dataTable));
+                sb.Append(ToMarkdownTableHeader(dataTable.Columns[0], dataTable));
 
                 for (int i = 1; i < dataTable.Columns.Count; i++)
                 {
                     DataColumn dataColumn = dataTable.Columns[i];
-                    sb.AppendFormat(dataColumn.ToMarkdownRow(dataTable));
+                    sb.Append(dataColumn.ToMarkdownRow(dataTable));
                 }
             }
             else
             {
-                sb.AppendFormat(ToMarkdownTableHeader(dataTable));
+                sb.Append(ToMarkdownTableHeader(dataTable));
 
                 foreach (DataRow dataRow in dataTable.Rows)
                 {
-                    sb.AppendFormat(dataRow.ToMarkdownRow());
+                    sb.Append(dataRow.ToMarkdownRow());
                 }
             }
 
@@ -235,7 +233,7 @@ namespace NextDesignerImportExport
             foreach (object rowItem in dataRow.ItemArray)
             {
                 sb.AppendFormat(" ");
-                sb.AppendFormat(rowItem.ToStringOrStringReport());
+                sb.Append(rowItem.ToStringOrStringReport());
             }
             sb.AppendFormat(Environment.NewLine);
             return sb.ToString();
@@ -247,7 +245,7 @@ namespace NextDesignerImportExport
 
             foreach (DataRow dataRow in dataTable.Rows)
             {
-                sb.AppendFormat(dataRow.ToMarkdownUnorderedListRow());
+                sb.Append(dataRow.ToMarkdownUnorderedListRow());
             }
 
             return sb.ToString();
@@ -309,7 +307,7 @@ namespace NextDesignerImportExport
             sb.AppendFormat("# {0} {1}", title, propertiesTitle);
             sb.AppendFormat(Environment.NewLine);
             sb.AppendFormat(Environment.NewLine);
-            sb.AppendFormat(propertiesList.ToMarkdownTable(transpose));
+            sb.Append(propertiesList.ToMarkdownTable(transpose));
             return sb.ToString();
         }
 
@@ -328,7 +326,7 @@ namespace NextDesignerImportExport
                 var elementName = splitScene.Elements[0].Name;
                 bool transpose = namesOfGroupsToTranspose.Contains(elementName);
                 List<IProperties> propertiesForGroup = splitScene.Elements.Select(x => (IProperties)x).ToList();
-                sb.AppendFormat(propertiesForGroup.ToMarkdownTable(elementName, transpose, propertiesTitle));
+                sb.Append(propertiesForGroup.ToMarkdownTable(elementName, transpose, propertiesTitle));
                 sb.AppendFormat(Environment.NewLine);
                 sb.AppendFormat(Environment.NewLine);
             }
@@ -345,7 +343,7 @@ namespace NextDesignerImportExport
             sb.AppendFormat("## {0} {1}", chosenTitle, propertiesTitle);
             sb.AppendFormat(Environment.NewLine);
             sb.AppendFormat(Environment.NewLine);
-            sb.AppendFormat(elementScene.ToProperties().ToMarkdownTable(ignoreGuids, nameTitle, valueTitle));
+            sb.Append(elementScene.ToProperties().ToMarkdownTable(ignoreGuids, nameTitle, valueTitle));
             sb.AppendFormat(Environment.NewLine);
             sb.AppendFormat(Environment.NewLine);
 
@@ -353,7 +351,7 @@ namespace NextDesignerImportExport
             {
                 // The group tables open with "# " headings, which are shifted to "## " so they sit
                 // under the report's single top-level title.
-                sb.AppendFormat(elementScene.ToMarkdownTables(namesOfGroupsToTranspose).ShiftHeadings(1));
+                sb.Append(elementScene.ToMarkdownTables(namesOfGroupsToTranspose).ShiftHeadings(1));
             }
             return sb.ToString();
         }

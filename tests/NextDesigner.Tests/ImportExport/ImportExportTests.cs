@@ -206,5 +206,14 @@ namespace NextDesigner.Tests.ImportExport
             Assert.Throws<ArgumentException>(() => new Style(Path.Combine(_dir, "report.txt")));
             Assert.Throws<FileLoadException>(() => new Style(Path.Combine(_dir, "missing.css")));
         }
+
+        [Fact]
+        public void MarkdownTableKeepsBracesInNamesAndValues()
+        {
+            var table = new Dictionary<string, string> { ["Zone {A}"] = "{0}" }.ToMarkdownTable(nameTitle: "Name {1}");
+
+            Assert.Contains("| Name {1} |", table);
+            Assert.Contains("| Zone {A} | {0} |", table);
+        }
     }
 }
