@@ -183,13 +183,13 @@ namespace NextDesignerMathematics.Data
 
         /// <summary>
         /// Heron's formula; rounding can make the product slightly negative for collinear points,
-        /// and then Math.Sqrt returns NaN.
+        /// so it is clamped at zero before Math.Sqrt.
         /// </summary>
         private static double CalculateTriangleArea(double ab, double bc, double ca)
         {
             double p = (ab + bc + ca) / 2.0;
             // For example sides 3, 4 and 5 give p = 6 and sqrt(6 * 3 * 2 * 1) = 6.
-            return Math.Sqrt(p * (p - ab) * (p - bc) * (p - ca));
+            return Math.Sqrt(Math.Max(0.0, p * (p - ab) * (p - bc) * (p - ca)));
         }
     }
 }
