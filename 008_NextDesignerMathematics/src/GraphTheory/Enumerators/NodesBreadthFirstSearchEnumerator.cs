@@ -29,8 +29,7 @@ namespace NextDesignerMathematics.GraphTheory.Enumerators
 
         public bool MoveNext(int startNodeIndex)
         {
-            // Count itself passes this check, though no node has that index.
-            if (startNodeIndex < 0 || startNodeIndex > _graph.Nodes.Count)
+            if (startNodeIndex < 0 || startNodeIndex >= _graph.Nodes.Count)
             {
                 throw new Exception("Node index out of range");
             }
@@ -70,9 +69,11 @@ namespace NextDesignerMathematics.GraphTheory.Enumerators
 
         public bool MoveNext()
         {
-            // Always starts from node 0. An empty graph would then queue index 0, and Current
-            // would fail when read.
-            UpdateQueue(0);
+            // Always starts from node 0. An empty graph has no node 0, so nothing is queued.
+            if (_graph.Nodes.Count > 0)
+            {
+                UpdateQueue(0);
+            }
 
             while (_queue.Count > 0)
             {
