@@ -31,7 +31,7 @@ namespace NextDesignerMathematics.GraphTheory.Enumerators
 
         public bool MoveNext(int startNodeIndex)
         {
-            if (startNodeIndex < 0 || startNodeIndex > _graph.Nodes.Count)
+            if (startNodeIndex < 0 || startNodeIndex >= _graph.Nodes.Count)
             {
                 throw new Exception("Node index out of range");
             }
@@ -69,7 +69,7 @@ namespace NextDesignerMathematics.GraphTheory.Enumerators
 
         public bool MoveNext()
         {
-            if (!_visited.Any())
+            if (!_visited.Any() && _graph.Nodes.Count > 0)
             {
                 _visited.Add(0);
                 _stack.Push(0);
@@ -123,10 +123,14 @@ namespace NextDesignerMathematics.GraphTheory.Enumerators
         public void Reset()
         {
             _stack.Clear();
-            // Unlike the constructor, this leaves 0 already on the stack but not marked visited,
-            // so the next MoveNext skips seeding and node 0 can be pushed a second time.
-            _stack.Push(0);
+            // Node 0 is put on the stack and marked visited together, so the next MoveNext
+            // skips seeding and node 0 is pushed only once.
             _visited.Clear();
+            if (_graph.Nodes.Count > 0)
+            {
+                _stack.Push(0);
+                _visited.Add(0);
+            }
             _currentIndex = 0;
         }
 
