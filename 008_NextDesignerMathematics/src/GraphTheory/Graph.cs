@@ -357,11 +357,11 @@ namespace NextDesignerMathematics.GraphTheory
                 {
                     // Mermaid node ids may not hold spaces, so they are replaced with underscores.
                     // Nodes whose ToString results match merge into one diagram node.
-                    sb.AppendFormat(Nodes[edge.StartIndex].ToString().Replace(" ", "_") + " --> " + Nodes[edge.EndIndex].ToString().Replace(" ", "_"));
+                    sb.Append(Nodes[edge.StartIndex].ToString().Replace(" ", "_") + " --> " + Nodes[edge.EndIndex].ToString().Replace(" ", "_"));
                 }
                 else
                 {
-                    sb.AppendFormat(Nodes[edge.StartIndex].ToString().Replace(" ", "_") + " -- " + edge.Weight.ToStringReport() + " --> " + Nodes[edge.EndIndex].ToString().Replace(" ", "_"));
+                    sb.Append(Nodes[edge.StartIndex].ToString().Replace(" ", "_") + " -- " + edge.Weight.ToStringReport() + " --> " + Nodes[edge.EndIndex].ToString().Replace(" ", "_"));
                 }
 
                 sb.AppendFormat(";");
