@@ -29,9 +29,10 @@ namespace NextDesignerWPF.Components
 			compVm.DrawDummyData();
 			list.Add(compVm);
 			list.Add(new CanvasComponentViewModel());
-			// Replacing the collection instance raises no change notification for CanvasItems, so
-			// views bound to the old collection keep showing it.
+			// Replacing the collection instance raises a change notification for CanvasItems, so
+			// views bound to it pick up the new collection.
 			CanvasItems = list;
+			OnPropertyChanged(nameof(CanvasItems));
 			// Only the first item receives the scene; the second stays empty. First() throws if
 			// the list is empty, which cannot happen here.
 			CanvasItems.First().Draw(NextDesignerConnector.DataModels.DummyPhysicalModel.CreateWith3ParcelsAnd1Rail().ToElementScene());
