@@ -185,6 +185,8 @@ namespace NextDesignerWPF.Components
       // Always drops the most recently listed entry, whatever row is selected.
       GeneratorSettings.RemoveAt(GeneratorSettings.Count() - 1);
 
+      // Pushes the shrunk list to the document.
+      OnUpdated(null);
     }
 
 
