@@ -296,7 +296,7 @@ namespace NextDesignerWPF.Components.HelixWindow
             {
                 Position = new Point3D(0, 0, 200),
                 LookDirection = new Vector3D(0, 0, -1),
-                UpDirection = new Vector3D(0, 0, 1),
+                UpDirection = new Vector3D(0, 1, 0),
 
                 FarPlaneDistance = 100000,
                 NearPlaneDistance = 0,
@@ -485,7 +485,6 @@ namespace NextDesignerWPF.Components.HelixWindow
                     var wireframeObject = new ModelVisual3D();
 
                     SceneClearMeshes();
-                    SetUpLights();
 
                     foreach (var element in elementScene.Elements)
                     {
@@ -504,9 +503,9 @@ namespace NextDesignerWPF.Components.HelixWindow
                         }
                     }
 
-                    // Wireframes are shown only while fewer than 1000 groups are collected; at
-                    // 1000 or more, the scene is drawn without them.
-                    if(wireframeObject.Children.Count < 1000)
+                    // Wireframes are shown only when requested and while fewer than 1000 groups
+                    // are collected; at 1000 or more, the scene is drawn without them.
+                    if(wireframe && wireframeObject.Children.Count < 1000)
                     {
                         Objects.Add(wireframeObject);
                     }
