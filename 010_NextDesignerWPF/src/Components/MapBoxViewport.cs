@@ -106,9 +106,18 @@ namespace NextDesignerWPF.Components
 
             // A new token pair is requested on every opening, but it is only used on the first,
             // since later openings skip navigation.
-            var nonceToken = await _authenticationService.GetToken();
+            string customToken;
+            try
+            {
+                var nonceToken = await _authenticationService.GetToken();
 
-            string customToken = await _customTokenService.CreateCustomTokenAsync(nonceToken);
+                customToken = await _customTokenService.CreateCustomTokenAsync(nonceToken);
+            }
+            catch
+            {
+                _mapWindow = null;
+                throw;
+            }
 
             // Navigation happens once per viewport instance; later windows reuse the already
             // loaded web content and signed-in session.
