@@ -34,6 +34,8 @@ namespace NextDesignerWPF.Components
         [NotifyCanExecuteChangedFor(nameof(NavigatePageUrbanInputCommand))]
         [NotifyCanExecuteChangedFor(nameof(NavigatePageGenerateCommand))]
         [NotifyCanExecuteChangedFor(nameof(NavigatePageSolutionsCommand))]
+        [NotifyCanExecuteChangedFor(nameof(NavigatePageCompareCommand))]
+        [NotifyCanExecuteChangedFor(nameof(NavigatePageExportCommand))]
         bool _canOpenSections;
 
         public NavigationBarViewModel(
