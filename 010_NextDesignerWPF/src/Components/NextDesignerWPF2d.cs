@@ -23,8 +23,8 @@ namespace NextDesignerWPF.Components
             List<IGeometryElement> result = new List<IGeometryElement>();
             foreach (IGeometryElement geo in geometry)
             {
-                // Subtracts the vector, while the single-element overload below adds it.
-                result.Add((IGeometryElement)(((IMeshRenderable)geo).ToRenderMesh() - moveVector));
+                // Adds the vector, as the single-element overload below does.
+                result.Add((IGeometryElement)(((IMeshRenderable)geo).ToRenderMesh() + moveVector));
             }
             return result;
         }
