@@ -143,9 +143,9 @@ namespace NextDesignerWPF.Components.ThreeJsViewport
             // Does nothing if the folder already exists.
             Directory.CreateDirectory(userDataFolder);
 
-            // ConfigureAwait(false) may resume on a pool thread, so the control is reached through
-            // the dispatcher below.
-            var env = await CoreWebView2Environment.CreateAsync(null, userDataFolder).ConfigureAwait(false);
+            // Resumes on the calling context; the control is also reached through the dispatcher
+            // below.
+            var env = await CoreWebView2Environment.CreateAsync(null, userDataFolder);
 
             // Marshal to UI thread
             var tcs = new TaskCompletionSource<bool>();
@@ -200,12 +200,15 @@ namespace NextDesignerWPF.Components.ThreeJsViewport
         }
 
         /// <summary>
-        /// Expects exactly one VIEWPORT_READY per initialization; completing the same task twice
-        /// throws.
+        /// Only the first VIEWPORT_READY after a pending initialization completes it; others are
+        /// ignored.
         /// </summary>
         private void OnInitialized()
         {
-            _initializationTcs.SetResult(true);
+            if (_initializationTcs == null || !_initializationTcs.TrySetResult(true))
+            {
+                return;
+            }
             // Result does not block here because the task was just completed.
             IsInitialized = _initializationTcs.Task.Result;
             _logger.LogInformation($"{GetType().Name}: Initlized");

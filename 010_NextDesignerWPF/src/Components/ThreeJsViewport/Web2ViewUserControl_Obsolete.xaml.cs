@@ -146,8 +146,9 @@ namespace NextDesignerWPF.Components.ThreeJsViewport
                 // CreateDirectory does nothing if the folder already exists.
                 Directory.CreateDirectory(userDataFolder);
 
-                // Create the environment object (this doesn't require UI thread)
-                var env = await CoreWebView2Environment.CreateAsync(null, userDataFolder).ConfigureAwait(false);
+                // Create the environment object; resuming on the calling (UI) context keeps the
+                // CoreWebView2 calls below on the UI thread.
+                var env = await CoreWebView2Environment.CreateAsync(null, userDataFolder);
 
                 // Create a TaskCompletionSource to track when the core WebView2 is ready
                 var tcs = new TaskCompletionSource<bool>();
@@ -175,8 +176,7 @@ namespace NextDesignerWPF.Components.ThreeJsViewport
                 // guarantee.
                 await tcs.Task;
 
-                // Requires CoreWebView2, so it must follow the await on tcs; after the
-                // ConfigureAwait(false) above, this may run off the UI thread.
+                // Requires CoreWebView2, so it must follow the await on tcs.
                 WebView.CoreWebView2.SetVirtualHostNameToFolderMapping(_hostName, _folder, CoreWebView2HostResourceAccessKind.Allow);
 
                 // Any DevelopmentStage other than exactly "Development", including null, disables
