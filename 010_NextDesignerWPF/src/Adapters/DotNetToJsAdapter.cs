@@ -34,7 +34,17 @@ namespace NextDesignerWPF.Adapters
 
             if (_viewport != null)
             {
-                await _viewport.ExecuteAction(message.Type, message.Message);
+                try
+                {
+                    await _viewport.ExecuteAction(message.Type, message.Message);
+                }
+                catch (Exception ex)
+                {
+                    // A failed send is reported here; escaping this async void handler, it
+                    // would end the process, so it is logged.
+                    System.Diagnostics.Trace.TraceError(
+                        $"{nameof(DotNetToJsAdapter)}: '{message.Type}' not delivered to {componentId}: {ex.Message}");
+                }
             }
         }
     }

@@ -52,8 +52,8 @@ namespace NextDesignerWPF.Components.ThreeJsViewport
         {
             {
                 // Dispatcher.InvokeAsync with an async lambda returns once the lambda reaches its
-                // first await, so awaiting it does not wait for work the lambda has still to do.
-                await Dispatcher.InvokeAsync(async () =>
+                // first await, so the inner task it yields is awaited as well.
+                await await Dispatcher.InvokeAsync(async () =>
                 {
                     // Payload is serialized as a JSON string, so structured data arrives in
                     // JavaScript as text inside the "payload" field and must be parsed there a
@@ -77,9 +77,9 @@ namespace NextDesignerWPF.Components.ThreeJsViewport
         public async Task ExecuteScript(string script)
         {
             {
-                // The script's own task is awaited only inside the lambda; with InvokeAsync over
-                // an async lambda the outer await can finish before the script result is back.
-                await Dispatcher.InvokeAsync(async () =>
+                // The script's own task is awaited inside the lambda; with InvokeAsync over an
+                // async lambda the inner task is awaited too, so the caller waits for the script.
+                await await Dispatcher.InvokeAsync(async () =>
                 {
                     // The script's result value is discarded; script errors and return values
                     // never reach the caller.
