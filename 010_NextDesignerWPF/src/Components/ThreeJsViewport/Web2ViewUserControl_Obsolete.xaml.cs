@@ -219,9 +219,12 @@ namespace NextDesignerWPF.Components.ThreeJsViewport
 
         private void OnInitialized()
         {
-            // SetResult throws if the task is already completed, for example when a second
-            // VIEWPORT_READY arrives or initialization has faulted.
-            _initializationTcs.SetResult(true);
+            // Ignored when no handshake is pending or the task is already completed, for example
+            // when a second VIEWPORT_READY arrives or initialization has faulted.
+            if (_initializationTcs == null || !_initializationTcs.TrySetResult(true))
+            {
+                return;
+            }
             // The task has just completed, so Result does not block.
             IsInitialized = _initializationTcs.Task.Result;
             _logger.LogInformation(this.GetType().Name + ": Initlized");
@@ -262,9 +265,9 @@ namespace NextDesignerWPF.Components.ThreeJsViewport
             }
             else
             {
-                // The await can finish before the async action does, because InvokeAsync returns
-                // when the lambda first yields.
-                await this.Dispatcher.InvokeAsync(async () =>
+                // InvokeAsync returns when the lambda first yields, so the inner task is awaited
+                // as well.
+                await await this.Dispatcher.InvokeAsync(async () =>
                 {
                     await action();
                 });
