@@ -1,4 +1,5 @@
 using PresentationControls;
+using System;
 using System.ComponentModel.Design;
 using System.Threading.Tasks;
 using System.Windows;
@@ -26,9 +27,9 @@ namespace NextDesignerWPF.Components
 
             foreach (UIElement fe in Children)
             {
-                // Runs on a pool thread, so dependency property reads and writes go through the
-                // Get/Set helpers, which marshal to the UI thread.
-                Task.Run(() =>
+                // Queued on the UI thread's dispatcher; dependency property reads and writes go
+                // through the Get/Set helpers, which run inline there.
+                Dispatcher.BeginInvoke(new Action(() =>
                 {
                     if (fe.Visibility == Visibility.Visible)
                     {
@@ -45,7 +46,7 @@ namespace NextDesignerWPF.Components
                         // moved.
                         loc.OnLocationPropertyChanged();
                     }
-                });
+                }));
             }
 
             return result;
