@@ -55,7 +55,13 @@ namespace NextDesignerWPF.Converters
         public static LinesVisual3D ToWPF(this Polyline polyline)
         {
             var pipe = new LinesVisual3D();
-            pipe.Points = polyline.Points.ToWPF();
+            var segmentPoints = new HelixPoint3DCollection();
+            for (int i = 0; i + 1 < polyline.Points.Count; i++)
+            {
+                segmentPoints.Add(polyline.Points[i].ToWPF());
+                segmentPoints.Add(polyline.Points[i + 1].ToWPF());
+            }
+            pipe.Points = segmentPoints;
             pipe.Color = System.Windows.Media.Colors.Black;
             pipe.Thickness = 3;
             return pipe;
