@@ -37,12 +37,12 @@ namespace NextDesignerWPF.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // A value that is not a Parameter is cast to UserMode, which throws for any other
-            // type, including null.
+            // type; null shows as collapsed.
             var param = value as Parameter;
             var isvisable = false;
             if (param == null)
             {
-                isvisable = VisibilityService.IsParameterVisable((UserMode)value);
+                isvisable = value != null && VisibilityService.IsParameterVisable((UserMode)value);
             }
             else
             {
@@ -134,6 +134,10 @@ public class UnitConverter : IMultiValueConverter
         {
 
             // values[0] is the number and values[1] is the unit name.
+            if (!(values[0] is double) || values[1] == null)
+            {
+                return DependencyProperty.UnsetValue;
+            }
             return Convert(values[0], targetType, values[1], culture);
         }
 
