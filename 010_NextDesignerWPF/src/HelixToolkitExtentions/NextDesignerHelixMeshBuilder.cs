@@ -34,6 +34,7 @@ namespace NextDesignerWPF.HelixToolkitExtentions
                 }
 
                 Vector3DCollection normals;
+                int offset = this.Positions.Count;
 
                 foreach (NextDesignerGeometry.Geometry.Point p in mesh.Vertices)
                 {
@@ -42,7 +43,7 @@ namespace NextDesignerWPF.HelixToolkitExtentions
 
                 foreach (int index in mesh.Indices)
                 {
-                    this.TriangleIndices.Add(index);
+                    this.TriangleIndices.Add(index + offset);
                 }
 
                 normals = null;
