@@ -39,16 +39,14 @@ namespace NextDesignerWPF.Services
         
         public PageLayoutViewModel CreatePageLayoutViewModel<TViewModel>() where TViewModel : PageViewModelBase
         {
-            // This overload builds the layout without a content page.
+            // The requested page is resolved and placed in the layout as its content page.
+            TViewModel page = _serviceProvider.GetRequiredService<TViewModel>();
             PageLayoutViewModel viewModel = new (
+                page,
                 _serviceProvider.GetRequiredService<NavigationBarViewModel>(), 
                 _serviceProvider.GetRequiredService<UI_WPF.Services.NavigationModalService>(),
                 _serviceProvider.GetRequiredService<ModalRepository>());
             
-            // The requested page is resolved but its result is discarded and never placed in the
-            // layout.
-            _serviceProvider.GetRequiredService<TViewModel>();
-
             viewModel.IconPath = _iconPath;
             viewModel.AppVersion = _appVersion;
             
