@@ -145,6 +145,8 @@ namespace NextDesignerWPF
                 if (this.SelectedElement == parsedGuid)
                     return;
 
+                this.SelectedElement = parsedGuid;
+
                 SelectionChanged?.Invoke(this, new ViewPortEvent()
                 {
                     Guid = parsedGuid
