@@ -144,7 +144,7 @@ namespace NextDesignerWPF.ViewModel
             var listelements = ElementsTree.SelectMany(x => x.GetFlatten()).ToList();
             // Looks in the flattened tree; SingleOrDefault throws if two items share a Guid.
             SelectedElement = listelements.Where(x => x.Guid == e.Guid).SingleOrDefault();
-                if (SelectedElement == null)
+                if (SelectedElement == null && e.Guid != null)
                 {
                     var select = _documentManager.GetSelectedElement(e.Guid.Value);
 
