@@ -171,7 +171,7 @@ namespace NextDesignerWPF.ViewModel
 
             // The same check-zone rule is applied again whenever the active document changes.
             _documentManager.ActiveDocumentChanged += OnCurrentProjectChange;
-            ActiveProjectName = _documentManager.ActiveProject.Name;
+            ActiveProjectName = _documentManager.ActiveProject?.Name;
             SolutionViewerViewModel = new SolutionViewerViewModel(new List<SolutionData>(),
                 OnSolutionClicked);
             _solutionBuffer = [];
@@ -369,15 +369,18 @@ namespace NextDesignerWPF.ViewModel
                     break;
                 case TaskStatus.Success:
                     await _timer.StopAsync();
-                    CanNavigateFrom = true;
-                    IsProgress = false;
-                    SolutionBuffer = [];
-                    ResetProgress();
-                    DradalioChat = "Dradalio has finished work";
-                    Loading = false;
-                    // When a run completes, the page always moves to the gallery after resetting
-                    // its own state.
-                    _navigationService.NavigateTo<PageSolutionsGalleryViewModel>();
+                    await _dispatcher.InvokeAsync(() =>
+                    {
+                        CanNavigateFrom = true;
+                        IsProgress = false;
+                        SolutionBuffer = [];
+                        ResetProgress();
+                        DradalioChat = "Dradalio has finished work";
+                        Loading = false;
+                        // When a run completes, the page always moves to the gallery after resetting
+                        // its own state.
+                        _navigationService.NavigateTo<PageSolutionsGalleryViewModel>();
+                    }, DispatcherPriority.Normal);
                     break;
                 case TaskStatus.Canceled:
                     CanNavigateFrom = true;
@@ -388,11 +391,10 @@ namespace NextDesignerWPF.ViewModel
                     // Cancelling resets the generator service as well as the page counters, so the
                     // next run starts from an empty pool.
                     _nextdesignerGeneratorService.Reset();
-                    ResetProgress();
+                    await _dispatcher.InvokeAsync(ResetProgress, DispatcherPriority.Normal);
                     _timer.Pause();
                     break;
                 case TaskStatus.Faulted:
-                    ResetProgress();
                     _timer.Pause();
                     CanNavigateFrom = true;
                     var msg = new StringBuilder();
@@ -404,6 +406,7 @@ namespace NextDesignerWPF.ViewModel
                     // off the UI thread.
                     await _dispatcher.InvokeAsync(() =>
                      {
+                         ResetProgress();
                          DradalioChat = msg.ToString();
 
                      }, DispatcherPriority.Normal);

@@ -96,7 +96,7 @@ namespace NextDesignerWPF.ViewModel
             // cards before any generation list exists.
             SelectedGeneration = new GenerationData();
             UpdateSolutions();
-            ActiveProjectName = _documentManager.ActiveProject.Name;
+            ActiveProjectName = _documentManager.ActiveProject?.Name;
 
             MaxDaylight = false;
             MaxObstructing = false;
