@@ -48,6 +48,8 @@ namespace NextDesignerWPF.ViewModel
 
         private IStringLocalizer _localizer;
 
+        private readonly SemaphoreSlim _reloadLock = new SemaphoreSlim(1, 1);
+
         public PageSolutionBrowserViewModel(IServiceProvider serviceProvider, IRender render) : base(serviceProvider, render)
         {
             UserModeSwitchVisable = false;
@@ -119,9 +121,9 @@ namespace NextDesignerWPF.ViewModel
                 SolutionGuid = SolutionData.Guid;
                 // The scene is requested per view type, so switching ActiveViewportType needs a
                 // full reload to show a different model.
-                ElementScene scene = await _applicationService.GetSolutionModel(ActiveViewportType, SolutionGuid);
                 try
                 {
+                    ElementScene scene = await _applicationService.GetSolutionModel(ActiveViewportType, SolutionGuid);
                     if (scene != null)
                     {
                         _viewportViewModel.ElementScene = scene;
@@ -140,7 +142,7 @@ namespace NextDesignerWPF.ViewModel
 
 
 
-        private async void LoadHierarchy()
+        private async Task LoadHierarchy()
         {
             var loadSolution = await _documentManager.LoadSolution(SolutionGuid);
             if (loadSolution == null) return;
@@ -197,18 +199,26 @@ namespace NextDesignerWPF.ViewModel
         /// </summary>
         public async Task Reload()
         {
-            Task.Run(() =>
+            await _reloadLock.WaitAsync();
+            try
+            {
+            await Task.Run(async () =>
             {
                 var culture = LocalizeDictionary.CurrentCulture;
 
                 Thread.CurrentThread.CurrentCulture = culture;
                 Thread.CurrentThread.CurrentUICulture = culture;
-                // These three loads are started without awaiting, so they can overlap and the
-                // order of their completion is not fixed.
-                LoadElementScene();
-                LoadHierarchy();
-                LoadData();
+                // Reloads run one at a time, and the scene and tree (with its first selection)
+                // are loaded before LoadData reads them.
+                await LoadElementScene();
+                await LoadHierarchy();
+                await LoadData();
             });
+            }
+            finally
+            {
+                _reloadLock.Release();
+            }
 
         }
 
