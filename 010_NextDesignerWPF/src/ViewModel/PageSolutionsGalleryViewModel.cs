@@ -30,6 +30,7 @@ namespace NextDesignerWPF.ViewModel
         private IElementSelectionService _elementSelector;
         private ISolutionLoaderService _solutionDataService;
         private IServiceProvider _viewProvider;
+        private System.Threading.CancellationTokenSource _loadSolutionsCts;
 
 
         public NextDesignerWPF.Components.DataGridViewer dataGridViewer;
@@ -171,6 +172,11 @@ namespace NextDesignerWPF.ViewModel
         [RelayCommand]
         public async Task LoadSolutionsAsync()
         {
+            _loadSolutionsCts?.Cancel();
+            var cts = new System.Threading.CancellationTokenSource();
+            _loadSolutionsCts = cts;
+            var token = cts.Token;
+
             // Resetuj zafarbovani
             ResetScore();
             Loading = true;
@@ -195,22 +201,37 @@ namespace NextDesignerWPF.ViewModel
                 .StreamSolutionsAsync(bsons)
                 .ConfigureAwait(false))
             {
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
                 await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                 {
+                    if (token.IsCancellationRequested)
+                    {
+                        return;
+                    }
                     SolutionViewerViewModel.ResultsViewModels
                         .Add(new SolutionViewModel(sd, OnSolutionClicked));
                 }, System.Windows.Threading.DispatcherPriority.Background);
             }
-            // Range sliders are computed over distinct SolutionData only, so a solution streamed
-            // twice counts once for the min and max.
-            var nonDuplicate = new HashSet<SolutionData>(SolutionViewerViewModel.ResultsViewModels.Select(x => x.SolutionData));
-            // Spust dalsi metody
-            SetScore(nonDuplicate);
+            await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
+            {
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+                // Range sliders are computed over distinct SolutionData only, so a solution streamed
+                // twice counts once for the min and max.
+                var nonDuplicate = new HashSet<SolutionData>(SolutionViewerViewModel.ResultsViewModels.Select(x => x.SolutionData));
+                // Spust dalsi metody
+                SetScore(nonDuplicate);
 
-            // Usporadat a kontrolovat
-            SortSettings(SelectedSortingOption);
-            UpdateVisibility();
-            Loading = false;
+                // Usporadat a kontrolovat
+                SortSettings(SelectedSortingOption);
+                UpdateVisibility();
+                Loading = false;
+            });
         }
 
         public void SetScore(HashSet<SolutionData> nonDuplicated)
