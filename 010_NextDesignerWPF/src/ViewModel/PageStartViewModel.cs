@@ -152,8 +152,15 @@ namespace NextDesignerWPF.ViewModel
            Loading = true;
 
             // No token is passed here, so the cancel button has no effect on example loading, and
-            // Loading is cleared only by the handler.
-            await _application.OpenExampleFile(exampleProjectEnum, OnProjectOpenedHandler);
+            // Loading is cleared by the handler, or here if opening throws.
+            try
+            {
+                await _application.OpenExampleFile(exampleProjectEnum, OnProjectOpenedHandler);
+            }
+            catch (Exception)
+            {
+                Loading = false;
+            }
         }
 
         [RelayCommand]
