@@ -53,10 +53,15 @@ namespace NextDesignerWPF.ViewModel
                     var paramgroup = element as ParameterGroup;
                     Parameters = paramgroup;
                 }
-                // When a parameter group was found it is kept; otherwise an empty settings view
-                // model is made with Guid.Empty.
+                else
+                {
+                    Parameters = null;
+                }
+                // When a parameter group was found it gets its settings view; otherwise an empty
+                // settings view model is made with Guid.Empty.
                 if (Parameters != null)
                 {
+                    SelectedElementViewModel = new UI_WPF.Components.SettingsWindowParameterViewModel(Parameters, SelectedElement.Guid);
                     return;
                 }
                 Parameters = null;

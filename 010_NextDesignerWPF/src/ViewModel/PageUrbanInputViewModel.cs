@@ -59,12 +59,17 @@ namespace NextDesignerWPF.ViewModel
                 {
                     Parameters = _documentManager.GetSelectedElement(SelectedElement.Guid) as ParameterGroup;
                 }
+                else
+                {
+                    Parameters = null;
+                }
 
 
-                // A selected element resolving to a parameter group keeps its parameters;
+                // A selected element resolving to a parameter group gets its settings view;
                 // otherwise an empty settings view with an empty Guid is shown.
                 if (Parameters != null)
                 {
+                    SelectedElementViewModel = new SettingsWindowParameterViewModel(Parameters, SelectedElement.Guid);
                     return;
                 }
                 Parameters = null;
@@ -86,8 +91,8 @@ namespace NextDesignerWPF.ViewModel
             }
 
 
-            // Only the project is null-checked here; a project without an input model throws.
-            var ListZones = _documentManager.ActiveProject?.InputModel.CheckZones;
+            // The project and input model are null-checked here.
+            var ListZones = _documentManager.ActiveProject?.InputModel?.CheckZones;
 
             if (ListZones != null)
             {
@@ -115,8 +120,8 @@ namespace NextDesignerWPF.ViewModel
                 return;
             }
 
-            // A null event selects the first node; First throws when the tree is empty.
-            SelectedElement = ElementsTree.First();
+            // A null event selects the first node, or null for an empty tree.
+            SelectedElement = ElementsTree.FirstOrDefault();
         }
     }
 }
