@@ -132,7 +132,7 @@ namespace NextDesignerWPF.ViewModel
         /// <summary>
         /// Runs when SelectedZone changes and again on visibility or panel change events. Before a
         /// new panel is built, every parameter in the old panel is written back to the zone under
-        /// that panel's ElementGUID, and then the newly selected zone is passed to UpdateElement.
+        /// that panel's ElementGUID, and then that zone is passed to UpdateElement.
         /// </summary>
         partial void OnSelectedZoneChanged(Zone value)
         {
@@ -144,7 +144,8 @@ namespace NextDesignerWPF.ViewModel
                     {
                         UpdateSelectedObjectParameters(SelectedZoneViewModel.ElementGUID, param);
                     }
-                    _aplicationService.UpdateElement(value, OnUpdatedElement);
+                    Zone editedZone = Zones.Where(x => x.Guid == SelectedZoneViewModel.ElementGUID).SingleOrDefault();
+                    _aplicationService.UpdateElement(editedZone, OnUpdatedElement);
 
                 }
 
