@@ -63,6 +63,7 @@ namespace NextDesignerWPF.ViewModel
             // No solution is processed yet. The iterator body runs only when the updater starts
             // enumerating, so the dispatcher it captures is that of the awaiting thread.
             var collectionUpdater = CreateViewModels(solutions, handler);
+            _handler = handler;
             // A fresh collection replaces the old one through SetProperty, so the view rebinds to
             // it. The updater below must be given this new instance, not the previous one.
             ResultsViewModels = new ObservableCollectionSortable<SolutionViewModel>();
