@@ -189,20 +189,27 @@ namespace UI_WPF.Components
 			ValidateAllProperties();
 
 		/// <summary>
-		/// Refreshes Value from the rows, so any "OtherFlat" entry held in Value is dropped.
+		/// Refreshes Value from the rows, so any "OtherFlat" entry held in Value is dropped, then
+		/// applies the shared parking area and extra places. Each row keeps its own parking ratio.
 		/// </summary>
 		public List<FlatTypeData> GetData()
 		{
 			if (FlatTypesVms != null)
 			{
 				Value = FlatTypesVms.Select(x => x.ToFlatTypeData()).ToList();
+				foreach (var item in Value)
+				{
+					item.AdditionalPlaces = ParkignPlaces;
+					item.AreaOfOneParkingPlace = ParkingArea;
+				}
 			}
 			return Value;
 		}
 
 		/// <summary>
 		/// Shared parking settings overwrite the matching field on every entry of Value. The rows
-		/// are not changed, so GetData rebuilds Value from the rows and replaces these values.
+		/// are not changed, so GetData applies the shared area and extra places again after
+		/// rebuilding Value from the rows.
 		/// </summary>
 		partial void OnParkignPlacesChanged(int value)
 		{
@@ -210,6 +217,7 @@ namespace UI_WPF.Components
 			{
 				item.AdditionalPlaces = value;
 			}
+			PropertyValueChanged?.Invoke(this, EventArgs.Empty);
 		}
 		partial void OnParkingAreaChanged(double value)
 		{
@@ -217,6 +225,7 @@ namespace UI_WPF.Components
 			{
 				item.AreaOfOneParkingPlace = value;
 			}
+			PropertyValueChanged?.Invoke(this, EventArgs.Empty);
 		}
 		partial void OnParkingRatioChanged(double value)
 		{
@@ -224,6 +233,7 @@ namespace UI_WPF.Components
 			{
 				item.ParkingRatio = value;
 			}
+			PropertyValueChanged?.Invoke(this, EventArgs.Empty);
 		}
 	}
 }

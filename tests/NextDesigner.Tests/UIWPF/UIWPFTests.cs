@@ -144,6 +144,10 @@ namespace NextDesigner.Tests.UIWPF
 
             Assert.True(vm.HasErrors);
             Assert.Equal(new[] { 0.5, 0.6 }, vm.GetData().Select(x => x.Ratio));
+
+            // The shared parking area edited once reaches every flat type.
+            vm.ParkingArea = 30;
+            Assert.All(vm.GetData(), x => Assert.Equal(30, x.AreaOfOneParkingPlace));
         }
     }
 
