@@ -61,6 +61,7 @@ namespace UI_WPF.Components
             {
                 UserControl.Property = e.NewValue as List<TimeRequirement>;
                 TimeRequirementsComponentViewModel ViewModel = new TimeRequirementsComponentViewModel(UserControl.Property);
+                ViewModel.ElementChanged += UserControl.OnElementChanged;
                 UserControl.ComponentViewModel = ViewModel;
             }
         }
@@ -114,7 +115,7 @@ namespace UI_WPF.Components
         private void UpdateProperty()
         {
             
-            if (this.ComponentViewModel != null)
+            if (this.ComponentViewModel != null && this.Property != null)
             {
                 this.Property.Clear();
                 foreach (TimeRequirement ElementVm in this.ComponentViewModel.GetData())
