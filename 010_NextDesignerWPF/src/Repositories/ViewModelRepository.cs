@@ -57,8 +57,9 @@ namespace NextDesignerWPF.Repositories
                 // still read it; on first open the argument is the default value.
                 CurrentViewModelAboutToChange?.Invoke(this, new CurrentViewModelAboutToChangeArgs(_currentViewModel));
 
-                //dispose previous current view model
-                _currentViewModel?.Dispose();
+                //dispose previous current view model, unless the same instance is set again
+                if (_currentViewModel != null && !ReferenceEquals(_currentViewModel, value))
+                    _currentViewModel.Dispose();
 
                 lock (_sync)
                 {

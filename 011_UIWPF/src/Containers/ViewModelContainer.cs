@@ -54,9 +54,8 @@ namespace UI_WPF.Containers
                 if (CurrentViewModelAboutToChange != null)
                     CurrentViewModelAboutToChange(this, new CurrentViewModelAboutToChangeArgs(_currentViewModel));
 
-                // Dispose runs outside the lock; setting the same instance again disposes it while
-                // keeping it current.
-                if (_currentViewModel != null)
+                // Dispose runs outside the lock; setting the same instance again does not dispose it.
+                if (_currentViewModel != null && !ReferenceEquals(_currentViewModel, value))
                     _currentViewModel.Dispose();
 
                 lock (_sync)
