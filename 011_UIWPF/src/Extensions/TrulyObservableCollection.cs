@@ -27,9 +27,18 @@ namespace UI_WPF.Extensions
             }
         }
 
+        protected override void ClearItems()
+        {
+            foreach (var item in this)
+            {
+                item.PropertyChanged -= ItemPropertyChanged;
+            }
+            base.ClearItems();
+        }
+
         /// <summary>
         /// Subscribes to added items and unsubscribes from removed ones. Reset carries no OldItems,
-        /// so items cleared by Clear stay subscribed.
+        /// so items cleared by Clear are unsubscribed in ClearItems.
         /// </summary>
         private void FullObservableCollectionCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
