@@ -40,8 +40,9 @@ namespace NextDesigner.Tests.ProjectJobs
     /// <summary>
     /// The services of 003 joined as App joins them (with the sign-in stand-in: nobody is signed
     /// in), on the real folder store, with a scripted user.
-    /// The per-user folders (examples, recent projects) lie in a temporary home and the settings
-    /// NextDesignerSettings reads are the App.config shipped with 003. The dispatcher is WPF's, so
+    /// The per-user folders (examples, recent projects) lie in a temporary home, the recent list
+    /// under an app name of each host's own, so hosts run in parallel do not share its file. The
+    /// settings NextDesignerSettings reads are the App.config shipped with 003. The dispatcher is WPF's, so
     /// none is given: the jobs tested here do not use it.
     /// </summary>
     public sealed class ProjectJobsHost : IDisposable
@@ -63,7 +64,7 @@ namespace NextDesigner.Tests.ProjectJobs
         {
             Directory.CreateDirectory(Root);
             _host = AuthenticatorBootstrap.ConfigureAuthenticatorBuilder(BasicBuilder.AddDefaultServices(Host.CreateDefaultBuilder()
-                    .ConfigureAppConfiguration(c => c.AddInMemoryCollection(new Dictionary<string, string> { ["AppSettings:AppName"] = "NextDesignerTests" }))), false)
+                    .ConfigureAppConfiguration(c => c.AddInMemoryCollection(new Dictionary<string, string> { ["AppSettings:AppName"] = "NextDesignerTests_" + Guid.NewGuid().ToString("N") }))), false)
                 .ConfigureServices((context, services) =>
                 {
                     services.AddLocalization(o => { o.ResourcesPath = "Resources"; });
