@@ -143,7 +143,6 @@ namespace NextDesignerConnector
             // ".obj").
             string path = this._documentManager.ExportPath + solutionGUID.ToString();
 
-            Path.Combine(path + (_documentManager.ActiveProject.Name + "_" + solutionGUID.ToString()));
             // Relative icon path, used both as the copy target under the export path and as the
             // link written into the markdown and HTML reports, so the reports resolve the icon
             // relative to the export folder.
@@ -333,7 +332,6 @@ namespace NextDesignerConnector
                 {
                     throw new ArgumentException("Couldn't resolve Example Project Path");
                 }
-                this._dataService.IsContainerReady(projectPath);
                 if (!this._dataService.IsContainerReady(projectPath))
                 {
                     await this._dataService.CreateContainer(projectPath);
@@ -1004,7 +1002,7 @@ namespace NextDesignerConnector
                     return null;
                 }
                 handler?.Invoke(this, new TaskCompleteEventArgs(true));
-                return converted as IEnumerable<T>;
+                return converted;
             }
 
             catch (Exception ex)

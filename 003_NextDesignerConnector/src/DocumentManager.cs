@@ -401,7 +401,7 @@ namespace NextDesignerConnector
         /// </summary>
         public bool SetActiveDocument(Project document)
         {
-            Project locatedDocument = document as Project;
+            Project locatedDocument = document;
             SolutionsData = new HashSet<SolutionData>();
             if (locatedDocument != null)
             {
@@ -725,8 +725,6 @@ namespace NextDesignerConnector
         {
             // Requires a non-null Guid; Value throws otherwise. Only a Polyline applied to a Zone
             // has any effect.
-            ActiveProject.InputModel.ToHierarchyElements();
-
             IElementConvertable element = GetSelectedElement(elementGUID.Value);
             if (geometry is Polyline polyline)
             {
@@ -773,7 +771,7 @@ namespace NextDesignerConnector
                         throw new Exception("Can't find element");
 
                     ActiveProject.InputModel.CheckZones.RemoveAt(index);
-                    ActiveProject.InputModel.CheckZones.Insert(index, (CheckZone)locatedElement);
+                    ActiveProject.InputModel.CheckZones.Insert(index, locatedElement);
                     return;
                 }
             });

@@ -123,8 +123,6 @@ namespace NextDesignerConnector.NextDesignerServices
                 Solution solution = new Solution();
                 solution.Input = _input;
 
-                solution.ToJson();
-
                 var optimalizationSettings = _documentManager.OptimalisationSettings;
                 if (_documentManager.OptimalisationSettings == null)
                     optimalizationSettings = OptimizationSettings.GetDefault();
@@ -249,14 +247,14 @@ namespace NextDesignerConnector.NextDesignerServices
             {
                 GeneratorReport = e.ToString(),
                 TotalSolutionsGenerated = e.ProcessedCount,
-                TotalSolutionsProgress = (double)e.ProcessedCount / (int)_documentManager.OptimalisationSettings.SolutionsLimit.Value,
+                TotalSolutionsProgress = (double)e.ProcessedCount / _documentManager.OptimalisationSettings.SolutionsLimit.Value,
                 SolutionsInPool = e.SolutionsGuids.Count(),
                 GeneratorStatus = TaskStatus.Running,
                 data = resultList
             };
 
             // Reaching the limit ends generation from inside the progress callback itself.
-            if(IsStopping == false && e.ProcessedCount >= (int)_documentManager.OptimalisationSettings.SolutionsLimit.Value)
+            if(IsStopping == false && e.ProcessedCount >= _documentManager.OptimalisationSettings.SolutionsLimit.Value)
                await StopGeneration();
 
             _handler?.Invoke(this, new TaskStatusEventArgs(TaskStatus.Running, generatorData));

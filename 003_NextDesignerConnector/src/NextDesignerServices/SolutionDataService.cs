@@ -195,7 +195,6 @@ public class SolutionDataService : ISolutionDataService, IDisposable
     /// </summary>
     public async Task<SolutionData> ProcessSolutionNoChannel(Solution solution)
     {
-        await _solutionRepository.IsExisting(solution);
         // The number is taken before any failure point, so failed solutions still use up a number
         // and leave gaps.
         var sn = Interlocked.Increment(ref ProcessedSolutions);

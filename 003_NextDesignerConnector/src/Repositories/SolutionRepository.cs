@@ -280,7 +280,6 @@ namespace NextDesignerConnector.Repositories
 
             if (path != null)
             {
-                await _dataService.LoadDataAsync<TSolution>(path, Solution.FromJson);
                 return await _dataService.LoadDataAsync<TSolution>(path, Solution.FromJson);
 
             }
