@@ -741,11 +741,11 @@ namespace NextDesignerConnector
 
             // Matching is by substring, so "Daylight" also selects any analysis whose name merely
             // contains that word.
-            var obstructingResultsList = selectedSolution
+            var matchingResults = selectedSolution
                 .ResultModels.Where(results => results.NameOfAnalysisUsed.Contains(nameOfAnalysis));
 
             var elementsAggregated = new List<ElementScene>();
-            foreach (var solutionResult in obstructingResultsList)
+            foreach (var solutionResult in matchingResults)
             {
                 elementsAggregated.Add(solutionResult.ToElementScene());
             }
@@ -762,9 +762,9 @@ namespace NextDesignerConnector
                                                .Select(x => x.ToElement());
             try
             {
-                var obstructingResultList = ElementScene.Merge(elementsAggregated);
-                obstructingResultList.Elements.AddRange(neighbourSamples);
-                return obstructingResultList;
+                var mergedScene = ElementScene.Merge(elementsAggregated);
+                mergedScene.Elements.AddRange(neighbourSamples);
+                return mergedScene;
 
             }
             catch (Exception ex)

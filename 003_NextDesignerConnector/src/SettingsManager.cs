@@ -19,14 +19,14 @@ namespace NextDesignerConnector
         /// Revit mode reads settings from the configuration of NextDesignerRevitAdd.dll beside this
         /// assembly, not from the host process's configuration.
         /// </summary>
-        public SettingsManager(bool RevitShit)
+        public SettingsManager(bool isRevitMode)
         {
-            revitMode = RevitShit;
+            revitMode = isRevitMode;
             Assembly entryAssembly = Assembly.GetEntryAssembly();
             Assembly callingAssembly = Assembly.GetCallingAssembly();
-            string location1 = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string str = Path.Combine(location1, "NextDesignerRevitAdd.dll");
-            this._configuration = ConfigurationManager.OpenExeConfiguration(str);
+            string assemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string addInPath = Path.Combine(assemblyFolder, "NextDesignerRevitAdd.dll");
+            this._configuration = ConfigurationManager.OpenExeConfiguration(addInPath);
         }
 
         /// <summary>

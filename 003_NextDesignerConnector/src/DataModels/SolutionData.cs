@@ -84,15 +84,15 @@ namespace NextDesignerConnector.DataModels
                 ObscuringScore = r.Factors.Where(result => result.Key.Contains("Obstructing")).Select(x => x.Value).SingleOrDefault();
             }
 
-            var inputWithOutBuildingMassGroup =  solution.ToElementScene();
-            var fuscan = inputWithOutBuildingMassGroup.GetFiltered(new HashSet<string> { nameof(CheckZone) });
+            var solutionScene =  solution.ToElementScene();
+            var checkZoneScene = solutionScene.GetFiltered(new HashSet<string> { nameof(CheckZone) });
             // Reads only CheckZone elements and skips values that do not parse with the invariant
             // culture.
-            var fau = fuscan.Elements.SelectMany(e => e.Properties).Where(p => p.Key == "O: Floor Area Ratio Above ground Utilization").Select(p => double.TryParse(p.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var d) ? d : (double?) null).Where(d => d.HasValue).Select(d => d.Value);
+            var fau = checkZoneScene.Elements.SelectMany(e => e.Properties).Where(p => p.Key == "O: Floor Area Ratio Above ground Utilization").Select(p => double.TryParse(p.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var d) ? d : (double?) null).Where(d => d.HasValue).Select(d => d.Value);
             // Average of the parsed values. For example, 0.8 and 0.6 give 0.7. With no values,
             // 0.0/0 yields NaN.
             FAU = fau.Sum() / fau.Count();
-            var bdc = fuscan.Elements.SelectMany(e => e.Properties).Where(p => p.Key == "O: Building Coverage Ratio Utilization").Select(p => double.TryParse(p.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var d) ? d : (double?) null).Where(d => d.HasValue).Select(d => d.Value);
+            var bdc = checkZoneScene.Elements.SelectMany(e => e.Properties).Where(p => p.Key == "O: Building Coverage Ratio Utilization").Select(p => double.TryParse(p.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var d) ? d : (double?) null).Where(d => d.HasValue).Select(d => d.Value);
             BAU = bdc.Sum() / bdc.Count();
 
             

@@ -12,18 +12,18 @@ public static class ReportsExtensions
     /// </summary>
     public static DataTable GetTranslated(this DataTable dataTable, IStringLocalizer stringLocalizer)
     {
-        var dataTable1 = dataTable.Clone();
+        var translatedTable = dataTable.Clone();
 
         // Only column names containing an underscore are translated. Columns that translate to the
         // same name make the rename throw.
-        foreach (DataColumn dataTable1Column in dataTable1.Columns)
-            if (dataTable1Column.ColumnName.Contains("_"))
+        foreach (DataColumn column in translatedTable.Columns)
+            if (column.ColumnName.Contains("_"))
             {
-                var translatedColumnName = stringLocalizer.GetString(dataTable1Column.ColumnName);
+                var translatedColumnName = stringLocalizer.GetString(column.ColumnName);
                 if (translatedColumnName == null)
                     throw new ArgumentException(
-                        $"It looks like name of the column: {dataTable1Column.ColumnName} is not there in the resources.");
-                dataTable1Column.ColumnName = translatedColumnName;
+                        $"It looks like name of the column: {column.ColumnName} is not there in the resources.");
+                column.ColumnName = translatedColumnName;
             }
 
         foreach (DataRow dataTableRow in dataTable.Rows)
@@ -61,9 +61,9 @@ public static class ReportsExtensions
                 i++;
             }
 
-            dataTable1.Rows.Add(newArray);
+            translatedTable.Rows.Add(newArray);
         }
 
-        return dataTable1;
+        return translatedTable;
     }
 }

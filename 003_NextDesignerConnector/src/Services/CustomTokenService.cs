@@ -44,12 +44,12 @@ namespace NextDesignerConnector.Services
                 }
 
                 using var responseStream = await response.Content.ReadAsStreamAsync();
-                using var test = await JsonDocument.ParseAsync(responseStream);
+                using var responseJson = await JsonDocument.ParseAsync(responseStream);
 
                 _logger.LogInformation("Got token");
                 // GetProperty throws KeyNotFoundException when "customToken" is absent; the catch
                 // turns this into an empty string as well.
-                var customToken = test.RootElement.GetProperty("customToken").GetString();
+                var customToken = responseJson.RootElement.GetProperty("customToken").GetString();
                 return customToken;
             }
             catch (Exception ex)
