@@ -122,7 +122,6 @@ namespace NextDesignerWPF.Converters
                 eyeMaterial.Children.Add(new DiffuseMaterial(eyeBrush));
 
 
-                MaterialHelper.CreateMaterial(element.Color.ToMediaColour(), 0.85);
                 var isVisable = true;
                 // Zone and building-line elements are created hidden; every other name starts
                 // visible.

@@ -92,7 +92,7 @@ namespace NextDesignerWPF.Converters
             // If parsing fails, TryParse sets the result to 0, so text that is not a number comes
             // back as 0.
             double.TryParse(stringvalue, out result);
-            return (double)result / 100;
+            return result / 100;
         }
     }
 

@@ -107,7 +107,6 @@ namespace NextDesignerWPF.ViewModel
             // the viewport empty.
             if (HasErrors)
             {
-                GetErrors();
                 return;
             }
 

@@ -78,7 +78,7 @@ namespace NextDesignerWPF.ViewModel
                     // The selected element's Guid is compared with the solution Guid so that
                     // selecting the tree root shows the solution's own properties rather than an
                     // element's.
-                    Guid? currentGuid = SelectedElement?.Guid as Guid?;
+                    Guid? currentGuid = SelectedElement?.Guid;
                     if (currentGuid == SolutionGuid)
                     {
                         properties = _viewportViewModel.ElementScene?.Properties;

@@ -352,7 +352,6 @@ namespace NextDesignerWPF.ViewModel
             {
                 ParameterLocationOnEarth parameter = data as ParameterLocationOnEarth;
                 var location = new LocationOnEarth(parameter.Value.Latitude, parameter.Value.Longitude);
-                location.GenerateGoogleMapsLink();
                 // Opens the coordinates in the default browser via the shell.
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(string.Format("http://www.google.com/maps/place/{0},{1}", parameter.Value.Latitude, parameter.Value.Longitude)) { UseShellExecute = true });
             }

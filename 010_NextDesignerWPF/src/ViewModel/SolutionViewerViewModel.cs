@@ -85,7 +85,6 @@ namespace NextDesignerWPF.ViewModel
             {
                 // Null entries are skipped, so the list can end up shorter than the input.
                 if (solution == null) continue;
-                Task.Delay(1000);
                 SolutionViewModel c = null;
                 // Each view model is constructed on the captured dispatcher's thread.
                 c = await dispatcher.InvokeAsync(() => new SolutionViewModel(solution, handler));

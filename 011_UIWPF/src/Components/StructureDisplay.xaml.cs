@@ -163,7 +163,6 @@ namespace UI_WPF.Components
 		/// </summary>
 		private void OnElementChanged(object sender, EventArgs e)
 		{
-			GetErrors();
 			ClearErrors();
 
 			var oldCollection = FlatTypesVms;

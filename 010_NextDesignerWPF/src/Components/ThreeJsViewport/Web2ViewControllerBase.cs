@@ -164,7 +164,6 @@ namespace NextDesignerWPF.Components.ThreeJsViewport
 
             await tcs.Task;
 
-            var absolutePath = Directory.Exists(_assetsFolder);
             // Requests to the host name are served from files under the assets folder.
             _viewport.WebView.CoreWebView2.SetVirtualHostNameToFolderMapping(
                 _hostName,
