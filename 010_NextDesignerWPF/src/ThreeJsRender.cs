@@ -133,13 +133,13 @@ namespace NextDesignerWPF
             // array and only its first entry is used.
             if (message?.type == "SELECTION_CHANGED" && !string.IsNullOrEmpty(message.payload))
             {
-                var ar = JsonSerializer.Deserialize<string[]>(message.payload);
-                var v = ar.FirstOrDefault();
+                var selectedIds = JsonSerializer.Deserialize<string[]>(message.payload);
+                var firstId = selectedIds.FirstOrDefault();
 
                 Guid parsedGuid;
                 // An unparseable or missing entry leaves parsedGuid as Guid.Empty, which is
                 // reported as a cleared selection.
-                Guid.TryParse(v, out parsedGuid);
+                Guid.TryParse(firstId, out parsedGuid);
 
                 // An echo of the selection this renderer just sent is not raised back to the host.
                 if (this.SelectedElement == parsedGuid)

@@ -203,10 +203,10 @@ namespace NextDesignerWPF.Components
     /// </summary>
     private void DataGrid_Unloaded(object sender, RoutedEventArgs e)
     {
-      var datagridRow = sender as DataGrid;
+      var dataGrid = sender as DataGrid;
       // Passing true ends edit mode after the row is committed, so a half-typed value is not lost
       // when the grid closes.
-      datagridRow.CommitEdit(DataGridEditingUnit.Row, true);
+      dataGrid.CommitEdit(DataGridEditingUnit.Row, true);
     }
 
 

@@ -14,7 +14,7 @@ namespace NextDesignerWPF.HelixToolkitExtentions
     /// </summary>
     public class NextDesignerHelixMeshBuilder : MeshBuilder
     {
-        public NextDesignerHelixMeshBuilder(bool one, bool two, bool three) : base(one, two, three)
+        public NextDesignerHelixMeshBuilder(bool generateNormals, bool generateTextureCoordinates, bool tangentSpace) : base(generateNormals, generateTextureCoordinates, tangentSpace)
         {
 
         }

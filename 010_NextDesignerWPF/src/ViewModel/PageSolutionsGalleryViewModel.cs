@@ -186,8 +186,8 @@ namespace NextDesignerWPF.ViewModel
 
             // A generation with no solution GUIDs ends the load early; the list has already been
             // cleared, so the page shows no cards.
-            var bsons = SelectedGeneration?.SolutionGuids;
-            if (bsons == null || bsons?.Count == 0)
+            var solutionGuids = SelectedGeneration?.SolutionGuids;
+            if (solutionGuids == null || solutionGuids?.Count == 0)
             {
                 Loading = false;
                 return;
@@ -198,7 +198,7 @@ namespace NextDesignerWPF.ViewModel
             // loop body may run off the UI thread, so every touch of ResultsViewModels inside it
             // must go through the dispatcher.
             await foreach (var sd in _solutionDataService
-                .StreamSolutionsAsync(bsons)
+                .StreamSolutionsAsync(solutionGuids)
                 .ConfigureAwait(false))
             {
                 if (token.IsCancellationRequested)
@@ -280,11 +280,11 @@ namespace NextDesignerWPF.ViewModel
                 return;
             }
 
-            var test = await _documentManager.GetSolutionData(SelectedGeneration);
+            var solutions = await _documentManager.GetSolutionData(SelectedGeneration);
 
             // The HashSet is built from the result before the null check below.
-            HashSet<SolutionData> nonDuplicate = new HashSet<SolutionData>(test);
-            if (test != null)
+            HashSet<SolutionData> nonDuplicate = new HashSet<SolutionData>(solutions);
+            if (solutions != null)
             {
                 if (nonDuplicate?.Count != 0)
                 {

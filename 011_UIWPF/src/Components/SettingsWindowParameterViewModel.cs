@@ -120,11 +120,11 @@ public partial class SettingsWindowParameterViewModel : ObservableValidator, ISe
     {
         // Throws when more than one parameter is named LocationOnEarth, and fails on a null
         // reference when there is none.
-        var t = Parameters.Where(x => x.PropertyName == "LocationOnEarth").Select(x => x).SingleOrDefault() as
+        var locationParameter = Parameters.Where(x => x.PropertyName == "LocationOnEarth").Select(x => x).SingleOrDefault() as
             ParameterLocationOnEarth;
 
-        var l = new LocationOnEarth(t.Value.Latitude, t.Value.Longitude);
-        var link = l.GenerateGoogleMapsLink();
+        var location = new LocationOnEarth(locationParameter.Value.Latitude, locationParameter.Value.Longitude);
+        var link = location.GenerateGoogleMapsLink();
         
         var processInfo = new ProcessStartInfo(link) 
         {

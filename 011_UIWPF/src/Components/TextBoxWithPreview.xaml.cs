@@ -103,14 +103,14 @@ namespace UI_WPF.Components
         private static void OnTextValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
 
-            TextBoxWithPreview Object = d as TextBoxWithPreview;
-            BindingExpression binding = BindingOperations.GetBindingExpression(Object, TextValueProperty);
+            TextBoxWithPreview control = d as TextBoxWithPreview;
+            BindingExpression binding = BindingOperations.GetBindingExpression(control, TextValueProperty);
             object BindedObject = binding?.ResolvedSource;
             
             // Both parts use null-conditional access, so an unbound TextValue yields empty parts
             // rather than an exception.
-            Object.BindedPropretyName = BindedObject?.GetType().Name + "_" + binding?.ResolvedSourcePropertyName;
-            Object.OnPropertyChanged(nameof(OnTextValueChanged));
+            control.BindedPropretyName = BindedObject?.GetType().Name + "_" + binding?.ResolvedSourcePropertyName;
+            control.OnPropertyChanged(nameof(OnTextValueChanged));
 
         }
 

@@ -372,8 +372,8 @@ namespace UI_WPF.Components {
 
         public bool CanRemoveItem()
         {
-            // Disables removal when the list is empty. Line 182 and line 190 re-evaluate this
-            // after every collection change.
+            // Disables removal when the list is empty. OnTimeRequirementsCollectionChanged and
+            // OnCollectionChanged re-evaluate this after every collection change.
             return TimeRequirements != null && TimeRequirements.Count > 0;
         }
 

@@ -488,11 +488,11 @@ namespace NextDesignerWPF.Components.HelixWindow
 
                     foreach (var element in elementScene.Elements)
                     {
-                        var viewModel = NextdesignerToHelixConverter.ToHelix(element);
-                        Objects.Add(viewModel);
-                        if (viewModel.Wireframe?.Children.Count > 0)
+                        var visual = NextdesignerToHelixConverter.ToHelix(element);
+                        Objects.Add(visual);
+                        if (visual.Wireframe?.Children.Count > 0)
                         {
-                            wireframeObject.Children.Add(viewModel.Wireframe);
+                            wireframeObject.Children.Add(visual.Wireframe);
                         }
 
                         // Only elements with these two exact names get an extra billboard visual
