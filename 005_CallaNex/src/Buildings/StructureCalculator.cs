@@ -317,8 +317,8 @@ namespace CallaNex.Buildings
 
             // Axes shorter than 3 are treated as short, which rules out the two-rectangle end
             // shapes.
-            var length22 = length < 3 ? true : false;
-            var temp2 = FlatTypesFactory(isEndSun, oneSided, length22);
+            var isShort = length < 3 ? true : false;
+            var temp2 = FlatTypesFactory(isEndSun, oneSided, isShort);
 
             var overLoaded = false;
             if (!overLoaded)

@@ -39,7 +39,7 @@ namespace CallaNex.Solvers
 
             // The butt segments of the clone are located so they get a zero offset below; their
             // indices must match the segment order of GetSegments on the same clone.
-            jj(clone, axis, out Line clonesStartButt, out int startButtIndex, out Line clonesEndButt, out int endButtIndex);
+            FindButtSegments(clone, axis, out Line clonesStartButt, out int startButtIndex, out Line clonesEndButt, out int endButtIndex);
 
             var variableOffsets = new List<double>();
             var lines = clone.GetSegments();
@@ -69,7 +69,7 @@ namespace CallaNex.Solvers
             // The butts are searched again on the finished outline because the offset can change
             // segment positions. This call throws if the outline's butts do not touch the axis end
             // points.
-            jj(outline, axis, out startButt, out int startIndex, out endButt, out int endIndex);
+            FindButtSegments(outline, axis, out startButt, out int startIndex, out endButt, out int endIndex);
 
             return outline;
         }
@@ -1607,7 +1607,7 @@ namespace CallaNex.Solvers
         /// the else-if, one segment is never taken as both butts. Throws when either is missing, so
         /// callers can rely on both out lines being non-null on return.
         /// </summary>
-        internal static void jj(Polyline outline, Polyline axis, out Line startButt, out int startButtIndex, out Line endButt, out int endButtIndex)
+        internal static void FindButtSegments(Polyline outline, Polyline axis, out Line startButt, out int startButtIndex, out Line endButt, out int endButtIndex)
         {
             startButtIndex = -1;
             endButtIndex = -1;

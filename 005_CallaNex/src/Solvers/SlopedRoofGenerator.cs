@@ -61,21 +61,21 @@ namespace CallaNex.Solvers
 
         public Mesh CreateGeometry(out string report, bool lightweight = true)
         {
-            var b = MultipleTrialOffsetValues;
-            if (b == null || b.Count < 1) throw new ArgumentException("Multiple trial offset values in RooftopGenerator were changed to a null or empty list", nameof(MultipleTrialOffsetValues));
+            var trialOffsets = MultipleTrialOffsetValues;
+            if (trialOffsets == null || trialOffsets.Count < 1) throw new ArgumentException("Multiple trial offset values in RooftopGenerator were changed to a null or empty list", nameof(MultipleTrialOffsetValues));
 
             var lofts = new List<List<Polyline>>();
 
             var rep = "";
             var n = 0;
-            var baseOffset = b[0];
+            var baseOffset = trialOffsets[0];
             var offsetZSpacing = 1.0;
 
             // The loop stops at the first clean attempt. If none is clean, the lofts and spacing
             // from the last value are used, and the report says FAIL.
-            for (int i = 0; i < b.Count; i++)
+            for (int i = 0; i < trialOffsets.Count; i++)
             {
-                baseOffset = b[i];
+                baseOffset = trialOffsets[i];
                 // The spacing returned here must belong to the same step size as the lofts,
                 // because lofts store levels as step counts rather than heights.
                 var offsetValuesPerSegment = CalculateRealOffsetsPerSegment(baseOffset, RoofPitchDegrees, out offsetZSpacing);

@@ -249,40 +249,40 @@ namespace CallaNex.Optimization.Elements
         /// </summary>
         public void RestartBuffers()
         {
-            var newBuffer1 = new BlockingCollection<T>();
+            var invalidSolutionsBuffer = new BlockingCollection<T>();
             while (_invalidSolutionsQueue.Count > 0)
             {
-                newBuffer1.Add(_invalidSolutionsQueue.Take());
+                invalidSolutionsBuffer.Add(_invalidSolutionsQueue.Take());
             }
-            _invalidSolutionsQueue = newBuffer1;
+            _invalidSolutionsQueue = invalidSolutionsBuffer;
 
-            var newBuffer2 = new BlockingCollection<T>();
+            var buildingHeightOptimizationBuffer = new BlockingCollection<T>();
             while (_buildingHeightOptimizationQueue.Count > 0)
             {
-                newBuffer2.Add(_buildingHeightOptimizationQueue.Take());
+                buildingHeightOptimizationBuffer.Add(_buildingHeightOptimizationQueue.Take());
             }
-            _buildingHeightOptimizationQueue = newBuffer2;
+            _buildingHeightOptimizationQueue = buildingHeightOptimizationBuffer;
 
-            var newBuffer3 = new BlockingCollection<T>();
+            var heightOptimizedDoneBuffer = new BlockingCollection<T>();
             while (_heightOptimizedDone.Count > 0)
             {
-                newBuffer3.Add(_heightOptimizedDone.Take());
+                heightOptimizedDoneBuffer.Add(_heightOptimizedDone.Take());
             }
-            _heightOptimizedDone = newBuffer3;
+            _heightOptimizedDone = heightOptimizedDoneBuffer;
 
-            var newBuffer4 = new BlockingCollection<T>();
+            var unevaluatedSolutionsBuffer = new BlockingCollection<T>();
             while (_unevaluatedSolutions.Count > 0)
             {
-                newBuffer4.Add(_unevaluatedSolutions.Take());
+                unevaluatedSolutionsBuffer.Add(_unevaluatedSolutions.Take());
             }
-            _unevaluatedSolutions = newBuffer4;
+            _unevaluatedSolutions = unevaluatedSolutionsBuffer;
 
-            var newBuffer5 = new BlockingCollection<T>();
+            var evaluatedSolutionsBuffer = new BlockingCollection<T>();
             while (_evaluatedSolutions.Count > 0)
             {
-                newBuffer5.Add(_evaluatedSolutions.Take());
+                evaluatedSolutionsBuffer.Add(_evaluatedSolutions.Take());
             }
-            _evaluatedSolutions = newBuffer5;
+            _evaluatedSolutions = evaluatedSolutionsBuffer;
         }
         /// <summary>
         /// The single consumer that turns results into pool changes. Height-optimized results are
@@ -843,8 +843,8 @@ namespace CallaNex.Optimization.Elements
                 {
                     // A crossover uses two consecutive Ids, and both children are enqueued: Item1
                     // here, Item2 at the end of the method.
-                    var line_id = _enqueuedTotal++;
-                    var column_id = _enqueuedTotal++;
+                    var idA = _enqueuedTotal++;
+                    var idB = _enqueuedTotal++;
                     var product_tuple = crossoverCandidateA.SimulatedBinaryCrossover(
                                                             crossoverCandidateB,
                                                             (double)OptimizationSettings.CrossoverProbability,
@@ -852,12 +852,12 @@ namespace CallaNex.Optimization.Elements
                                                             _rng.NextRandomInteger(), (double)OptimizationSettings.CrossoverMiParameter);
                     new_product = ((T)product_tuple.Item1, (T)product_tuple.Item2);
 
-                    new_product.Item1.Id = line_id;
-                    new_product.Item1.Origin += $"->X({crossoverCandidateB.Id})={line_id}";
+                    new_product.Item1.Id = idA;
+                    new_product.Item1.Origin += $"->X({crossoverCandidateB.Id})={idA}";
                     new_product.Item1.OriginData = new ChromosomeOriginData(new int[] { crossoverCandidateA.Id, crossoverCandidateB.Id }, "Crossover-A");
 
-                    new_product.Item2.Id = column_id;
-                    new_product.Item2.Origin += $"->X({crossoverCandidateB.Id})={column_id}";
+                    new_product.Item2.Id = idB;
+                    new_product.Item2.Origin += $"->X({crossoverCandidateB.Id})={idB}";
                     new_product.Item2.OriginData = new ChromosomeOriginData(new int[] { crossoverCandidateA.Id, crossoverCandidateB.Id }, "Crossover-B");
                 }
 

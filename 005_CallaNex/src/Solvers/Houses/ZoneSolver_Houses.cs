@@ -263,9 +263,9 @@ namespace CallaNex.Solvers.Houses
                 try
                 {
                     // The simplification tolerance is half the house size.
-                    var hello = Prototypes.GetSimplifiedBeforeVariableOffset(
+                    var simplifiedParcels = Prototypes.GetSimplifiedBeforeVariableOffset(
                         parcel, 0.5 * Solution.HouseSize);
-                    cleanedParcels2.AddRange(hello);
+                    cleanedParcels2.AddRange(simplifiedParcels);
                 }
                 catch (Exception ex)
                 {
