@@ -42,8 +42,6 @@ namespace CallaNex.Buildings.Kernel
             // Shifts the trimmed axis halfway toward the north walls, measured from the axis
             // midpoint.
             var coreLine = lineReduced + new Vector(middleOfCore, middleOfNorthSide) * 0.5;
-            coreLine.ToJson();
-            coreLine.Vector.GetUnitized().ToleranceEquals(axiAsLine.Vector.GetUnitized());
             return coreLine.OffsetLineToRectangle(BuildingGeneratorSettings.Instance.SegmentOffsetNS / 4).CreateExternalOffsetForClosed(0.2);
 
         }
@@ -64,17 +62,14 @@ namespace CallaNex.Buildings.Kernel
             var core = BuildSegmentType(segmentRegion, coreLine, false);
             segmentRegion.Outline.ToJson();
             var diff = AdjustedOutline(segmentRegion, core, coreLine);
-            diff.ToJson();
             // The union is taken on shapes grown outward by 0.01, then shrunk back inward by 0.01.
             // This lets edges that only touch merge into one region.
             var union = Polyline.CalculateRegionsUnion(diff.CreateExternalOffsetForClosed(0.01), core.CreateExternalOffsetForClosed(0.01)).FirstOrDefault().CreateInternalOffsetForClosed(0.01);
-            union.ToJson();
 
 
 
             segmentRegion.Outline = union.GetSimplified(0.0001);
 
-            segmentRegion.Outline.ToJson();
             segmentRegion.CoreRegion = core;
             return core;
         }
@@ -95,7 +90,6 @@ namespace CallaNex.Buildings.Kernel
             Line northLine = segmentRegion.NorthWalls.ToLine();
             var coreLine = BuildCoreLine(segmentRegion.Outline, segmentRegion.Axi, northLine, corePoint);
             var core = BuildSegmentType(segmentRegion, coreLine, false);
-            var er = string.Empty ;
             try
             {
                 // If the union fails, the outline keeps its previous value, but the core is still
@@ -105,7 +99,6 @@ namespace CallaNex.Buildings.Kernel
             }
             catch (Exception)
             {
-                er.ToString();
             }
             segmentRegion.CoreRegion = core;
             return core;
@@ -117,7 +110,6 @@ namespace CallaNex.Buildings.Kernel
             // outline. A core line of 6 becomes 18 long, and the cut then opens the outline fully
             // on that side.
             Polyline extendedCoreLine = coreLine.ToPolyline().GetExtended(0, coreLine.GetLength() * 2);
-            extendedCoreLine.ToJson();
             Line extendedLine=extendedCoreLine.ToLine();
             Polyline spoildCore = BuildSegmentType(segmentRegion, extendedLine,true);
 

@@ -545,9 +545,7 @@ namespace CallaNex.Buildings.Kernel
             if (line1.EndPoint.GetDistanceTo(ptA) > 0.0001)
             {
                 line1 = new Line(ptA, line1.EndPoint);
-                line1.ToJson();
                 line2 = new Line(ptB, line2.EndPoint);
-                line2.ToJson();
             }
             else
             {

@@ -28,8 +28,6 @@ namespace CallaNex.Buildings.Kernel
             {
                 var toRemove = subgraphSpider.edge.Data.Flats
                     .Where(flat => flat.SpaceType == SpaceType.CoreProto).ToList();
-
-                toRemove.Select((x, i) => (i < toRemove.Count - 1) ? x + toRemove[i + 1] : x);
             }
 
             foreach (var (parent, current, neighbour) in graph.GetEdgeEnumeratorWithNeighbours())

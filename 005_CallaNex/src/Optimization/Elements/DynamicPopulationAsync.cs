@@ -546,7 +546,7 @@ namespace CallaNex.Optimization.Elements
 
                             // The total building zone area is passed to the identity test together
                             // with the bitmask similarity.
-                            var solutionBuildingArea = candidate_product_sln.MergedSolution.Input.InputModel.BuildingZones.Select((zone) => (double)zone.Boundary.CalculateArea()).Sum();
+                            var solutionBuildingArea = candidate_product_sln.MergedSolution.Input.InputModel.BuildingZones.Select((zone) => zone.Boundary.CalculateArea()).Sum();
 
                             if (SolutionSimilarityComparer.AreIdentical(
                                 similarity, solutionBuildingArea,

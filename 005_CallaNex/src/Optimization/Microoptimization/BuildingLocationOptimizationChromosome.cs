@@ -174,7 +174,7 @@ namespace CallaNex.Optimization.Microoptimization
                         var angledDirection = currentSegmentDirection.GetRotated(Vector.CreateZUnit(), angles[j]);
                         // Fan rays also start slightly off the corner so a corner touching the
                         // boundary does not count.
-                        lines.Add(new Line(nextSegment.StartPoint + angledDirection * 0.05, angledDirection * SampleLength));
+                        lines.Add(new Line(nextSegment.StartPoint + angledDirection * rayLengthBonusOnSegmentCorners, angledDirection * SampleLength));
                     }
                 }
             }

@@ -43,7 +43,7 @@ namespace CallaNex.Optimization.Microoptimization
 
 			// Population Seed.
 			var chromosomeSeed = (int)(railsToImprove[0].Shape.GetLength() * 100);
-			var optUtility = new OptimizationUtility((int)chromosomeSeed);
+			var optUtility = new OptimizationUtility(chromosomeSeed);
 
 			RailAxisOptimizationChromosome firstCromosome =
 				new RailAxisOptimizationChromosome(railsToImprove, optUtility.NextRandomInteger(), false)

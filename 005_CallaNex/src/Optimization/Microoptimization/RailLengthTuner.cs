@@ -164,10 +164,10 @@ namespace CallaNex.Optimization.Microoptimization
             optSettings.CrossoverDistributionIndex.Value = 1.2;
             optSettings.CrossoverTournamentSize.Value = 3;
             solver.ChangeSettings(optSettings);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
 
             // Phase 2: Good mutation rate + small tournament + under-fitted crossover
             optSettings.MutationProbability.Value = dynamicProbability;
@@ -177,10 +177,10 @@ namespace CallaNex.Optimization.Microoptimization
             optSettings.CrossoverDistributionIndex.Value = 1.4;
             optSettings.CrossoverTournamentSize.Value = 5;
             solver.ChangeSettings(optSettings);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
 
             // Phase 3: Small mutation rate + large tournament + over-fitted crossover
             optSettings.MutationProbability.Value = dynamicProbability;
@@ -190,10 +190,10 @@ namespace CallaNex.Optimization.Microoptimization
             optSettings.CrossoverDistributionIndex.Value = 1.6;
             optSettings.CrossoverTournamentSize.Value = 7;
             solver.ChangeSettings(optSettings);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
 
             #endregion
 
@@ -329,10 +329,10 @@ namespace CallaNex.Optimization.Microoptimization
             optSettings.CrossoverDistributionIndex.Value = 1.2;
             optSettings.CrossoverTournamentSize.Value = 3;
             solver.ChangeSettings(optSettings);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
 
             // Phase 2: Good mutation rate + small tournament + under-fitted crossover
             optSettings.MutationProbability.Value = dynamicProbability;
@@ -342,10 +342,10 @@ namespace CallaNex.Optimization.Microoptimization
             optSettings.CrossoverDistributionIndex.Value = 1.4;
             optSettings.CrossoverTournamentSize.Value = 5;
             solver.ChangeSettings(optSettings);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
 
             // Phase 3: Small mutation rate + large tournament + over-fitted crossover
             optSettings.MutationProbability.Value = dynamicProbability;
@@ -355,10 +355,10 @@ namespace CallaNex.Optimization.Microoptimization
             optSettings.CrossoverDistributionIndex.Value = 1.6;
             optSettings.CrossoverTournamentSize.Value = 7;
             solver.ChangeSettings(optSettings);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
-            solver.SolveNext(numberOfIterations: (int)numberOfIterations, fitnessLimit: (int)populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
+            solver.SolveNext(numberOfIterations: numberOfIterations, fitnessLimit: populationSize);
 
             #endregion
 

@@ -54,7 +54,7 @@ namespace CallaNex.Optimization.Microoptimization
 			// same random sequence and repeated runs give the same layout. The product is cast to
 			// int and may overflow for very long boundaries.
 			var chromosomeSeed = (int)(boundary.GetLength() * 321 + boundary.Points.First().X * 17 + boundary.Points.First().Y * 7);
-			var optUtility = new OptimizationUtility((int)chromosomeSeed);
+			var optUtility = new OptimizationUtility(chromosomeSeed);
 
 			SubdivisionOptimizationChromosome firstCromosome =
 				new SubdivisionOptimizationChromosome(

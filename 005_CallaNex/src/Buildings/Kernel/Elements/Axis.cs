@@ -66,7 +66,6 @@ namespace CallaNex.Buildings.Kernel.Elements
 
         public static CornerSharpnes GetCornerSharpensType(Polyline poly)
         {
-            poly.ToJson();
             if (poly.Points.Count < 3)
             {
                 throw new Exception("Tested polyline is not corner polyline");
@@ -82,7 +81,6 @@ namespace CallaNex.Buildings.Kernel.Elements
             // they are Sharp, above 135 degrees NotSharp, and everything between is Regular.
             if (angleRounded < 0.7853981633974483d)
             {
-                poly.ToJson();
                 throw new Exception("Corner is two sharp");
             }
 

@@ -380,7 +380,6 @@ namespace CallaNex.Buildings.Kernel.Elements
             if (selectedCore != null)
             {
                 layoutPolylines.Remove(selectedCore);
-                selectedCore.ToJson();
                 return selectedCore;
             }
             else
