@@ -700,12 +700,12 @@ namespace NextDesignerElements
             var structure = GetStructure(buildingZone);
             var structureRatio = structure.ToStructureRatio();
             var propertiesStructureRatio = structureRatio.ToProperties();
-            var properties1 = new Dictionary<string, string>();
+            var calculatedProperties = new Dictionary<string, string>();
             foreach (var property in propertiesStructureRatio)
             {
                 // The "_Calculated" suffix keeps computed structure ratios apart from keys with
                 // the same name in the zone's input properties.
-                properties1.Add(property.Key + "_Calculated", property.Value);
+                calculatedProperties.Add(property.Key + "_Calculated", property.Value);
             }
             var value1 = GetParkingAreaRequired(buildingZone);
             var value2 = GetNumberOfParkingLevelsRequired(buildingZone);
@@ -717,7 +717,7 @@ namespace NextDesignerElements
             };
             // Merge combines the zone figures with the structure ratios; the result for duplicate
             // keys depends on TextTools.Merge.
-            var propertiesTotal = TextTools.Merge(new List<Dictionary<string, string>>() { properties, properties1 });
+            var propertiesTotal = TextTools.Merge(new List<Dictionary<string, string>>() { properties, calculatedProperties });
             return propertiesTotal;
         }
 

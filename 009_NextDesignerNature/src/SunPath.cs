@@ -80,32 +80,28 @@ namespace NextDesignerNature
 
 		public override string ToString()
 		{
-			StringBuilder stringBuilder = this.CreateSettingsReport();
-			StringBuilder stringBuilder2 = this.CreateResultsReport();
-			StringBuilder stringBuilder3 = stringBuilder;
-			string text;
-			if (stringBuilder == null)
+			StringBuilder settingsReport = this.CreateSettingsReport();
+			StringBuilder resultsReport = this.CreateResultsReport();
+			string settingsText;
+			if (settingsReport == null)
 			{
-				text = null;
+				settingsText = null;
 			}
 			else
 			{
-				string text2 = stringBuilder3.ToString();
-				text = text2;
+				settingsText = settingsReport.ToString();
 			}
-			string text3 = "\n\n";
-			StringBuilder stringBuilder4 = stringBuilder2;
-			string text4;
-			if (stringBuilder2 == null)
+			string separator = "\n\n";
+			string resultsText;
+			if (resultsReport == null)
 			{
-				text4 = null;
+				resultsText = null;
 			}
 			else
 			{
-				string text2 = stringBuilder4.ToString();
-				text4 = text2;
+				resultsText = resultsReport.ToString();
 			}
-			return text + text3 + text4;
+			return settingsText + separator + resultsText;
 		}
 
 		public ElementScene ToElementScene()

@@ -34,14 +34,14 @@ namespace NextDesignerNature
 		{
 			// The sum is computed in double first so an overflow can be detected before the long
 			// arithmetic wraps.
-			double num = (double)days * 8.64E+07 + (double)hours * 3600000.0 + (double)minutes * 60000.0 + (double)seconds * 1000.0 + (double)milliseconds;
+			double totalMilliseconds = (double)days * 8.64E+07 + (double)hours * 3600000.0 + (double)minutes * 60000.0 + (double)seconds * 1000.0 + (double)milliseconds;
 			if (days < 0L || hours < 0L || minutes < 0L || seconds < 0L || milliseconds < 0L)
 			{
 				throw new ArgumentException("Values for Time Span cannot be < 0");
 			}
 			// Limit is long.MaxValue as a double; values just below it can still round past it in
 			// the long sum.
-			if (num > 9.2233720368547758E+18)
+			if (totalMilliseconds > 9.2233720368547758E+18)
 			{
 				throw new ArgumentException("Time Span too big for given values");
 			}
@@ -138,32 +138,32 @@ namespace NextDesignerNature
 		/// </summary>
 		private ValueTuple<long, long, long, long, long> RepackToDaysHoursMinutesSecondsMilliseconds()
 		{
-			long num = 0L;
-			long num2 = 0L;
-			long num3 = 0L;
-			long num4 = 0L;
-			long num5 = this.Milliseconds;
-			while (num5 >= 86400000L)
+			long days = 0L;
+			long hours = 0L;
+			long minutes = 0L;
+			long seconds = 0L;
+			long remainingMilliseconds = this.Milliseconds;
+			while (remainingMilliseconds >= 86400000L)
 			{
-				num += 1L;
-				num5 -= 86400000L;
+				days += 1L;
+				remainingMilliseconds -= 86400000L;
 			}
-			while (num5 >= 3600000L)
+			while (remainingMilliseconds >= 3600000L)
 			{
-				num2 += 1L;
-				num5 -= 3600000L;
+				hours += 1L;
+				remainingMilliseconds -= 3600000L;
 			}
-			while (num5 >= 60000L)
+			while (remainingMilliseconds >= 60000L)
 			{
-				num3 += 1L;
-				num5 -= 60000L;
+				minutes += 1L;
+				remainingMilliseconds -= 60000L;
 			}
-			while (num5 >= 1000L)
+			while (remainingMilliseconds >= 1000L)
 			{
-				num4 += 1L;
-				num5 -= 1000L;
+				seconds += 1L;
+				remainingMilliseconds -= 1000L;
 			}
-			return new ValueTuple<long, long, long, long, long>(num, num2, num3, num4, num5);
+			return new ValueTuple<long, long, long, long, long>(days, hours, minutes, seconds, remainingMilliseconds);
 		}
 	}
 }

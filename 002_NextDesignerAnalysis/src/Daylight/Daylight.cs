@@ -178,8 +178,8 @@ namespace NextDesignerAnalysis.Daylight
             {
                 // The per-point ray results are appended in point order, so the output list groups
                 // rays by point.
-                results.Add(CreateRayResultsForPointsAndCheck(point, scene, out var points2));
-                result.AddRange(points2);
+                results.Add(CreateRayResultsForPointsAndCheck(point, scene, out var pointRayResults));
+                result.AddRange(pointRayResults);
             }
 
             return results;

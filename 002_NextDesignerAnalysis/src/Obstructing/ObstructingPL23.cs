@@ -431,20 +431,20 @@ namespace NextDesignerAnalysis.Obstructing
                 {
                     // NaN means the ray hit nothing.
                     double distance = scene.GetDistanceToRayMeshIntersection(ray);
-                    var argsToLine = ray.ToLine(Settings.RayLineLength);
+                    var rayLine = ray.ToLine(Settings.RayLineLength);
                     if (double.IsNaN(distance))
                     {
-                        linesThatMeetMisses.Add(argsToLine);
+                        linesThatMeetMisses.Add(rayLine);
                         missesInTheRowCount++;
                     }
                     else if (distance > this.RequiredMaxDistanceToAcceptHit)
                     {
-                        linesThatMeetRequiredMaxDistance.Add(argsToLine);
+                        linesThatMeetRequiredMaxDistance.Add(rayLine);
                         missesInTheRowCount++;
                     }
                     else
                     {
-                        linesThatMeetHits.Add(argsToLine);
+                        linesThatMeetHits.Add(rayLine);
                         // A counted hit breaks the run of consecutive misses.
                         missesInTheRowCount = 0;
                     }

@@ -51,20 +51,19 @@ namespace NextDesignerElements.Parameters
 
             var parameters = new List<Parameter>();
             var propertyInfo = GetPropertiesWithAttributes(this.GetType());
-            var test = this.GetType();
+            var parameterGroupType = this.GetType();
 
             parameters.Add(new ParameterLabel(ParameterGroupName.ToString(), UserMode.Basic) { });
             foreach (var property in propertyInfo)
             {
                 var value = property.GetValue(this);
-                isCollection(property);
                 Type type = property.PropertyType;
 
 
                 // For a BuildingZone the ratio, intervals and parking multiplier are merged into
                 // one structure list. The ratio branch replaces the list, so it must be reached
                 // before the other two or their additions are lost.
-                if (test == typeof(BuildingZone))
+                if (parameterGroupType == typeof(BuildingZone))
                 {
                     if (type == typeof(StructureRatio))
                     {
@@ -85,7 +84,7 @@ namespace NextDesignerElements.Parameters
 
                 // Null results from CreateFrom are skipped; a property with no parameter form adds
                 // nothing.
-                var param = value.CreateFrom(property, test);
+                var param = value.CreateFrom(property, parameterGroupType);
 
                 if (param != null) parameters.AddRange(param);
             }
@@ -167,8 +166,6 @@ namespace NextDesignerElements.Parameters
 
                 var parkingMultiplier = FlatTypeConverter.ToParkingMultiplier(parameterAsStructure);
                 getType.GetProperty("ParkingMultiplier").SetValue(this, parkingMultiplier, null);
-
-                var test = (this as BuildingZone).ParkingMultiplier;
             }
 
             var info = propInfo;
@@ -268,7 +265,7 @@ namespace NextDesignerElements.Parameters
         private List<PropertyInfo> GetPropertiesWithAttributes(Type classType)
         {
             PropertyInfo[] properties = classType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            List<PropertyInfo> properties1 = new List<PropertyInfo>();
+            List<PropertyInfo> orderedProperties = new List<PropertyInfo>();
             List<PropertyInfo> inheritanceProperties = new List<PropertyInfo>();
             List<PropertyInfo> localProperties = new List<PropertyInfo>();
 
@@ -287,10 +284,10 @@ namespace NextDesignerElements.Parameters
                     }
                 }
             }
-            properties1.AddRange(inheritanceProperties);
-            properties1.AddRange(localProperties);
+            orderedProperties.AddRange(inheritanceProperties);
+            orderedProperties.AddRange(localProperties);
 
-            return properties1;
+            return orderedProperties;
         }
 
 

@@ -1183,18 +1183,18 @@ namespace NextDesignerGeometry.Geometry
             {
                 // Vertices are row-major, so point (i,j) is i*cols+j. With 3 columns, the first
                 // cell gives 0,3,1 and 4,1,3.
-                var count11 = numberOfPointColumns * i;
-                var count21 = numberOfPointColumns * (i + 1);
+                var rowStart = numberOfPointColumns * i;
+                var nextRowStart = numberOfPointColumns * (i + 1);
 
                 for (var j = 0; j < numberOfPointColumns - 1; j++)
                 {
-                    indices.Add(j + count11);
-                    indices.Add(j + count21);
-                    indices.Add(j + count11 + 1);
+                    indices.Add(j + rowStart);
+                    indices.Add(j + nextRowStart);
+                    indices.Add(j + rowStart + 1);
 
-                    indices.Add(j + count21 + 1);
-                    indices.Add(j + count11 + 1);
-                    indices.Add(j + count21);
+                    indices.Add(j + nextRowStart + 1);
+                    indices.Add(j + rowStart + 1);
+                    indices.Add(j + nextRowStart);
                 }
             }
 

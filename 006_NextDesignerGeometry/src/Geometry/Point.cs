@@ -863,9 +863,9 @@ namespace NextDesignerGeometry.Geometry
         {
             // Phi is measured from the +Z axis, so phi=0 gives (0,0,r) and phi=π/2 lies in the XY
             // plane.
-            var rCosPhi = radius * Math.Sin(phi);
-            var x = rCosPhi * Math.Cos(theta);
-            var y = rCosPhi * Math.Sin(theta);
+            var rSinPhi = radius * Math.Sin(phi);
+            var x = rSinPhi * Math.Cos(theta);
+            var y = rSinPhi * Math.Sin(theta);
             var z = radius * Math.Cos(phi);
             return new Point(x, y, z);
         }
@@ -940,7 +940,7 @@ namespace NextDesignerGeometry.Geometry
             // This is the super-ellipse radius factor (|cos|^n + |sin|^n)^(-1/n). For n=2 it is 1,
             // giving an ellipse-like arc. Larger n pushes the arc outward towards the corner
             // between the axes.
-            var magique = Math.Pow(Math.Pow(Math.Abs(cosAlphaT), exponent) + Math.Pow(Math.Abs(sinAlphaT), exponent), -1 / exponent);
+            var radiusFactor = Math.Pow(Math.Pow(Math.Abs(cosAlphaT), exponent) + Math.Pow(Math.Abs(sinAlphaT), exponent), -1 / exponent);
             // The direction is u·cos + v·sin, which is re-unitised because u and v are not
             // necessarily perpendicular.
             var unitVectorToNextPoint = (u * cosAlphaT) + (v * sinAlphaT);
@@ -950,8 +950,7 @@ namespace NextDesignerGeometry.Geometry
             // t=1. Together with the unit direction, this lands the curve exactly on p1 and p3 at
             // the ends.
             var axisScaling = (1 - t) * positiveAxisXInLength + t * positiveAxisYInLength;
-            var creature = p2 + unitVectorToNextPoint * (magique * axisScaling);
-            return creature;
+            return p2 + unitVectorToNextPoint * (radiusFactor * axisScaling);
         }
         /// <summary>
         /// Creates a list of discretized points on a Quadratic Bezier Curve based on a given number of segments.

@@ -931,13 +931,13 @@ namespace NextDesignerGeometry.Geometry
                 offsetPoints.Add(polylineForIntersection.Points.Last() + bisectors.Last() * distance);
             }
 
-            Polyline polyline1 = new Polyline(offsetPoints);
+            Polyline offsetPolyline = new Polyline(offsetPoints);
 
             // The offset itself can self-intersect around tight corners. The same
             // longest-valid-part filter is applied to the result.
             if (tryRemoveSelfIntersections)
             {
-                List<Polyline> nonIntersectingParts = polyline1.GetNonIntersectingParts()
+                List<Polyline> nonIntersectingParts = offsetPolyline.GetNonIntersectingParts()
                     .Where(part => part.IsClosed() == isClosed).ToList();
 
                 double longestLength = double.NegativeInfinity;
@@ -956,13 +956,13 @@ namespace NextDesignerGeometry.Geometry
 
                     if (longestLength < currentLength)
                     {
-                        polyline1 = nonIntersectingParts[i];
+                        offsetPolyline = nonIntersectingParts[i];
                         longestLength = currentLength;
                     }
                 }
             }
 
-            return polyline1;
+            return offsetPolyline;
         }
 
 
