@@ -289,7 +289,7 @@ namespace NextDesignerElements
             return new BuildingZone
             {
                 Name = Name,
-                Boundary = (Polyline)Boundary.Clone(),
+                Boundary = Boundary.Clone(),
                 Guid = guid,
                 ParentGuid = ParentGuid,
                 Color = Color,

@@ -27,7 +27,7 @@ namespace NextDesignerElements
         {
             // The boundary is copied, so later changes to the caller's polyline do not affect the
             // zone.
-            Boundary = (Polyline)boundary.Clone();
+            Boundary = boundary.Clone();
             Guid = guid;
             ParentGuid = parentGuid;
             // Name and colour are always reset to fixed values, so the deserialized name and
@@ -38,7 +38,7 @@ namespace NextDesignerElements
 
         public ExcludedZone(Polyline boundary, IHierarchyElement parent)
         {
-            Boundary = (Polyline)boundary.Clone();
+            Boundary = boundary.Clone();
             Guid = Guid.NewGuid();
             // A null parent gives Guid.Empty, the same value GetDefault uses for a zone with no
             // parent.

@@ -34,7 +34,7 @@ namespace NextDesignerElements
             {
                 // Stores a normalized copy. A null value throws here, and the caller's polyline is
                 // never reversed.
-                Polyline newBoundary = (Polyline)value.Clone();
+                Polyline newBoundary = value.Clone();
 
                 if (!newBoundary.IsValid2DPolygon())
                 {
