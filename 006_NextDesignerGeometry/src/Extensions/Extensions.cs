@@ -22,7 +22,7 @@ namespace NextDesignerGeometry.Extensions
         public static bool ToleranceEquals(this double value, double otherValue)
         {
             // Strict less-than, so a difference of exactly 0.0001 counts as unequal.
-            if(Math.Abs(value - otherValue) < 0.0001) return true;
+            if(Math.Abs(value - otherValue) < Settings.Tolerance) return true;
             return false;
         }
 

@@ -624,7 +624,7 @@ namespace NextDesignerGeometry.Geometry
         public static Mesh CreateArrowSymbol2D(double length)
         {
             // Lengths below 0.0001 are rejected.
-            if (length < 0.0001)
+            if (length < Settings.Tolerance)
                 throw new ArgumentException("Cannot create an arrow symbol for length < tolerance");
 
             // The shaft width is length/5, the head base sits at 0.6*length and the head is three
@@ -661,7 +661,7 @@ namespace NextDesignerGeometry.Geometry
         /// </summary>
         public static Mesh CreateTriangleSymbol2D(double length)
         {
-            if (length < 0.0001)
+            if (length < Settings.Tolerance)
                 throw new ArgumentException("Cannot create a triangle symbol for length < tolerance");
 
             var lengthDivider = 5.0;
@@ -730,7 +730,7 @@ namespace NextDesignerGeometry.Geometry
         public static Mesh CreateSphere(Point center, double radius, int numberOfStacks, int numberOfSlices)
         {
             // Poles plus at least one ring need 2 stacks; a closed ring needs 3 slices.
-            if (radius < 0.0001)
+            if (radius < Settings.Tolerance)
                 throw new ArgumentException("Cannot create Mesh Sphere with radius < Tolerance");
 
             if (numberOfSlices < 3)
@@ -753,7 +753,7 @@ namespace NextDesignerGeometry.Geometry
         /// <param name="numberOfPointsInCircle">Number of vertices in the topology at the end circles. </param>
         public static Mesh CreatePipe(Line line, double radius, int numberOfPointsInCircle)
         {
-            if (radius < 0.0001)
+            if (radius < Settings.Tolerance)
                 throw new ArgumentException("Cannot create Mesh Pipe with radius < Tolerance");
 
             if (numberOfPointsInCircle < 3)

@@ -1158,7 +1158,7 @@ namespace NextDesignerGeometry.Geometry
         /// </summary>
         public List<Point> DivideByStepLength(double stepLength)
         {
-            if (stepLength < 0.0001) throw new ArgumentException("Cannot divide Polyline by step < Tolerance");
+            if (stepLength < Settings.Tolerance) throw new ArgumentException("Cannot divide Polyline by step < Tolerance");
 
             List<Point> points = new List<Point>();
             Line[] segments = this.Explode();
@@ -1827,7 +1827,7 @@ namespace NextDesignerGeometry.Geometry
         #region PRIVATE METHODS
         private void CheckOffsetForOpenInput(double distance)
         {
-            if (distance < 0.0001) throw new ArgumentException("Creating offsets < tolerance is not allowed");
+            if (distance < Settings.Tolerance) throw new ArgumentException("Creating offsets < tolerance is not allowed");
             // A straight run with inner vertices is rejected before offsetting.
             if (this.IsStraight() && Points.Count > 2) throw new ArgumentException("Cannot create proper outside offset for a straight Polyline with more than 2 Points");
             if (!IsOnPlane(Plane.CreateWorldXY())) throw new ArgumentException("Offset works only with Polylines that are on XY Plane");
@@ -1835,7 +1835,7 @@ namespace NextDesignerGeometry.Geometry
         }
         private void CheckOffsetForClosedInput(double distance)
         {
-            if (distance < 0.0001) throw new ArgumentException("Creating offsets < tolerance is not allowed");
+            if (distance < Settings.Tolerance) throw new ArgumentException("Creating offsets < tolerance is not allowed");
             if (!IsOnPlane(Plane.CreateWorldXY())) throw new ArgumentException("Offset works only with Polylines that are on XY Plane");
             if (!IsClosed()) throw new ArgumentException("It is not allowed to create this offset with open Polyline");
         }

@@ -63,7 +63,7 @@ namespace NextDesignerGeometry.Geometry
         {
 			// Lengths under 0.0001 are refused, so the resulting line is never shorter than the
 			// tolerance.
-			if (length < 0.0001)
+			if (length < Settings.Tolerance)
 				throw new ArgumentException("Length should be > Settings.Tolerance to convert Ray to Line");
 
 			// Unitising first makes the line exactly the requested length whatever the stored
@@ -184,11 +184,11 @@ namespace NextDesignerGeometry.Geometry
 			if (numberOfRays < 2)
 				throw new ArgumentException("Number of Rays for cone segment should be >= 2");
 
-			if (originAndDirection.Direction.Z >= 0.0001 ||
-				originAndDirection.Direction.Z <= -0.0001)
+			if (originAndDirection.Direction.Z >= Settings.Tolerance ||
+				originAndDirection.Direction.Z <= -Settings.Tolerance)
 				throw new ArgumentException("Direction's Z coordinate should be around 0.0 within Settings.Tolerance");
 
-			if (circularSegmentAngle <= 0.0001 ||
+			if (circularSegmentAngle <= Settings.Tolerance ||
 				circularSegmentAngle > 2.0 * Math.PI)
 				throw new ArgumentException("Circular segment angle should be > Settings.Tolerance and <= 2*PI");
 

@@ -31,17 +31,17 @@ namespace NextDesignerMathematics.Converters
         /// </summary>
         public bool NumericalToleranceEquals(EulerAngles another)
         {
-            if (Math.Abs(another.Roll - this.Roll) > 1e-8)
+            if (Math.Abs(another.Roll - this.Roll) > Settings.NumericalTolerance)
             {
                 return false;
             }
 
-            if (Math.Abs(another.Pitch - this.Pitch) > 1e-8)
+            if (Math.Abs(another.Pitch - this.Pitch) > Settings.NumericalTolerance)
             {
                 return false;
             }
 
-            if (Math.Abs(another.Yaw - this.Yaw) > 1e-8)
+            if (Math.Abs(another.Yaw - this.Yaw) > Settings.NumericalTolerance)
             {
                 return false;
             }

@@ -65,7 +65,7 @@ namespace NextDesignerMathematics.Converters
 
         public static bool IsInsideWithinNumericalTolerance(this double x, Interval1D interval)
         {
-            return x >= interval.Start - 1e-8 && x <= interval.End + 1e-8;
+            return x >= interval.Start - Settings.NumericalTolerance && x <= interval.End + Settings.NumericalTolerance;
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace NextDesignerMathematics.Converters
         /// </summary>
         public static bool NumericalToleranceEquals(this double value, double otherValue)
         {
-            if (Math.Abs(value - otherValue) < 1e-8)
+            if (Math.Abs(value - otherValue) < Settings.NumericalTolerance)
             {
                 return true;
             }

@@ -27,22 +27,22 @@ namespace NextDesignerMathematics.Converters
 
         public bool NumericalToleranceEquals(Quaternion another)
         {
-            if (Math.Abs(another.X - this.X) > 1e-8)
+            if (Math.Abs(another.X - this.X) > Settings.NumericalTolerance)
             {
                 return false;
             }
 
-            if (Math.Abs(another.Y - this.Y) > 1e-8)
+            if (Math.Abs(another.Y - this.Y) > Settings.NumericalTolerance)
             {
                 return false;
             }
 
-            if (Math.Abs(another.Z - this.Z) > 1e-8)
+            if (Math.Abs(another.Z - this.Z) > Settings.NumericalTolerance)
             {
                 return false;
             }
 
-            if (Math.Abs(another.W - this.W) > 1e-8)
+            if (Math.Abs(another.W - this.W) > Settings.NumericalTolerance)
             {
                 return false;
             }

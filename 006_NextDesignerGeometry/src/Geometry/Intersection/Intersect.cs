@@ -14,11 +14,11 @@ namespace NextDesignerGeometry.Geometry.Intersection
 		{
 			// Maps a signed distance to -1, 0 or +1, treating anything within 0.0001 as on the
 			// line.
-			int GetSide(double fg)
+			int GetSide(double signedDistance)
 			{
-				if (Math.Abs(fg) > 0.0001)
+				if (Math.Abs(signedDistance) > Settings.Tolerance)
 				{
-					if (fg > 0)
+					if (signedDistance > 0)
 						return 1;
 					else
 						return -1;
@@ -68,14 +68,14 @@ namespace NextDesignerGeometry.Geometry.Intersection
 			// inaccurate, so have max angle of 0.1 degrees, which uses sin of angle.
 			// Can do overlap calculations without checking angles, since basic perpendicular distance check will work.
 			// Can return parallel as type and for overlap needs to return overlap points.
-			if (Math.Abs(Math.Abs(denominator / (lengthA * lengthB))) <= 0.0017453292519943296)
+			if (Math.Abs(Math.Abs(denominator / (lengthA * lengthB))) <= Settings.AngleTolerance)
 			{
-				var vectorA = aEndX - aStartX;
-				var vectorB = aEndY - aStartY;
+				var aDeltaX = aEndX - aStartX;
+				var aDeltaY = aEndY - aStartY;
 
 				// Perpendicular distances of B's start and end from A's line, signed by side.
-				var xCheck = ((bStartX - aStartX) * vectorB - (bStartY - aStartY) * vectorA) / lengthA;
-				var yCheck = ((bEndX - aStartX) * vectorB - (bEndY - aStartY) * vectorA) / lengthA;
+				var xCheck = ((bStartX - aStartX) * aDeltaY - (bStartY - aStartY) * aDeltaX) / lengthA;
+				var yCheck = ((bEndX - aStartX) * aDeltaY - (bEndY - aStartY) * aDeltaX) / lengthA;
 
 				var sideXCheck = GetSide(xCheck);
 				var sideYCheck = GetSide(yCheck);
