@@ -262,15 +262,11 @@ public class SolutionDataService : ISolutionDataService, IDisposable
     {
         bool loadedToCache = _solutionRepository.IsLoaded(solution.Guid);
         bool hasData;
-        lock (_sync)
-        {
-            hasData = _solutionsData.Any(x => x.Guid.Equals(solution.Guid));
-        }
-
         bool isLoadedToPoject = false;
 
         lock (_sync)
         {
+            hasData = _solutionsData.Any(x => x.Guid.Equals(solution.Guid));
             isLoadedToPoject = _documentManager.ActiveProject.Solutions.Any(x => x.Guid.Equals(solution.Guid));
         }
         // A solution that is both cached and already has data is skipped without counting
