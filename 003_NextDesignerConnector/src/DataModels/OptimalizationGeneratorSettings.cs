@@ -100,13 +100,21 @@ namespace NextDesignerConnector.DataModels
             NumberOfGenerations = 10;
             Seed = 0;
         }
+        /// <summary>
+        /// Used by FromJson: the sizes start at 0, so the stored FirstPopulationSize and then
+        /// PopulationSize pass their checks in the order ToJson writes them, whatever their values.
+        /// </summary>
+        [JsonConstructor]
+        private OptimalizationGeneratorSettings(bool fromJson)
+        {
+        }
         public string ToJson()
         {
             return JsonConvert.SerializeObject(this);
         }
-        public static SolutionGeneratorSettings FromJson(string jsonString)
+        public static OptimalizationGeneratorSettings FromJson(string jsonString)
         {
-            return JsonConvert.DeserializeObject<SolutionGeneratorSettings>(jsonString);
+            return JsonConvert.DeserializeObject<OptimalizationGeneratorSettings>(jsonString);
         }
     }
 }

@@ -297,14 +297,14 @@ namespace NextDesignerConnector.Repositories
             // Every file whose path contains "Generation_" is treated as a solution file.
             var solutionPaths = await GetSolutionPaths();
 
-            // Items are added to _data under _lock because the loads run in parallel; guids
-            // already in memory are not checked here.
+            // Items are added to _data under _lock because the loads run in parallel; a guid
+            // already in memory is not added again.
             await TaskManager.ParallelForEachAsyncStreams(solutionPaths, async solutionPath =>
             {
                 var item = await _dataService.LoadDataAsync<TSolution>(solutionPath, Solution.FromJson);
                 lock (_lock)
                 {
-                    _data.Add(item);
+                    if (!IsLoaded(item.Guid)) _data.Add(item);
                 }
                 await loadingChannel.AddData(item);
 
@@ -349,10 +349,8 @@ namespace NextDesignerConnector.Repositories
 
         public override void Update(TSolution entity)
         {
-            lock (_lock)
-            {
-                var solution = Get(entity.Guid).Result;
-            }
+            // Not under _lock: on a cache miss Get takes it again from another thread.
+            var solution = Get(entity.Guid).Result;
         }
     }
 }

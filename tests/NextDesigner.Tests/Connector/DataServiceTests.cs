@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Connector.DataModels;
 using Connector.DataServices;
+using NextDesignerConnector.DataModels;
 using Xunit;
 
 namespace NextDesigner.Tests.Connector
@@ -46,6 +47,18 @@ namespace NextDesigner.Tests.Connector
             var failure = Assert.Single(_loaded);
             Assert.False(failure.Success);
             Assert.Null(failure.FileStream);
+        }
+
+        [Fact]
+        public void OptimisationSettings_SmallerThanTheDefaults_ReadBackFromTheirJson()
+        {
+            var settings = new OptimalizationGeneratorSettings { Optimize = true, NumberOfGenerations = 5, PopulationSize = 20, NumberOfSolutions = 3, Seed = 9 };
+            settings.FirstPopulationSize = 40;
+
+            var back = OptimalizationGeneratorSettings.FromJson(settings.ToJson());
+
+            Assert.Equal(settings.ToJson(), back.ToJson());
+            Assert.Equal((40, 20), (back.FirstPopulationSize, back.PopulationSize));
         }
     }
 }

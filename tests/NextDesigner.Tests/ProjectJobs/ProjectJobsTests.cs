@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using Connector.Containers;
 using Connector.DataModels;
 using Connector.DataModels.EventArgs;
 using Connector.Interfaces;
@@ -14,6 +15,7 @@ using NextDesignerAnalysis.Obstructing;
 using NextDesignerConnector.DataModels;
 using NextDesignerConnector.DataModels.Enums;
 using NextDesignerConnector.Factories;
+using NextDesignerConnector.Repositories;
 using NextDesignerElements;
 using NextDesignerElements.Parameters;
 using Xunit;
@@ -81,6 +83,24 @@ namespace NextDesigner.Tests.ProjectJobs
             Assert.Equal("Site", saved.Input.ProjectData.ProjectName);
             Assert.Equal(6, saved.Input.ProjectData.MinimumDistanceBetweenBuildings);
             Assert.Single(saved.Input.ProjectData.DaylightTimeRequirements);
+        }
+
+        // Update of a solution not yet in memory reads it from its file, and LoadAll after that
+        // keeps one entry per solution.
+        [Fact]
+        public async Task SolutionRepository_ReadsAStoredSolutionBackOnce()
+        {
+            using var host = await WithNewProject();
+            var solutions = host.Services.GetRequiredService<SolutionRepository<Solution>>();
+            var stored = Solution.FromJson(File.ReadAllText(Path.Combine(host.In("Site"), "InitialSolution.json")));
+            await solutions.Store(stored);
+
+            Assert.True(Task.Run(() => solutions.Update(stored)).Wait(System.TimeSpan.FromSeconds(20)));
+            using var channel = new ChannelContainer<Solution>();
+            await solutions.LoadAll(channel);
+
+            Assert.Equal(stored.Guid, Assert.Single(solutions.GetAll()).Guid);
+            Assert.NotNull(await solutions.Get(stored.Guid));
         }
 
         [Theory]
