@@ -178,10 +178,9 @@ namespace NextDesignerElements
                 {
                     var outWhereIsPoint = internalPartOffsetsToTheOut[i].GetPointAtNormalizedLength(0.5).WhereIsOn(Boundary);
                     var inWhereIsPoint = internalPartOffsetsToTheIn[i].GetPointAtNormalizedLength(0.5).WhereIsOn(Boundary);
-                    // An outward offset whose midpoint is inside or outside this boundary is kept
-                    // first; the inward offset is used only when its midpoint lands inside the
-                    // boundary, and a part passing neither test is dropped.
-                    if(outWhereIsPoint == WherePointOnPolyline.Inside || outWhereIsPoint == WherePointOnPolyline.Outside)
+                    // Whichever offset has its midpoint inside this boundary is kept, the outward
+                    // one first, and a part passing neither test is dropped.
+                    if(outWhereIsPoint == WherePointOnPolyline.Inside)
                     {
                         internalOffsetToTheInside.Add(internalPartOffsetsToTheOut[i]);
                         continue;

@@ -278,5 +278,17 @@ namespace NextDesigner.Tests.Elements
             var error = Assert.Throws<ArgumentException>(() => new List<IHierarchyElement> { checkZone, orphan }.ToGraph());
             Assert.Contains(orphan.ParentGuid.ToString(), error.Message);
         }
+
+        // The left half of a lot: only its edge inside the lot, x = 50, moves in, to x = 48.
+        [Fact]
+        public void ParcelShrinksAlongItsEdgeInsideTheLotOnly()
+        {
+            var lot = new Parcel(Rect(0, 0, 100, 80), Guid.NewGuid(), Guid.Empty);
+
+            var shrunk = new Parcel(Rect(0, 0, 50, 80), lot).GetShrunkBoundary(lot, 2);
+
+            Assert.Equal(48 * 80, shrunk.Boundary.CalculateArea(), 3);
+            Assert.Equal(lot.Guid, shrunk.ParentGuid);
+        }
     }
 }
