@@ -4,12 +4,17 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using CallaNex.Buildings.Kernel.Elements;
+using CallaNex.Buildings.Kernel.Enums;
 using CallaNex.Buildings.Kernel.Goals;
+using CallaNex.Buildings.Kernel.Graph;
 using CallaNex.Config.Parameters;
 using CallaNex.Config.Settings;
 using CallaNex.Extensions;
 using CallaNex.Optimization;
 using CallaNex.Optimization.Elements;
+using CallaNex.Optimization.Main;
+using CallaNex.Optimization.Test;
 using CallaNex.Solvers;
 using NextDesignerElements;
 using NextDesignerElements.Enums;
@@ -118,6 +123,32 @@ namespace NextDesigner.Tests.CallaNex
             Assert.NotEmpty(masses);
             Assert.All(masses, m => Assert.Single(m.LevelHeights));
             Assert.All(spaces, s => Assert.Equal(0, s.Level));
+        }
+
+        [Fact]
+        public void FlatOutlineGraphHasAnInnerWallOnEverySide()
+        {
+            var graph = FlatOutlineGraph<GeometryNode, FlatWallData>.BuildGraph(new Flat { Outline = Site.Rect(0, 0, 6, 10) });
+
+            Assert.Equal(4, graph.Nodes.Count);
+            Assert.Equal(4, graph.Edges.Count);
+            Assert.All(graph.Edges, e => Assert.Equal(WallType.Inner, e.Data.WallType));
+        }
+
+        // The test chromosome of the optimization: an island given twice holds each point twice.
+        [Fact]
+        public void PointsOnIslandsCountAPointInTwoIslandsTwice()
+        {
+            var island = Site.Rect(0, 0, 10, 10);
+            var chromosome = new PointsOnIslandsChromosome(new List<Polyline> { island, island }, 3);
+            // Objectives are made on first use, and with them the points: a distance per point and
+            // the crowding.
+            Assert.Equal(3, chromosome.Objectives.Length);
+
+            chromosome.Evaluate();
+
+            // Each island holds both points, adding 1 + 2; no point is left for the rest.
+            Assert.Equal(6, chromosome.Objectives[2].Value);
         }
     }
 
@@ -243,7 +274,22 @@ namespace NextDesigner.Tests.CallaNex
         private sealed class Reports : IProgress<OptimizationProgress>
         {
             public readonly ConcurrentQueue<OptimizationProgress> All = new();
-            public void Report(OptimizationProgress value) => All.Enqueue(value);
+            public bool FirstFails;
+            public void Report(OptimizationProgress value)
+            {
+                All.Enqueue(value);
+                if (FirstFails && All.Count == 1) throw new InvalidOperationException("handler failed");
+            }
+        }
+
+        private sealed class FirstFailsInEvaluation : SolutionChromosome_SiteSolver_Async
+        {
+            public FirstFailsInEvaluation(SiteSolver_Dynamic solver) : base(solver.BaseSolver, solver.VariableParameters, solver.OptimizationSettings) { }
+            public override void Evaluate()
+            {
+                if (Id == 0) throw new InvalidOperationException("evaluation failed");
+                base.Evaluate();
+            }
         }
 
         // Driven as NextDesignerGeneratorSolutionOptimizerServiceAsync drives it. On a zone too small for
@@ -281,6 +327,25 @@ namespace NextDesigner.Tests.CallaNex
                 Assert.Contains("Solution failed because there are no parcels.", s.Data["Evaluation_report"]);
                 Assert.Equal(solver.VariableParameters.Select(p => p.ShortName), s.Data["VariableParametersNames"].Split('\n'));
             });
+        }
+
+        // One worker, whose only candidate fails in evaluation: a new candidate takes its place, and a
+        // progress handler that throws once does not end the collection.
+        [Fact]
+        public void CandidateFailingInEvaluationIsReplacedAndAFailedReportDoesNotEndTheRun()
+        {
+            var settings = OptimizationSettings.GetDefault();
+            settings.Seed = new OptimizationSeed { Value = 7 };
+            var solver = new SiteSolver_Dynamic(Site.Create(Site.Rect(10, 10, 25, 20)), settings);
+            var population = new DynamicPopulationAsync<SolutionChromosome_SiteSolver_Async>(new FirstFailsInEvaluation(solver), settings);
+            var reports = new Reports { FirstFails = true };
+
+            population.Run(reports, 1);
+            var watch = Stopwatch.StartNew();
+            while (reports.All.Count < 2 && watch.Elapsed < System.TimeSpan.FromSeconds(30)) Thread.Sleep(20);
+            population.Stop();
+
+            Assert.True(reports.All.Count >= 2);
         }
     }
 }

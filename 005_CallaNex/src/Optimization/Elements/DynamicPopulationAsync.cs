@@ -342,10 +342,11 @@ namespace CallaNex.Optimization.Elements
                             thisIndex = _lastProcessedIndex + 1;
 
                             // The next expected Id belongs to a failed candidate, so it is skipped
-                            // by advancing the cursor.
+                            // by advancing the cursor, and a new candidate takes its place.
                             if (_invalidSolutionIndices.Contains(thisIndex))
                             {
                                 _lastProcessedIndex = thisIndex;
+                                EnqueueNextSolution();
                                 continue;
                             }
                         }
@@ -399,7 +400,8 @@ namespace CallaNex.Optimization.Elements
                             }
                         }
                         catch (OperationCanceledException ex) { break; }
-                        catch (Exception ex) { break; }
+                        // Any other failure drops only this pass; the collector goes on.
+                        catch (Exception ex) { }
                     }
                 }
             }, cancellationToken);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using NextDesignerElements.Extensions;
@@ -150,7 +151,7 @@ namespace CallaNex.Optimization.Test
            
             // This adds 1+...+total for the points not counted above. For example, a total of 3
             // adds 6, and a total of 0 or less adds nothing.
-            crowdingPenalty += Enumerable.Range(1, total).Sum(); //Sum rest of total of values from N to 1
+            crowdingPenalty += Enumerable.Range(1, Math.Max(0, total)).Sum(); //Sum rest of total of values from N to 1
             Objectives[Points.Count].Value = crowdingPenalty;
         }
     }

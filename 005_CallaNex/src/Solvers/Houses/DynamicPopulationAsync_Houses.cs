@@ -301,6 +301,7 @@ namespace CallaNex.Solvers.Houses
 						if (_invalidSolutionIndices.Contains(index))
 						{
 							_lastProcessedIndex = index;
+							EnqueueNextSolution();
 							continue;
 						}
 					}
@@ -361,8 +362,7 @@ namespace CallaNex.Solvers.Houses
 					}
 					catch (Exception e2)
 					{
-						// Ignore
-						break;
+						// Ignore, and go on collecting
 					}
 				}
 			}, cancellationToken);

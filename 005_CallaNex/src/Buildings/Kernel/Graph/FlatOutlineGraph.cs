@@ -2,11 +2,12 @@ using CallaNex.Buildings.Kernel.Elements;
 using CallaNex.Buildings.Kernel.Enums;
 using NextDesignerMathematics.GraphTheory;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace CallaNex.Buildings.Kernel.Graph
 {
-    public class FlatOutlineGraph<TNode, TEdgeData> : GraphGeometry<TNode, TEdgeData> where TNode : GeometryNode where TEdgeData : FlatWallData
+    public class FlatOutlineGraph<TNode, TEdgeData> : GraphGeometry<TNode, TEdgeData> where TNode : GeometryNode where TEdgeData : FlatWallData, new()
     {
         public FlatOutlineGraph(List<TNode> nodes, List<Edge<TEdgeData>> edges) : base(nodes, edges)
         {
@@ -22,12 +23,13 @@ namespace CallaNex.Buildings.Kernel.Graph
 
             foreach (var edge in graphGeo.GetEdgesBreadthFirstSearchOrder())
             {
+                // FromPolyline leaves the edge data at its default, null.
+                edge.Data = new TEdgeData();
                 edge.Data.WallType = WallType.Inner;
             }
 
-            // Since this is an "as" cast, the result is null when FromPolyline does not return a
-            // FlatOutlineGraph of these type arguments.
-            return graphGeo as FlatOutlineGraph<TNode, TEdgeData>;
+            // FromPolyline builds nodes of the GeometryNode type itself.
+            return new FlatOutlineGraph<TNode, TEdgeData>(graphGeo.Nodes.Cast<TNode>().ToList(), graphGeo.Edges);
         }
     }
 
