@@ -150,11 +150,11 @@ namespace NextDesignerWPF.ViewModel
         }
         protected virtual Task LoadData()
         {
-            return default(Task);
+            return Task.CompletedTask;
         }
         protected virtual Task LoadElementScene()
         {
-            return default(Task);
+            return Task.CompletedTask;
         }
 
         protected virtual void StoreSelectedElementData()

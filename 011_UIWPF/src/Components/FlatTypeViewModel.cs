@@ -62,8 +62,8 @@ public partial class FlatTypeViewModel : ObservableValidator
 	}
 
 	/// <summary>
-	/// Overrides the toolkit notification, so every property change here, including validation
-	/// state, raises ElementChanged to the owning list.
+	/// Extends the toolkit notification, so every property change here, including validation
+	/// state, also raises ElementChanged to the owning list.
 	/// </summary>
 	protected override void OnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
 	{
@@ -71,6 +71,7 @@ public partial class FlatTypeViewModel : ObservableValidator
 		// the pair each time AreasEnd changes.
 		if (e.PropertyName == nameof(AreasEnd)) { var testIntervalEnd = new Interval1D(AreasStart, AreasEnd); }
 
+		base.OnPropertyChanged(e);
 		ElementChanged?.Invoke(this, null);
 	}
 

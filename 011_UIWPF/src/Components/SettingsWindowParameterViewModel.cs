@@ -142,11 +142,11 @@ public partial class SettingsWindowParameterViewModel : ObservableValidator, ISe
     #region Methods
 
     /// <summary>
-    /// Does not call the base method, so PropertyChanged is never raised from this class and
-    /// ParameterChanged is the only change signal.
+    /// Raises PropertyChanged, and ParameterChanged besides.
     /// </summary>
     protected override void OnPropertyChanged(PropertyChangedEventArgs e)
     {
+        base.OnPropertyChanged(e);
         if (e.PropertyName == "Parameters")
         {
             UpdateData();

@@ -140,7 +140,7 @@ namespace NextDesigner.Tests.UIWPF
             Assert.Equal(new[] { "M1", "M2" }, vm.FlatTypesVms.Select(x => x.Name));
             Assert.False(vm.HasErrors);
 
-            vm.FlatTypesVms[0].Ratio = 0.5;
+            Assert.PropertyChanged(vm.FlatTypesVms[0], nameof(FlatTypeViewModel.Ratio), () => vm.FlatTypesVms[0].Ratio = 0.5);
 
             Assert.True(vm.HasErrors);
             Assert.Equal(new[] { 0.5, 0.6 }, vm.GetData().Select(x => x.Ratio));
@@ -170,6 +170,7 @@ namespace NextDesigner.Tests.UIWPF
             // constructor and given the panel its LoadData builds for the selected zone.
             var page = (PageSiteInputViewModel)RuntimeHelpers.GetUninitializedObject(typeof(PageSiteInputViewModel));
             page.SelectedElementViewModel = new SettingsWindowParameterViewModel(host.Documents.GetSelectedElement(zone.Guid) as ParameterGroup, zone.Guid);
+            Assert.PropertyChanged(page.SelectedElementViewModel, nameof(SettingsWindowParameterViewModel.Loading), () => page.SelectedElementViewModel.Loading = true);
             page.SelectedElementViewModel.Parameters.OfType<ParameterDouble>().Single(p => p.PropertyName == nameof(BuildingZone.BuildingAtticHeight)).Value = 2.5;
 
             // A new selection first stores the panel being left (OnSelectedElementChangedAsync),

@@ -20,26 +20,22 @@ namespace NextDesignerWPF.Components.HelixWindow
         public static readonly DependencyProperty BoundsProperty = DependencyProperty.RegisterAttached("Bounds", typeof(System.Collections.ObjectModel.ObservableCollection<Visual3D>), OwnerType, new PropertyMetadata(new System.Collections.ObjectModel.ObservableCollection<Visual3D>(), OnDataContextChanged));
 
         /// <summary>
-        /// Gets a value indicating whether [get bounds] [the specified object].
+        /// Gets the bounds.
         /// </summary>
         /// <param name="obj">The object.</param>
-        /// <returns><c>true</c> if [get bounds] [the specified object]; otherwise, <c>false</c>.</returns>
-        public static bool GetBounds(HelixViewport3D obj)
+        /// <returns>The visuals whose change triggers a fit.</returns>
+        public static System.Collections.ObjectModel.ObservableCollection<Visual3D> GetBounds(HelixViewport3D obj)
         {
-            // The property is typed as a collection, so this cast throws InvalidCastException for
-            // any stored value.
-            return (bool)obj.GetValue(BoundsProperty);
+            return (System.Collections.ObjectModel.ObservableCollection<Visual3D>)obj.GetValue(BoundsProperty);
         }
 
         /// <summary>
         /// Sets the bounds.
         /// </summary>
         /// <param name="obj">The object.</param>
-        /// <param name="value">if set to <c>true</c> [value].</param>
-        public static void SetBounds(HelixViewport3D obj, bool value)
+        /// <param name="value">The visuals whose change triggers a fit.</param>
+        public static void SetBounds(HelixViewport3D obj, System.Collections.ObjectModel.ObservableCollection<Visual3D> value)
         {
-            // SetValue throws ArgumentException for a bool, because the registered property type
-            // is a collection.
             obj.SetValue(BoundsProperty, value);
         }
 

@@ -47,14 +47,13 @@ namespace NextDesignerWPF.Components.HelixWindow
         {
             InitializeComponent();
 
-            // Setting DataContext before subscribing to DataContextChanged means this first value
-            // never reaches OnDataContextChanged, so Viewport is not assigned for vm.
-            this.DataContext = vm;
             if (vm != null)
             {
                 vm.ZoomExtents += ViewModelOnZoomExtents;
                 this.DataContextChanged += OnDataContextChanged;
             }
+            // Set after subscribing, so OnDataContextChanged hands vm the viewport.
+            this.DataContext = vm;
         }
 
 
