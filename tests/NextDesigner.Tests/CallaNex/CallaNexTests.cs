@@ -14,6 +14,7 @@ using CallaNex.Extensions;
 using CallaNex.Optimization;
 using CallaNex.Optimization.Elements;
 using CallaNex.Optimization.Main;
+using CallaNex.Optimization.Main.Experimental;
 using CallaNex.Optimization.Test;
 using CallaNex.Solvers;
 using NextDesignerElements;
@@ -346,6 +347,31 @@ namespace NextDesigner.Tests.CallaNex
             population.Stop();
 
             Assert.True(reports.All.Count >= 2);
+        }
+
+        private sealed class FirstPointFails : PointSolverChromosome_Async
+        {
+            public FirstPointFails() : base(new Point(10, 10, 10), new List<Point> { new(5, 5, 5) }, 3) { }
+            public override void Evaluate()
+            {
+                if (Id == 0) throw new InvalidOperationException("evaluation failed");
+                base.Evaluate();
+            }
+        }
+
+        // The experimental point population's collector skips a failed candidate in the same way.
+        [Fact]
+        public void PointCandidateFailingInEvaluationIsReplaced()
+        {
+            var population = new PointDynamicPopulationAsync<PointSolverChromosome_Async>(new FirstPointFails(), OptimizationSettings.GetDefault(), 7);
+            var reports = new ConcurrentQueue<PointSolverProgress>();
+
+            population.Run(new Progress<PointSolverProgress>(reports.Enqueue), 1);
+            var watch = Stopwatch.StartNew();
+            while (reports.IsEmpty && watch.Elapsed < System.TimeSpan.FromSeconds(30)) Thread.Sleep(20);
+            population.Stop();
+
+            Assert.False(reports.IsEmpty);
         }
     }
 }

@@ -241,10 +241,11 @@ namespace CallaNex.Optimization.Main.Experimental
                     {
                         next = _lastProcessedIndex + 1;
                         // An id whose evaluation failed never arrives, so it is skipped here to
-                        // keep the in-order wait from stalling.
+                        // keep the in-order wait from stalling, and a new candidate takes its place.
                         if (_invalidSolutionIndices.Contains(next))
                         {
                             _lastProcessedIndex = next;
+                            EnqueueNextSolution();
                             continue;
                         }
                     }
