@@ -272,11 +272,11 @@ namespace NextDesigner.Tests.CallaNex
     [Collection("CallaNex")]
     public class GeneratorTests
     {
-        private sealed class Reports : IProgress<OptimizationProgress>
+        private sealed class Reports<T> : IProgress<T>
         {
-            public readonly ConcurrentQueue<OptimizationProgress> All = new();
+            public readonly ConcurrentQueue<T> All = new();
             public bool FirstFails;
-            public void Report(OptimizationProgress value)
+            public void Report(T value)
             {
                 All.Enqueue(value);
                 if (FirstFails && All.Count == 1) throw new InvalidOperationException("handler failed");
@@ -305,7 +305,7 @@ namespace NextDesigner.Tests.CallaNex
             var solver = new SiteSolver_Dynamic(solution, settings);
             solver.OptimizationSettings = settings;
             solver.Reset();
-            var reports = new Reports();
+            var reports = new Reports<OptimizationProgress>();
 
             solver.StartSolving(reports, cancellationTokenSource: new CancellationTokenSource());
             var watch = Stopwatch.StartNew();
@@ -339,7 +339,7 @@ namespace NextDesigner.Tests.CallaNex
             settings.Seed = new OptimizationSeed { Value = 7 };
             var solver = new SiteSolver_Dynamic(Site.Create(Site.Rect(10, 10, 25, 20)), settings);
             var population = new DynamicPopulationAsync<SolutionChromosome_SiteSolver_Async>(new FirstFailsInEvaluation(solver), settings);
-            var reports = new Reports { FirstFails = true };
+            var reports = new Reports<OptimizationProgress> { FirstFails = true };
 
             population.Run(reports, 1);
             var watch = Stopwatch.StartNew();
@@ -364,14 +364,14 @@ namespace NextDesigner.Tests.CallaNex
         public void PointCandidateFailingInEvaluationIsReplaced()
         {
             var population = new PointDynamicPopulationAsync<PointSolverChromosome_Async>(new FirstPointFails(), OptimizationSettings.GetDefault(), 7);
-            var reports = new ConcurrentQueue<PointSolverProgress>();
+            var reports = new Reports<PointSolverProgress>();
 
-            population.Run(new Progress<PointSolverProgress>(reports.Enqueue), 1);
+            population.Run(reports, 1);
             var watch = Stopwatch.StartNew();
-            while (reports.IsEmpty && watch.Elapsed < System.TimeSpan.FromSeconds(30)) Thread.Sleep(20);
+            while (reports.All.IsEmpty && watch.Elapsed < System.TimeSpan.FromSeconds(30)) Thread.Sleep(20);
             population.Stop();
 
-            Assert.False(reports.IsEmpty);
+            Assert.False(reports.All.IsEmpty);
         }
     }
 }

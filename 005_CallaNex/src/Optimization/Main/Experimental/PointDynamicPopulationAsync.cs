@@ -254,6 +254,9 @@ namespace CallaNex.Optimization.Main.Experimental
                     {
                         cancellationToken.ThrowIfCancellationRequested();
 
+                        // Not waiting in Take here: an id that fails meanwhile must be seen above.
+                        if (_evaluatedSolutions.Count < 1) continue;
+
                         T evaluatedSolution = _evaluatedSolutions.Take(cancellationToken);
 
                         // Out-of-order results go back into the queue and are taken again until
