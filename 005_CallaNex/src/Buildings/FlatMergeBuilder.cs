@@ -38,19 +38,21 @@ namespace CallaNex.Buildings
                 if (lingebergFlats.Count == 0 || CurrentSegmentData.edge.Data.Flats.Count <= 0)
                     continue;
 
-                if (PreviousSegmentData != null)
+                // A previous segment without flats is not merged with, and neither is one when the
+                // current segment ends at an End division and the previous one starts at one; the
+                // next segment is still merged with.
+                if (PreviousSegmentData != null && PreviousSegmentData.edge.Data.Flats.Count() != 0
+                    && (CurrentSegmentData.endNode.Division != DivisionType.End || PreviousSegmentData.startNode.Division != DivisionType.End))
                 {
-                    if (PreviousSegmentData.edge.Data.Flats.Count() == 0)
-                        continue;
-                    // If the current segment ends at an End division and the previous one starts
-                    // at one, the pair is not merged.
-                    if (CurrentSegmentData.endNode.Division == DivisionType.End && PreviousSegmentData.startNode.Division == DivisionType.End)
-                        continue;
-
                     // The pairs are materialized with ToList before the loop, because the loop
                     // replaces and removes entries in the very lists the pairs were built from.
                     foreach (var (thisFlat, otherFlat) in GetConnectedFlatsPairs(lingebergFlats, PreviousSegmentData.edge.Data.Flats, false).ToList())
                     {
+                        // thisFlat is gone if an earlier pair joined it into another flat; such a
+                        // pair is skipped, so a flat is joined into one neighbour only.
+                        if (!CurrentSegmentData.edge.Data.Flats.Contains(thisFlat))
+                            continue;
+
                         // This relation context covers every flat of both segments except the two
                         // being joined.
                         var allNonCircFlats = new List<Flat>(CurrentSegmentData.edge.Data.Flats);
@@ -66,8 +68,6 @@ namespace CallaNex.Buildings
                         PreviousSegmentData.edge.Data.Flats[otherFlatIndex] = joinedFlat;
 
                         var thisFlatIndex = CurrentSegmentData.edge.Data.Flats.IndexOf(thisFlat);
-                        // thisFlat can already be gone if an earlier pair removed it. A missing
-                        // flat gives -1, and that case is skipped.
                         if (thisFlatIndex != -1)
                             CurrentSegmentData.edge.Data.Flats.RemoveAt(thisFlatIndex);
                     }
@@ -82,6 +82,8 @@ namespace CallaNex.Buildings
                         lingebergFlats = CurrentSegmentData.edge.Data.Flats.Where(flat => flat.SpaceType == SpaceType.Lingenberg).ToList();
                         foreach (var (thisFlat, otherFlat) in GetConnectedFlatsPairs(lingebergFlats, NextSegmentData.edge.Data.Flats, false).ToList())
                         {
+                            if (!CurrentSegmentData.edge.Data.Flats.Contains(thisFlat))
+                                continue;
                             var otherFlatIndex = NextSegmentData.edge.Data.Flats.IndexOf(otherFlat);
                             var allNonCircFlats = new List<Flat>(CurrentSegmentData.edge.Data.Flats);
                             allNonCircFlats.AddRange(NextSegmentData.edge.Data.Flats);
@@ -120,6 +122,10 @@ namespace CallaNex.Buildings
                         var fPairs = GetConnectedFlatsPairs(flatsSpace.ToList());
                         foreach (var (thisFlat, otherFlat) in fPairs)
                         {
+                            // Each pair comes in both orders, and a flat is joined once only.
+                            if (removedFlats.Contains(thisFlat) || removedFlats.Contains(otherFlat))
+                                continue;
+
                             //join flats
                             var joinedFlat = JoinFlats(thisFlat, otherFlat);
 
@@ -127,8 +133,11 @@ namespace CallaNex.Buildings
                             removedFlats.Add(thisFlat);
                             removedFlats.Add(otherFlat);
 
-                            // A joined flat that is still Lingenberg goes back into the candidate
-                            // list, where the later neighbour merge can pick it up.
+                            // Both flats leave the candidate list. A joined flat that is still
+                            // Lingenberg goes back into it, where the later neighbour merge can
+                            // pick it up.
+                            flatsSpace.Remove(thisFlat);
+                            flatsSpace.Remove(otherFlat);
                             if (joinedFlat.SpaceType == SpaceType.Lingenberg)
                             {
                                 flatsSpace.Add(joinedFlat);
@@ -180,8 +189,8 @@ namespace CallaNex.Buildings
 
                         //add the newly merged flats
                         segmentFlats.AddRange(newFlats);
-                        //add the remaining flats
-                        segmentFlats.AddRange(flatsNonSpace);
+                        //add back the remaining flats that were taken out
+                        segmentFlats.AddRange(flatsNonSpace.Except(segmentFlats));
                         // Flat types are recomputed after the list changes, since merging changes
                         // flat sizes.
                         segmentFlats.ForEach(flat => flat.UpdateFlatType(true));
@@ -243,16 +252,17 @@ namespace CallaNex.Buildings
                 if (circFlats.Count == 0 || CurrentSegmentData.edge.Data.Flats.Count <= 0)
                     continue;
 
-                if (PreviousSegmentData != null)
+                // A previous segment without flats is not merged with, unless it is a Corner; the
+                // next segment is still merged with.
+                if (PreviousSegmentData != null && (PreviousSegmentData.edge.Data.SegmentType == SegmentType.Corner || PreviousSegmentData.edge.Data.Flats.Count() != 0))
                 {
-                    // A Corner segment with no flats is not skipped.
-                    if (PreviousSegmentData.edge.Data.SegmentType != SegmentType.Corner && PreviousSegmentData.edge.Data.Flats.Count() == 0)
-                        continue;
-
                     // Only Gang_Halle spaces on both sides are paired, and the circulation flag
                     // disables the type filter.
                     foreach (var (thisFlat, otherFlat) in GetConnectedFlatsPairs(circFlats, PreviousSegmentData.edge.Data.Flats.Where(x => x.SpaceType == SpaceType.Gang_Halle), true).ToList())
                     {
+                        // A piece already joined into another corridor is skipped.
+                        if (!CurrentSegmentData.edge.Data.Flats.Contains(thisFlat))
+                            continue;
                         //always merge to the flat in the corner since its larger
                         var otherFlatIndex = PreviousSegmentData.edge.Data.Flats.IndexOf(otherFlat);
                         // The corridor piece from this segment is added into the neighbour's
@@ -273,6 +283,8 @@ namespace CallaNex.Buildings
                     {
                         foreach (var (thisFlat, otherFlat) in GetConnectedFlatsPairs(circFlats, NextSegmentData.edge.Data.Flats.Where(x => x.SpaceType == SpaceType.Gang_Halle), true).ToList())
                         {
+                            if (!CurrentSegmentData.edge.Data.Flats.Contains(thisFlat))
+                                continue;
                             //always merge to the flat in the corner since its larger
                             var otherFlatIndex = NextSegmentData.edge.Data.Flats.IndexOf(otherFlat);
                             NextSegmentData.edge.Data.Flats[otherFlatIndex] = JoinFlats(NextSegmentData.edge.Data.Flats[otherFlatIndex], thisFlat);

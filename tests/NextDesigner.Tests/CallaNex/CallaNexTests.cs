@@ -295,13 +295,15 @@ namespace NextDesigner.Tests.CallaNex
 
         // Driven as NextDesignerGeneratorSolutionOptimizerServiceAsync drives it. On a zone too small for
         // a building every candidate is evaluated in well under a second (one with buildings costs the
-        // rail tuner's tens of seconds) and is rejected.
+        // rail tuner's tens of seconds) and is rejected. With no valid candidate to select from, the
+        // candidates after the first random one are random too.
         [Fact]
         public void GeneratorEvaluatesCandidatesReportsProgressAndStopsWithRejectedOnesLabelled()
         {
             var solution = Site.Create(Site.Rect(10, 10, 25, 20));
             var settings = OptimizationSettings.GetDefault();
             settings.Seed = new OptimizationSeed { Value = 7 };
+            settings.FirstSize.Value = 1;
             var solver = new SiteSolver_Dynamic(solution, settings);
             solver.OptimizationSettings = settings;
             solver.Reset();

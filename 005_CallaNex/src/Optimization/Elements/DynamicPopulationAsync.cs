@@ -786,12 +786,13 @@ namespace CallaNex.Optimization.Elements
             }
 
             // Each call moves to the next method in turn: Random, Mutation, Crossover. Until
-            // FirstSize candidates exist, every call makes a random candidate.
+            // FirstSize candidates exist, and while no valid candidate is kept, every call makes a
+            // random candidate.
             var algorithm = (GenerationAlgorithm)(_enqueueAlgorithm++ % 3);
             T new_chromosome = default(T);
 
             if (_enqueuedTotal < (int)OptimizationSettings.FirstSize ||
-                algorithm == GenerationAlgorithm.Random)
+                algorithm == GenerationAlgorithm.Random || _preparedSolutions.Count == 0)
             {
                 lock (_rngLock)
                 {

@@ -590,8 +590,8 @@ namespace CallaNex.Solvers.Houses
 		#region Generative Algorithms
 		/// <summary>
 		/// Cycles Random, Mutation, Crossover by call count: calls 0, 1, 2, 3 give R, M, X, R.
-		/// Until FirstSize ids are enqueued, every call makes a random one, so selection has a
-		/// population to draw from.
+		/// Until FirstSize ids are enqueued, and while no valid solution is kept, every call makes
+		/// a random one, so selection has a population to draw from.
 		/// </summary>
 		private void EnqueueNextSolution()
 		{
@@ -602,7 +602,7 @@ namespace CallaNex.Solvers.Houses
 			T chromosome = default;
 
 			// Random Solution
-			if (_enqueuedTotal < (int)OptimizationSettings.FirstSize || algo == GenerationAlgorithm.Random)
+			if (_enqueuedTotal < (int)OptimizationSettings.FirstSize || algo == GenerationAlgorithm.Random || _preparedSolutions.Count == 0)
 			{
 				lock (_rngLock)
 				{

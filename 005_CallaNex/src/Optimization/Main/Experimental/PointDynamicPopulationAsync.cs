@@ -424,13 +424,13 @@ namespace CallaNex.Optimization.Main.Experimental
         private enum GenerationAlgorithm { Random, Mutation, Crossover }
         private void EnqueueNextSolution()
         {
-            // The first FirstRandomCount products are always random, whatever the cycle says, so
-            // tournaments have a population to draw from.
+            // The first FirstRandomCount products, and every product while no valid one is kept,
+            // are random, whatever the cycle says, so tournaments have a population to draw from.
             GenerationAlgorithm type = (GenerationAlgorithm)(_enqueueAlgorithm++ % 3);
 
             T product = null;
 
-            if (_enqueuedTotal < FirstRandomCount || type == GenerationAlgorithm.Random)
+            if (_enqueuedTotal < FirstRandomCount || type == GenerationAlgorithm.Random || _preparedSolutions.Count == 0)
             {
                 lock (_rngLock)
                 {
