@@ -342,13 +342,13 @@ namespace NextDesignerConnector
                 var solution = await this._exampleProjectService.LoadExampleProject(exampleProjectEnum);
                 await this._dataService.StoreDataAsync(solution, Path.Combine(projectPath, "InitialSolution.json"));
                 // ConfigureAwait(false) lets the rest of the method resume off the UI thread,
-                // which is why activation and the first handler call are marshalled through the
+                // which is why activation and the handler calls are marshalled through the
                 // dispatcher below.
                 Project project = await this._documentManager.LoadProject(projectPath).ConfigureAwait(false);
                 await this._recentProjects.AddProjectPath(project.GetProjectInfo().FilePath);
                 // SetActiveDocument and the handler touch UI-bound state, so they run on the
                 // dispatcher; the handler is invoked once here with the project and again
-                // afterwards with its project info.
+                // afterwards, also on the dispatcher, with its project info.
                 await this._dispatcher.InvokeAsync(
                        () =>
                        {
@@ -357,11 +357,11 @@ namespace NextDesignerConnector
                        }
                     , DispatcherPriority.Normal);
                 this._logger.LogInformation("Example project opened: " + this._documentManager.ActiveProject.GetProjectInfo());
-                handler(this, new FileLoadedEventArgs(true, this._documentManager.ActiveProject.GetProjectInfo()));
+                await this._dispatcher.InvokeAsync(() => handler?.Invoke(this, new FileLoadedEventArgs(true, this._documentManager.ActiveProject.GetProjectInfo())));
             }
             catch (Exception ex)
             {
-                handler(this, new FileLoadedEventArgs(false, null));
+                await this._dispatcher.InvokeAsync(() => handler?.Invoke(this, new FileLoadedEventArgs(false, null)));
                 this._exceptionHandler.HandleException(ex, true);
             }
             finally

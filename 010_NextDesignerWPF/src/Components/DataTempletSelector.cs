@@ -80,15 +80,15 @@ namespace NextDesignerWPF.Components
         }
 
         /// <summary>
-        /// With a null value nothing is set: Key and the original type stay null, and any later
+        /// With a null value only the key is set: the original type stays null, and any later
         /// Value assignment keeps the old value.
         /// </summary>
         public DictionaryItem(string key, object value)
         {
+            Key = key;
             if(value!=null)
             {
                 this._originalType = value.GetType();
-                Key = key;
                 Value = value;
             }
         }
@@ -150,8 +150,7 @@ namespace NextDesignerWPF.Components
             Dictionary<string, object> keyValuePairs = new Dictionary<string, object>();
             foreach (DictionaryItem item in items)
             {
-                // Add throws on a duplicate key, and also on a null key, which an item built with
-                // a null value has.
+                // Add throws on a duplicate key.
                 keyValuePairs.Add(item.Key, item.Value);
             }
             return keyValuePairs;

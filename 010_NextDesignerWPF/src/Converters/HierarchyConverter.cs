@@ -128,12 +128,10 @@ namespace NextDesignerWPF.Converters
                                     child.Guid,
                                     childName,
                                     childParameterGroup.GetType().Name));
-
-                            // Added once per group child, so a parent with several group children
-                            // appears several times, and one with none never appears.
-                            elements.Add(eb);
                         }
                     }
+
+                    elements.Add(eb);
                 }
             }
 

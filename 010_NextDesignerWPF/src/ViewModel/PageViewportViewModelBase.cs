@@ -309,6 +309,8 @@ namespace NextDesignerWPF.ViewModel
             SelectedElementViewModel?.Dispose();
             ViewportViewModel.SelectionChanged -= OnSelectionChanged;
             ViewportViewModel.Dispose();
+            // The render is the program's single viewer and outlives the page.
+            _render.SelectionChanged -= OnSelectionChanged;
 
             // Saved before the document events are detached, so a change raised by the save still
             // reaches this page.

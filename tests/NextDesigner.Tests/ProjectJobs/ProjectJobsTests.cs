@@ -101,6 +101,12 @@ namespace NextDesigner.Tests.ProjectJobs
 
             Assert.Equal(stored.Guid, Assert.Single(solutions.GetAll()).Guid);
             Assert.NotNull(await solutions.Get(stored.Guid));
+
+            // A solution file that does not read fails LoadAll.
+            string broken = Directory.GetFiles(host.In("Site"), "*.ndsolution", SearchOption.AllDirectories).Single();
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(broken), Guid.NewGuid() + ".ndsolution"), "{");
+            using var failing = new ChannelContainer<Solution>();
+            await Assert.ThrowsAnyAsync<Exception>(() => solutions.LoadAll(failing));
         }
 
         [Theory]
