@@ -311,9 +311,9 @@ namespace NextDesignerConnector.Repositories
             }, -1, null, cts, progress).ContinueWith(task =>
             {
                 // The continuation stops the channel whether the loads finished, failed or were
-                // cancelled, so readers stop waiting, and then hands a failure on to the caller.
+                // cancelled, so readers stop waiting, and then hands a failed load on to the caller.
                 loadingChannel.Stop();
-                task.GetAwaiter().GetResult();
+                if (task.IsFaulted) task.GetAwaiter().GetResult();
             });
         }
 
